@@ -1,0 +1,109 @@
+using System;
+
+namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
+{
+	/// <summary>
+	/// This describes one attribute for the BER decoder. Only the enumeration flag can change after
+	/// construction.
+	/// </summary>
+	sealed class AttributeInfo {
+  		//--------------
+  		// DATA MEMBERS                                                               
+    	private int    d_id;
+    	private int    d_formattingMode;
+    	private bool   d_isUnsigned;
+    	private bool   d_isEnumerationType;
+    	private string d_name;
+    	private object d_arrayConstituent;
+    	private Schema.Datatype? d_arrrayDatatype;
+		private DateTimeType d_dateTimeType;
+
+		/// <summary>
+		/// The shorter constructors chain to the full one, with false for isUnsigned and null for
+		/// the array and date-time data.
+		/// </summary>
+		public AttributeInfo(int id,
+						 int formattingMode,
+						 string name) 
+		: this(id, formattingMode, name, false, null, null)
+		{}
+
+		public AttributeInfo(int id,
+						 int formattingMode,
+						 string name,
+						 bool isUnsigned)
+		: this(id, formattingMode, name, isUnsigned, null, null)
+		{}
+
+		public AttributeInfo(int id,
+						 int formattingMode,
+						 string name,
+						 Object arrayConstituent,
+						 Schema.Datatype? arrayDatatype)
+		: this(id, formattingMode, name, false, arrayConstituent, arrayDatatype)
+		{}
+
+		public AttributeInfo(int id,
+						 int formattingMode,
+						 string name,
+						 bool isUnsigned,
+						 Object arrayConstituent,
+						 Schema.Datatype? arrayDatatype)
+		: this(id, formattingMode, name, isUnsigned, arrayConstituent, arrayDatatype, null)
+		{}
+		public AttributeInfo(int id,
+						 int formattingMode,
+						 string name,
+						 bool isUnsigned,
+						 Object arrayConstituent,
+						 Schema.Datatype? arrayDatatype,
+						 DateTimeType dateTimeType)
+		{
+			d_id = id;
+			d_formattingMode = formattingMode;
+			d_isUnsigned     = isUnsigned;
+			// The enumeration flag always starts false; only setisEnumerationType changes it.
+			d_isEnumerationType = false;
+			d_name           = name;
+			d_arrayConstituent = arrayConstituent;
+			d_arrrayDatatype   = arrayDatatype;
+			d_dateTimeType   = dateTimeType;
+		}
+        public int id()
+        {
+            return d_id;
+        }
+        public int formattingMode()
+        {
+            return d_formattingMode;
+        }
+        public bool isUnsigned()
+        {
+            return d_isUnsigned;
+        }
+        public bool isEnumerationType()
+        {
+            return d_isEnumerationType;
+        }
+        public string name()
+        {
+            return d_name;
+        }
+        public object arrayConstituent()
+        {
+            return d_arrayConstituent;
+        }
+        public Schema.Datatype? arrayDatatype()
+        {
+            return d_arrrayDatatype;
+        }
+        public DateTimeType dateTimeType()
+        {
+            return d_dateTimeType;
+        }
+        public void setisEnumerationType(bool isEnumerationType)
+        {
+            d_isEnumerationType = isEnumerationType;
+        }
+    }
+}

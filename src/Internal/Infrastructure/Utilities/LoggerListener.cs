@@ -1,0 +1,13 @@
+using System.Diagnostics;
+
+using Talrotrolp.Bravelor.Internal.Infrastructure.Dashboard;
+
+namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
+{
+    /// <summary>
+    /// Adds no behavior; it is a TextWriterTraceListener under its own type name.
+    /// </summary>
+    internal class LoggerListener : TextWriterTraceListener
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Talrotrolp.Bravelor.Internal.Interfaces
+{
+  /// <summary>
+  /// A unit of work run by the event dispatcher.
+  /// </summary>
+  internal delegate void EventDispatcherJob();
+}

@@ -1,0 +1,59 @@
+using Talrotrolp.Bravelor.Internal.Authorization.Implementation;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Managers.Session.Implementation.Connection;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
+using Talrotrolp.Bravelor.Internal.ServiceImplementation;
+using Talrotrolp.Bravelor.Internal.ServiceManagement;
+using Talrotrolp.Bravelor.Internal.SessionImplementation;
+using Talrotrolp.Bravelor.Internal.SubscriptionManagement;
+using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation;
+using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Handlers;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Service;
+
+using Talrotrolp.Bravelor.Internal.Routing;
+using Talrotrolp.Bravelor.Internal.Bundling;
+using Talrotrolp.Bravelor.Internal.RoutingDomainManagement;
+using Talrotrolp.Bravelor.Internal.Abstraction.Interfaces.ServiceConnections;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Elements.Implementation;
+using Talrotrolp.Bravelor.Internal.ServiceConnections.Implementation.Components;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Constants;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Enums;
+
+namespace Talrotrolp.Bravelor.Internal.SessionImplementation.Factories
+{
+    /// <summary>
+    /// Default factory: each call builds a new SessionEventManager and passes every argument
+    /// through unchanged.
+    /// </summary>
+    internal class DefaultSessionEventManagerFactory : ISessionEventManagerFactory
+    {
+        public ISessionEventManager CreateSessionEventManager(ISessionEventHandler eventHandler,
+            Interfaces.IEventDispatcher dispatcher, SessionOptionsImpl options, SchemaImpl adminSchema, int sessionId)
+        {
+            return new SessionEventManager(eventHandler, dispatcher, options, adminSchema, sessionId);
+        }
+    }
+
+    /// <summary>
+    /// Default factory: each call builds a new SubscriptionManager from exactly the arguments it is
+    /// given.
+    /// </summary>
+    internal class DefaultSubscriptionManagerFactory : ISubscriptionManagerFactory
+    {
+        public ISubscriptionManager CreateSubscriptionManager(SessionOptionsImpl options,
+            CorrelationRegistry globalCorrelationRegistry, SchemaImpl adminSchema, EventPublisher statusPublisher, EventPublisher responsePublisher,
+            EventPublisher dataPublisher, SubscriptionFailureCallback subscriptionFailureCb, IServiceManager serviceManager,
+            Requests.IRequestProvider requestProvider, Platform.Interfaces.PlatformProxy platformProxy, Interfaces.IServiceConnectionView serviceConnectionView,
+            PointOfPresenceIdList activePopIdList, PointOfPresenceIdMap activePopIdCtxMap, IRoutingDomainManager routingDomainManager, IBundler bundler,
+            IEndpointSelector endpointSelector, DataSetRegistry dataSetRegistry, IServiceAvailabilityMap servcAvailabilityMap, int sessionId)
+        {
+            // Arguments are positional and several share a type. The three EventPublisher
+            // parameters, for example, can be swapped and still compile, but status, response and
+            // data events would then go to the wrong publisher. Keep this order matched to the
+            // constructor's.
+            return new SubscriptionManager(options, globalCorrelationRegistry, adminSchema, statusPublisher, responsePublisher, dataPublisher,
+                subscriptionFailureCb, serviceManager, requestProvider, platformProxy, serviceConnectionView, activePopIdList, activePopIdCtxMap, routingDomainManager,
+                bundler, endpointSelector, dataSetRegistry, servcAvailabilityMap, sessionId);
+        }
+    }
+}

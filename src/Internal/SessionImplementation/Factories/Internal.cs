@@ -1,0 +1,51 @@
+namespace Talrotrolp.Bravelor.Internal.SessionImplementation.Factories
+{
+	using IEventDispatcher = Interfaces.IEventDispatcher;
+
+	using ISubscriptionManager = SubscriptionManagement.ISubscriptionManager;
+
+	using SubscriptionFailureCallback = SubscriptionManagement.Implementation.Handlers.SubscriptionFailureCallback;
+
+	using IServiceManager = ServiceManagement.IServiceManager;
+
+	using IRequestProvider = Requests.IRequestProvider;
+
+	using PlatformProxy = Platform.Interfaces.PlatformProxy;
+
+	using IServiceConnectionView = Interfaces.IServiceConnectionView;
+
+	using IRoutingDomainManager = RoutingDomainManagement.IRoutingDomainManager;
+
+	using IBundler = Bundling.IBundler;
+
+	using DataSetRegistry = SubscriptionManagement.Implementation.DataSetRegistry;
+
+	using IEndpointSelector = Routing.IEndpointSelector;
+
+	/// <summary>
+	/// Builds the session event manager, giving it the handler and dispatcher that events go
+	/// through.
+	/// </summary>
+	internal interface ISessionEventManagerFactory
+	{
+		ISessionEventManager CreateSessionEventManager(ISessionEventHandler eventHandler, IEventDispatcher dispatcher, SessionOptionsImpl options, SchemaImpl adminSchema, int sessionId);
+	}
+
+	/// <summary>
+	/// Builds a subscription manager wired to session-wide collaborators.
+	/// </summary>
+	internal interface ISubscriptionManagerFactory
+	{
+		/// <summary>
+		/// Status, response and data events use three separate publishers, so each kind can be
+		/// routed independently; the correlation registry, point-of-presence list and map, and
+		/// availability map are passed in and not owned by the manager.
+		/// </summary>
+		ISubscriptionManager CreateSubscriptionManager(
+			SessionOptionsImpl options, CorrelationRegistry globalCorrelationRegistry, SchemaImpl adminSchema, EventPublisher statusPublisher, EventPublisher responsePublisher, EventPublisher dataPublisher,
+			SubscriptionFailureCallback subscriptionFailureCb, IServiceManager serviceManager, IRequestProvider requestProvider, PlatformProxy platformProxy, IServiceConnectionView serviceConnectionView,
+			PointOfPresenceIdList activePopIdList, PointOfPresenceIdMap activePopIdCtxMap, IRoutingDomainManager routingDomainManager, IBundler bundler, IEndpointSelector endpointSelector, DataSetRegistry dataSetRegistry,
+			IServiceAvailabilityMap servcAvailabilityMap,
+			int sessionId);
+	}
+}

@@ -1,0 +1,13 @@
+using Talrotrolp.Bravelor.impl.intf;
+
+namespace Talrotrolp.Bravelor.impl
+{
+    interface PublishEventMaker
+    {
+        /// <summary>
+        /// Builds events for the given service, for publishing or for admin use.
+        /// </summary>
+        Event createPublishEvent(ServiceImpl service);
+        Event createAdminEvent(ServiceImpl service);
+    }
+}

@@ -1,0 +1,55 @@
+using Talrotrolp.Bravelor.impl;
+using Talrotrolp.Bravelor.impl.infr.io;
+
+namespace Talrotrolp.Bravelor.impl.infr.msg.options {
+    /// <summary>
+    /// Authorization token option. Its size in words is one word for the token type plus the token
+    /// bytes divided by 4.
+    /// </summary>
+    internal class MessageOptionAuthorizationToken : MessageOption {
+        private const int FIXED_SIZE_IN_WORDS = 1;
+
+        private int d_tokenType;
+        private byte[] d_tokenData;
+
+        public MessageOptionAuthorizationToken(short optionType,
+                int tokenType,
+                byte[] tokenData)
+            : base (optionType,
+                    FIXED_SIZE_IN_WORDS + (tokenData != null ? tokenData.Length / 4 : 0)) {
+            d_tokenType = tokenType;
+            d_tokenData = tokenData;
+        }
+
+        public MessageOptionAuthorizationToken(byte[] tokenData)
+            : this((short)MessageOption.Fields.AUTHORIZATION_TOKEN, 0, tokenData) {
+                    
+        }
+
+        public int tokenType() {
+            return d_tokenType;
+        }
+
+        public byte[] tokenData() {
+            return d_tokenData;
+        }
+
+        public void setTokenData(byte[] tokenData) {
+            lock(this) {
+                d_tokenData = tokenData;
+            }
+        }
+
+        public override void streamOut(ByteBufferOutputStream bbos) {
+            base.streamOut(bbos);
+            bbos.writeInt(d_tokenType);
+
+            // The lock makes setTokenData and streamOut see the same array reference.
+            lock(this) {
+                if (d_tokenData != null) {
+                    bbos.writeBytes(d_tokenData);
+                }
+            }
+        }
+    }
+}
