@@ -1,6 +1,6 @@
 using System;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Schema;
+using static Talrotrolp.Bravelor.Schema;
 
 namespace Talrotrolp.Bravelor {namespace Internal {namespace Infrastructure {namespace Codec {namespace Ber {
     

@@ -20,7 +20,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.PrologAppender;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.RouteMessage;
+using static Talrotrolp.Bravelor.Internal.Infrastructure.Messages.RouteMessage;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Network;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Network.Interfaces;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Threading;

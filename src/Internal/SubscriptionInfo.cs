@@ -6,8 +6,8 @@ using Talrotrolp.Bravelor.Internal.Compatibility.Utilities.Concurrent.Atomic;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
-using static Talrotrolp.Bravelor.Internal.SessionImplementation;
-using static Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Components;
+using Talrotrolp.Bravelor.Internal.SessionImplementation;
+using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Components;
 using static Talrotrolp.Bravelor.Internal.TopicString;
 
 namespace Talrotrolp.Bravelor.Internal

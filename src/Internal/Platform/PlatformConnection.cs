@@ -9,7 +9,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.ExtensionMethods;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.RouteMessage;
+using static Talrotrolp.Bravelor.Internal.Infrastructure.Messages.RouteMessage;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Network;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Network.Implementation;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Network.Interfaces;

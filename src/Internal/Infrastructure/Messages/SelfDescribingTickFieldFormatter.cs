@@ -1,6 +1,6 @@
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
-using Talrotrolp.Bravelor.Schema;
+using static Talrotrolp.Bravelor.Schema;
 using System;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages

@@ -24,7 +24,7 @@ using Talrotrolp.Bravelor.Internal.Routing;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Components;
 using Talrotrolp.Bravelor.Internal.TickDelivery;
-using Talrotrolp.Bravelor.Internal.TopicString;
+using static Talrotrolp.Bravelor.Internal.TopicString;
 using Error = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement.Error;
 using ErrorInfoImpl = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.ErrorInfo;
 

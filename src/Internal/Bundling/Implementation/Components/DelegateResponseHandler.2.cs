@@ -2,7 +2,7 @@ using System;
 using JetBrains.Annotations;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
-using Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
+using static Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
 using Talrotrolp.Bravelor.Internal.Requests;
 
 namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.Components

@@ -7,7 +7,7 @@ using Talrotrolp.Bravelor.Internal.Bundling.Implementation.Components;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Collections;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement;
-using Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
+using static Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
 using Talrotrolp.Bravelor.Internal.Requests;
 using JetBrains.Annotations;
 

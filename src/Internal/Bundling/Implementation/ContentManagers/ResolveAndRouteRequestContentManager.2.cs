@@ -10,7 +10,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Threading;
 using Talrotrolp.Bravelor.Internal.Logging;
-using Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
+using static Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
 using Talrotrolp.Bravelor.Internal.Requests;
 
 namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers {

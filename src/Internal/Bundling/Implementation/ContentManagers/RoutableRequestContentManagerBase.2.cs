@@ -7,7 +7,7 @@ using Talrotrolp.Bravelor.Internal.Bundling.Implementation.Components;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Threading;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
-using Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
+using static Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
 using JetBrains.Annotations;
 
 namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers {

@@ -6,7 +6,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch
 
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml;
-    using Talrotrolp.Bravelor.Schema;
+    using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// A schema entry for a choice type, encoded as a sequence of six attributes visited in

@@ -6,7 +6,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch
     using System.Text;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml;
-    using Talrotrolp.Bravelor.Schema;
+    using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// Holds the list of constraints as one repeated attribute, so a generic encoder can visit,

@@ -6,7 +6,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch
     using System.Text;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml;
-    using Talrotrolp.Bravelor.Schema;
+    using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// Describes one schema element; attribute ids 0 to 14 index AttributeInfoArray directly, so

@@ -5,7 +5,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch
     using System.Text;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml;
-    using Talrotrolp.Bravelor.Schema;
+    using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// A fieldset reference on an element, made of a tag and a name, both encoded as XML

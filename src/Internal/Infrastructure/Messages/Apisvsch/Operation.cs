@@ -4,7 +4,7 @@ using System.Text;
 
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml;
-using Talrotrolp.Bravelor.Schema;
+using static Talrotrolp.Bravelor.Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch
 {

@@ -1,6 +1,6 @@
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml;
-using Talrotrolp.Bravelor.Schema;
+using static Talrotrolp.Bravelor.Schema;
 using System;
 using System.Collections.Generic;
 using System.Text;
