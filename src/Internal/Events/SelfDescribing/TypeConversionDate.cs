@@ -8,19 +8,19 @@ namespace Talrotrolp.Bravelor.Internal.Events.SelfDescribing
         {
             Precondition.ParameterNotNull(datetime, nameof(datetime));
             // A date is required; a time-only value fails here.
-            if (!datetime.HasParts(DatetimeParts.YearMonthDay))
+            if (!datetime.HasParts(Datetime.Parts.DATE_PART))
             {
                 throw CreateInvalidConversion(Schema.Datatype.DATE, wireType, datetime);
             }
             // A value with no time part is returned as is, keeping any offset it already has.
-            if (!datetime.HasParts(DatetimeParts.HoursMinutesSecondsMilliseconds))
+            if (!datetime.HasParts(Datetime.Parts.TIME_PART))
             {
                 return datetime;
             }
             // A full datetime is cut down to its date, and the offset is carried over only when
             // present.
             var date = new Datetime(datetime.Year, datetime.Month, datetime.DayOfMonth);
-            if (datetime.HasParts(DatetimeParts.Offset))
+            if (datetime.HasParts(Datetime.Parts.OFFSET_PART))
             {
                 date.TimezoneOffsetMinutes = datetime.TimezoneOffsetMinutes;
             }
