@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using static Talrotrolp.Bravelor.Internal.Infrastructure.Utilities.ObjectEx;
-using static Talrotrolp.Bravelor.Internal.Infrastructure.Utilities.CollectionUtil;
 using static Talrotrolp.Bravelor.Internal.Infrastructure.Utilities.HashCode<Talrotrolp.Bravelor.Internal.SubServiceCodeEntryRange>;
 
 namespace Talrotrolp.Bravelor.Internal

@@ -6,6 +6,7 @@ using System.IO;
 using Talrotrolp.Bravelor;
 using Talrotrolp.Bravelor.impl.infr.io;
 using Talrotrolp.Bravelor.impl.infr.util;
+using HashMapIntKeyIntValue = Talrotrolp.Bravelor.Internal.Infrastructure.Utilities.HashMapIntKeyIntValue;
 
 namespace Talrotrolp.Bravelor.impl
 {

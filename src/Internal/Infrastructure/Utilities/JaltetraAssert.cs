@@ -12,7 +12,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
     /// </summary>
     internal static class JaltetraAssert
     {
-        private static readonly Logger Logger =
+        private static readonly Logging.Logger Logger =
             LoggerCreator.CreateUnscoped("JaltetraAssert");
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
         private static void LogError(string message, int skipFrames)
         {
             // When Error level is off, no stack data is captured and nothing is logged.
-            if (!Logger.IsLoggable(TraceLevel.Error))
+            if (!Logging.Logger.IsLoggable(TraceLevel.Error))
                 return;
 
             // Each layer adds one frame so the reported frame is the code that called the public

@@ -11,7 +11,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
     /// </summary>
     internal static class Precondition
     {
-        private static readonly Logger Logger =
+        private static readonly Logging.Logger Logger =
             LoggerCreator.CreateUnscoped("Precondition");
 
         [AssertionMethod]
@@ -34,7 +34,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
 
         public static void ReleaseLogAndContinue(bool condition, string message)
         {
-            if (!condition && Logger.IsLoggable(TraceLevel.Error))
+            if (!condition && Logging.Logger.IsLoggable(TraceLevel.Error))
             {
                 Logger.Error(message);
             }

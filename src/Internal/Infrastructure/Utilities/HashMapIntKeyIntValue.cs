@@ -1,5 +1,5 @@
 using System;
-namespace Talrotrolp.Bravelor.impl.infr.util
+namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
 {
     /// <summary>
     /// Chained hash map from int to int. The table length stays a power of two so that indexFor can
