@@ -1,0 +1,70 @@
+using System.Linq;
+using System.Threading;
+using Talrotrolp.Bravelor.Internal;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Collections;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
+using Xunit;
+
+namespace Talrotrolp.Bravelor.Tests
+{
+    public class InternalHelperTests
+    {
+        [Fact]
+        public void LockGuardsReleaseTheirLockOnDispose()
+        {
+            var rwLock = new ReaderWriterLock();
+            using (new ThreadingUtil.ReaderLockGuard(rwLock))
+            {
+                Assert.True(rwLock.IsReaderLockHeld);
+            }
+            Assert.False(rwLock.IsReaderLockHeld);
+
+            var locker = new ThreadingUtil.WriterLockGuard(rwLock);
+            using (locker)
+            {
+                Assert.True(rwLock.IsWriterLockHeld);
+            }
+            Assert.False(rwLock.IsWriterLockHeld);
+        }
+
+        [Fact]
+        public void SubServiceCodeRangesAreSplitTrimmedAndMerged()
+        {
+            var set = new SubServiceCodeEntrySet();
+            set.Add(new SubServiceCodeEntry(1, 10, 5));
+            set.Remove(new[] { new SubServiceCodeEntryRange(4, 6) });
+            Assert.Equal(new[] { (1, 3, 5), (7, 10, 5) }, Ranges(set));
+
+            // A neighbour of the same priority merges, one of another priority does not.
+            set.Add(new SubServiceCodeEntry(11, 12, 5));
+            set.Add(new SubServiceCodeEntry(13, 14, 6));
+            Assert.Equal(new[] { (1, 3, 5), (7, 12, 5), (13, 14, 6) }, Ranges(set));
+
+            // An overlapping range cuts the stored ones back to its edges.
+            set.Add(new SubServiceCodeEntry(2, 8, 9));
+            Assert.Equal(new[] { (1, 1, 5), (2, 8, 9), (9, 12, 5), (13, 14, 6) }, Ranges(set));
+        }
+
+        private static (int, int, int)[] Ranges(SubServiceCodeEntrySet set)
+        {
+            return set.Select(e => (e.d_range.d_begin, e.d_range.d_end, e.d_priority.Value)).ToArray();
+        }
+
+        [Fact]
+        public void HashSetListKeepsFirstOrderOnceAndRotates()
+        {
+            var list = new HashSetList<string>(new[] { "c", "a", "c", "b" });
+            Assert.Equal(new[] { "c", "a", "b" }, list);
+            Assert.False(list.Add("a"));
+            Assert.True(list.Add("d"));
+
+            list.Rotate(2);
+            Assert.Equal(new[] { "b", "d", "c", "a" }, list);
+
+            Assert.True(list.Remove("d"));
+            Assert.Equal(new[] { "b", "c", "a" }, list);
+            Assert.Equal(1, list.IndexOf("c"));
+            Assert.Contains("a", list);
+        }
+    }
+}
