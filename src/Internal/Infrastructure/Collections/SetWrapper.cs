@@ -10,7 +10,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Collections
     /// Exposes any ISet&lt;T&gt;, or none, through IReadOnlySet&lt;T&gt;; the interface name does
     /// not stop mutation, as Add, Remove, Clear and the set operators all reach the wrapped set.
     /// </summary>
-    internal class SetWrapper<T> : IReadOnlySet<T>
+    internal class SetWrapper<T> : IReadOnlySet<T>, ISet<T>
     {
         /// <summary>
         /// May be null; members split into those that answer as if the set were empty and those
