@@ -65,6 +65,17 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation
             this.AsyncDispatcher = asyncDispatcher ?? throw new ArgumentNullException(nameof(asyncDispatcher));
         }
 
+        /// <summary>
+        /// Send failures are reported on the dispatcher that the group factory gives its content
+        /// managers.
+        /// </summary>
+        public Bundler(IRequestProvider requestProvider,
+            ITypedFactory<IContentManagerGroup> contentManagerGroupFactory)
+            : this(requestProvider, contentManagerGroupFactory,
+                (contentManagerGroupFactory as ContentManagerGroupFactory)?.AsyncDispatcher)
+        {
+        }
+
         public event EventHandler<ResultEventArgs<SubscriptionResult>> OnSubscriptionResult;
         public event EventHandler<ResultEventArgs<ResubscriptionResult>> OnResubscriptionResult;
         public event EventHandler<ResultEventArgs<UnsubscriptionResult>> OnUnsubscriptionResult;

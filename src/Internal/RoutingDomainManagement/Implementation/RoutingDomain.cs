@@ -27,6 +27,10 @@ namespace Talrotrolp.Bravelor.Internal.RoutingDomainManagement.Implementation {
         public int DomainId { get; } = NextDomainId.incrementAndGet();
         public string Name { get; set; }
         public bool Routable { get; set; }
+        /// <summary>
+        /// Rotation offset for the member order; set and advanced by RoutingDomainManager.
+        /// </summary>
+        public uint NextNode { get; set; }
 
         /// <summary>
         /// Return a string representation of this domain.

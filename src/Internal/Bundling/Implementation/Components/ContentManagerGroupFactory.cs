@@ -33,6 +33,8 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.Components
       this.loggerCreator = loggerCreator;
     }
 
+    public IAsyncDispatcher AsyncDispatcher => asyncDispatcher;
+
     public IContentManagerGroup Resolve()
     {
       // Each Resolve creates one splitter, shared by all six managers of that group only.

@@ -17,13 +17,13 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
     /// Fronts six typed content managers, one per request kind, so callers include content by type,
     /// collect every encoded request in one call, and receive results through one event per kind.
     /// </summary>
-    internal class ContentManagerGroup : IContentManagerGroup
+    internal class ContentManagerGroup : IContentManagerGroup, IDisposable
     {
         private readonly IContentManager<SubscriptionRequestContent, SubscriptionResult> _subscriptionRequestContentManager;
         private readonly IContentManager<UnsubscriptionRequestContent, UnsubscriptionResult> _unsubscriptionRequestContentManager;
         private readonly IContentManager<ResubscriptionRequestContent, ResubscriptionResult> _resubscriptionRequestContentManager;
-        private readonly IContentManager<ResolveAndRouteRequestContent, ResolveAndRouteResult> _resolveAndRouteRequestContentManager;
-        private readonly IContentManager<RouteRequestContent, RouteResult> _routeRequestContentManager;
+        private readonly IRoutableContentManager<ResolveAndRouteRequestContent, ResolveAndRouteResult> _resolveAndRouteRequestContentManager;
+        private readonly IRoutableContentManager<RouteRequestContent, RouteResult> _routeRequestContentManager;
         private readonly IContentManager<OpenRequestContent, OpenResult> _openRequestContentManager;
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
         /// </summary>
         private readonly List<IContentManager> _encoders;
 
-        public ContentManagerGroup(IContentManager<SubscriptionRequestContent, SubscriptionResult> subscriptionRequestContentManager, IContentManager<UnsubscriptionRequestContent, UnsubscriptionResult> unsubscriptionRequestContentManager, IContentManager<ResubscriptionRequestContent, ResubscriptionResult> resubscriptionRequestContentManager, IContentManager<ResolveAndRouteRequestContent, ResolveAndRouteResult> resolveAndRouteRequestContentManager, IContentManager<RouteRequestContent, RouteResult> routeRequestContentManager, IContentManager<OpenRequestContent, OpenResult> openRequestContentManager)
+        public ContentManagerGroup(IContentManager<SubscriptionRequestContent, SubscriptionResult> subscriptionRequestContentManager, IContentManager<UnsubscriptionRequestContent, UnsubscriptionResult> unsubscriptionRequestContentManager, IContentManager<ResubscriptionRequestContent, ResubscriptionResult> resubscriptionRequestContentManager, IRoutableContentManager<ResolveAndRouteRequestContent, ResolveAndRouteResult> resolveAndRouteRequestContentManager, IRoutableContentManager<RouteRequestContent, RouteResult> routeRequestContentManager, IContentManager<OpenRequestContent, OpenResult> openRequestContentManager)
         {
             _subscriptionRequestContentManager = subscriptionRequestContentManager;
             _unsubscriptionRequestContentManager = unsubscriptionRequestContentManager;
@@ -108,6 +108,43 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
         public void Include(OpenRequestContent content, Int64 resultId)
         {
             _openRequestContentManager.Include(content, resultId);
+        }
+
+        /// <summary>
+        /// Only the routable managers offer Add, which returns a sealed encoded request when the
+        /// content no longer fits the open one, else null.
+        /// </summary>
+        public EncodedRequestWithHandler Add(ResolveAndRouteRequestContent content, Int64 resultId)
+        {
+            return _resolveAndRouteRequestContentManager.Add(content, resultId);
+        }
+
+        public EncodedRequestWithHandler Add(RouteRequestContent content, Int64 resultId)
+        {
+            return _routeRequestContentManager.Add(content, resultId);
+        }
+
+        /// <summary>
+        /// Seals what the two routable managers hold open, resolve-and-route before route. A null
+        /// from a manager means it had nothing to encode.
+        /// </summary>
+        public IReadOnlyCollection<EncodedRequestWithHandler> EncodeAndClear()
+        {
+            var encodedRequestWithHandlerCollection = new List<EncodedRequestWithHandler>();
+
+            var resolveAndRouteRequestWithHandler = _resolveAndRouteRequestContentManager.EncodeAndClear();
+            if (resolveAndRouteRequestWithHandler != null)
+            {
+                encodedRequestWithHandlerCollection.Add(resolveAndRouteRequestWithHandler);
+            }
+
+            var routeRequestWithHandler = _routeRequestContentManager.EncodeAndClear();
+            if (routeRequestWithHandler != null)
+            {
+                encodedRequestWithHandlerCollection.Add(routeRequestWithHandler);
+            }
+
+            return encodedRequestWithHandlerCollection;
         }
 
         /// <summary>

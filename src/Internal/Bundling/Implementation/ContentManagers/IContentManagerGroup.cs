@@ -43,6 +43,12 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
         /// <summary>
         /// Returns the encoded requests of every kind included so far.
         /// </summary>
+        EncodedRequestWithHandler Add(ResolveAndRouteRequestContent content, long resultId);
+
+        EncodedRequestWithHandler Add(RouteRequestContent content, long resultId);
+
+        IReadOnlyCollection<EncodedRequestWithHandler> EncodeAndClear();
+
         IReadOnlyCollection<EncodedRequestWithHandler> EncodeRequests();
     }
 }
