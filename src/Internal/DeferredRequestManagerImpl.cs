@@ -8,6 +8,7 @@ namespace Talrotrolp.Bravelor.Internal
     using Talrotrolp.Bravelor.Internal.Infrastructure.Collections;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
     using Talrotrolp.Bravelor.Internal.Logging;
+    using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
     using Talrotrolp.Bravelor.Internal.Requests;
     using Talrotrolp.Bravelor.Internal.ServiceImplementation;
     using Talrotrolp.Bravelor.Internal.ServiceManagement;

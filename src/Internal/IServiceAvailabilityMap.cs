@@ -17,7 +17,7 @@ namespace Talrotrolp.Bravelor.Internal
         /// The identity is optional; null asks for availability without an identity.
         /// </summary>
         IReadOnlySetList<ConnectionContext> GetAvailableConnectionsForServices(
-            IReadOnlySet<uint> serviceCodes,
+            Infrastructure.Collections.IReadOnlySet<uint> serviceCodes,
             AbstractIdentity identity = null);
 
         IReadOnlySetList<ConnectionContext> GetAvailableConnectionsForService(

@@ -14,7 +14,7 @@ namespace Talrotrolp.Bravelor.Internal
     /// Describes one service operation: the request type with an optional selection inside it, and
     /// the response type with optional selections inside it.
     /// </summary>
-    internal sealed class OperationImpl : Operation
+    internal sealed class OperationImpl : Talrotrolp.Bravelor.Operation
     {
         private Name name;
         private uint serviceId;

@@ -5,6 +5,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Network.Interfaces;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Sessions;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using JetBrains.Annotations;
 
 namespace Talrotrolp.Bravelor.Internal

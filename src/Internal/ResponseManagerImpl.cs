@@ -11,6 +11,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;

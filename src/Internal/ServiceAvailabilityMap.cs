@@ -62,7 +62,7 @@ namespace Talrotrolp.Bravelor.Internal
         }
 
         public IReadOnlySetList<ConnectionContext> GetAvailableConnectionsForServices(
-            IReadOnlySet<uint> serviceCodes,
+            Infrastructure.Collections.IReadOnlySet<uint> serviceCodes,
             AbstractIdentity identity = null)
         {
             IReadOnlyList<Domain> unmodifiableRouteDomains;
@@ -200,7 +200,7 @@ namespace Talrotrolp.Bravelor.Internal
                         && downRoutes.Contains(serviceCode);
         }
 
-        private bool IsRouteDown(IReadOnlySet<uint> serviceCodes, ConnectionContext ctx)
+        private bool IsRouteDown(Infrastructure.Collections.IReadOnlySet<uint> serviceCodes, ConnectionContext ctx)
         {
             // This is true when the set of down codes for the connection shares at least one code
             // with the request. An empty request therefore never counts as down.

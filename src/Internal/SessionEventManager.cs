@@ -7,6 +7,7 @@ using Talrotrolp.Bravelor.Internal.Compatibility.Utilities.Concurrent.Atomic;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.SessionImplementation;
 
 namespace Talrotrolp.Bravelor.Internal

@@ -48,7 +48,7 @@ namespace Talrotrolp.Bravelor.Internal
             this.logger = loggerCreator.Create(nameof(SubscriptionFailover));
         }
 
-        public IReadOnlySet<ServiceImpl> PendingServiceFailovers
+        public Infrastructure.Collections.IReadOnlySet<ServiceImpl> PendingServiceFailovers
         {
             get
             {

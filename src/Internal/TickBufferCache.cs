@@ -3,6 +3,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Schema;
 using System;
 using System.Collections.Generic;

@@ -7,6 +7,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.ExtensionMethods;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.ApiTokens;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 
 namespace Talrotrolp.Bravelor.Internal
 {
@@ -181,7 +182,7 @@ namespace Talrotrolp.Bravelor.Internal
         /// list of local addresses. The two delegates supply the current logon and a directory
         /// property value, so callers can provide the values they need.
         /// </summary>
-        public static Request CreateTokenRequest(
+        public static Infrastructure.Messages.ApiTokens.Request CreateTokenRequest(
             AuthOptions authOptions,
             IPAddress ipHint, 
             UserNameGetter getCurrentUser,
@@ -191,7 +192,7 @@ namespace Talrotrolp.Bravelor.Internal
             Precondition.ParameterNotNull(getCurrentUser, nameof(getCurrentUser));
             Precondition.ParameterNotNull(getPropertyValue, nameof(getPropertyValue));
             
-            var request = new Request();
+            var request = new Infrastructure.Messages.ApiTokens.Request();
             request.makeGenerateTokenRequest();
             
             var gt = request.generateTokenRequest();

@@ -16,6 +16,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.PermissionService;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
@@ -2640,7 +2641,7 @@ namespace Talrotrolp.Bravelor.Internal.Authorization
 
                 public void SendPermissionRequest(Bpuid bpuid, ConnectionContext ctx)
                 {
-                    var perReq = new Request();
+                    var perReq = new Infrastructure.Messages.PermissionService.Request();
                     perReq.makePermissionRequest();
                     PermissionRequest permReq = perReq.permissionRequest();
                     permReq.setUserName(bpuid.userName());

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 
 using static Talrotrolp.Bravelor.Internal.Infrastructure.Utilities.NativeMethods;
 

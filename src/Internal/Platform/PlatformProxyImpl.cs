@@ -18,6 +18,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Threading;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Implementation;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 

@@ -8,6 +8,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apinisvc;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Xml;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
 using JetBrains.Annotations;

@@ -7,6 +7,7 @@ using System.Threading;
 using Talrotrolp.Bravelor.Internal.Bundling.Implementation.Components;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.SessionImplementation;
 
 namespace Talrotrolp.Bravelor.Internal.ZeroFootprint

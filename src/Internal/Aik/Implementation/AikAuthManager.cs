@@ -1,6 +1,7 @@
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.PrologAppender;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.RdpAuthorization;
 
 namespace Talrotrolp.Bravelor.Internal.Aik.Implementation

@@ -11,6 +11,9 @@ using JetBrains.Annotations;
 using Encoding = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Encoding;
 
 namespace Talrotrolp.Bravelor.Internal.Aik.Implementation {
+    using Event = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apirdpauth.Event;
+    using Request = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apirdpauth.Request;
+
     /// <summary>
     /// Builds authorize and deauthorize requests as a prolog plus a BER payload, and decodes
     /// responses and events through the shared codec.

@@ -4,6 +4,7 @@ using System.Threading;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Components;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 
 using JetBrains.Annotations;
 

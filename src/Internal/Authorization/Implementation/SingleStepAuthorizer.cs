@@ -1,5 +1,6 @@
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Exceptions;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;

@@ -433,39 +433,39 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation
         }
 
         private void RaiseOnSubscriptionResultEvent(PlatformProxy.RequestResult status,
-            IReadOnlySet<ResultIdAndResult<SubscriptionResult>> results, [CanBeNull] RequestGuid guid)
+            Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<SubscriptionResult>> results, [CanBeNull] RequestGuid guid)
         {
             this.OnSubscriptionResult?.Invoke(this, new ResultEventArgs<SubscriptionResult>(status, results, guid));
         }
 
         private void RaiseOnResubscriptionResultEvent(PlatformProxy.RequestResult status,
-            IReadOnlySet<ResultIdAndResult<ResubscriptionResult>> results, [CanBeNull] RequestGuid guid)
+            Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<ResubscriptionResult>> results, [CanBeNull] RequestGuid guid)
         {
             this.OnResubscriptionResult?.Invoke(this, new ResultEventArgs<ResubscriptionResult>(status, results, guid));
         }
 
         private void RaiseOnUnsubscriptionResultEvent(PlatformProxy.RequestResult status,
-            IReadOnlySet<ResultIdAndResult<UnsubscriptionResult>> results, [CanBeNull] RequestGuid guid)
+            Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<UnsubscriptionResult>> results, [CanBeNull] RequestGuid guid)
         {
             this.OnUnsubscriptionResult?.Invoke(this,
                 new ResultEventArgs<UnsubscriptionResult>(status, results, guid));
         }
 
         private void RaiseOnResolveAndRouteResultEvent(PlatformProxy.RequestResult status,
-            IReadOnlySet<ResultIdAndResult<ResolveAndRouteResult>> results, [CanBeNull] RequestGuid guid)
+            Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<ResolveAndRouteResult>> results, [CanBeNull] RequestGuid guid)
         {
             this.OnResolveAndRouteResult?.Invoke(this,
                 new ResultEventArgs<ResolveAndRouteResult>(status, results, guid));
         }
 
         private void RaiseOnRouteResultEvent(PlatformProxy.RequestResult status,
-            IReadOnlySet<ResultIdAndResult<RouteResult>> results, [CanBeNull] RequestGuid guid)
+            Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<RouteResult>> results, [CanBeNull] RequestGuid guid)
         {
             this.OnRouteResult?.Invoke(this, new ResultEventArgs<RouteResult>(status, results, guid));
         }
 
         private void RaiseOnOpenResultEvent(PlatformProxy.RequestResult status,
-            IReadOnlySet<ResultIdAndResult<OpenResult>> results, [CanBeNull] RequestGuid guid)
+            Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<OpenResult>> results, [CanBeNull] RequestGuid guid)
         {
             this.OnOpenResult?.Invoke(this, new ResultEventArgs<OpenResult>(status, results, guid));
         }

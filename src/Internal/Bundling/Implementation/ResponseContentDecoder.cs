@@ -10,6 +10,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
 

@@ -255,7 +255,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
             {
                 // A length larger than the remaining data, or negative, throws here and the record
                 // is rejected.
-                sbpuid = Encoding.UTF8.GetString(data, BPUID_V2_HEADER_SIZE, bpuidSize);
+                sbpuid = System.Text.Encoding.UTF8.GetString(data, BPUID_V2_HEADER_SIZE, bpuidSize);
             }
             catch (ArgumentOutOfRangeException e)
             {
@@ -494,7 +494,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
                 }
             }
 
-            var bytes = Encoding.UTF8.GetBytes(sBuffer.ToString());
+            var bytes = System.Text.Encoding.UTF8.GetBytes(sBuffer.ToString());
 
             if (outBuf == null)
             {

@@ -12,6 +12,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Network.Interfaces;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Threading;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
 {

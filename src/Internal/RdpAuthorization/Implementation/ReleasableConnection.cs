@@ -4,6 +4,7 @@ using System.Linq;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 
 namespace Talrotrolp.Bravelor.Internal.RdpAuthorization.Implementation
 {

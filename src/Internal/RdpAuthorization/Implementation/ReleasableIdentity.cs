@@ -7,6 +7,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apirdpauth;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Sessions;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 
 namespace Talrotrolp.Bravelor.Internal.RdpAuthorization.Implementation
 {

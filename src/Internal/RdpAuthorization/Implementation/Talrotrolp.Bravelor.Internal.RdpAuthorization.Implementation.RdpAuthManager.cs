@@ -13,6 +13,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Threading;
 using Talrotrolp.Bravelor.Internal.Requests;
@@ -312,7 +313,7 @@ namespace Talrotrolp.Bravelor.Internal.RdpAuthorization.Implementation
                     return;
                 }
 
-                Event ev;
+                Infrastructure.Messages.Apirdpauth.Event ev;
 
                 try
                 {

@@ -6,6 +6,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Collections;
 using Talrotrolp.Bravelor.Internal.Infrastructure.ExtensionMethods;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform;
 
 namespace Talrotrolp.Bravelor.Internal.RoutingDomainManagement.Implementation

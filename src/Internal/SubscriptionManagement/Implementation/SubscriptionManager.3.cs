@@ -16,6 +16,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Messaging;
 using Talrotrolp.Bravelor.Internal.Schema;
 using Talrotrolp.Bravelor.Internal.SchemaDataModel;

@@ -21,6 +21,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
     using Handlers;
     using Infrastructure.ExtensionMethods;
     using Logging;
+    using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
     using Requests;
     using ServiceImplementation;
     using ServiceManagement;

@@ -14,6 +14,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.AdminEvents;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
 using Talrotrolp.Bravelor.Internal.Routing;
@@ -199,7 +200,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
         /// <param name="guid">The unique request ID associated with the results.</param>
         /// <returns>A CategorizedResolveAndRouteResults object containing the categorized results.</returns>
         private CategorizedResolveAndRouteResults CategorizeResolveAndRouteResults(
-            IReadOnlySet<ResultIdAndResult<ResolveAndRouteResult>> results, PlatformProxy.RequestResult status, StatusEventHolder eventHolder, [CanBeNull] Requests.RequestGuid guid)
+            Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<ResolveAndRouteResult>> results, PlatformProxy.RequestResult status, StatusEventHolder eventHolder, [CanBeNull] Requests.RequestGuid guid)
         {
             Precondition.ParameterNotNull(results, nameof(results));
             Precondition.ParameterNotNull(eventHolder, nameof(eventHolder));
@@ -266,7 +267,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
         }
 
         private CategorizedOpenResults CategorizeOpenResults(
-            IReadOnlySet<ResultIdAndResult<OpenResult>> results, PlatformProxy.RequestResult status, StatusEventHolder eventHolder, [CanBeNull] Requests.RequestGuid guid)
+            Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<OpenResult>> results, PlatformProxy.RequestResult status, StatusEventHolder eventHolder, [CanBeNull] Requests.RequestGuid guid)
         {
             Precondition.ParameterNotNull(results, nameof(results));
             Precondition.ParameterNotNull(eventHolder, nameof(eventHolder));

@@ -11,6 +11,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagemen
 using Talrotrolp.Bravelor.Internal.Infrastructure.SessionLifecycle;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
 using Talrotrolp.Bravelor.Internal.Routing;
@@ -426,7 +427,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
       // Created outside the try, so events gathered before an exception are still published.
       StatusEventHolder eventHolder = new StatusEventHolder();
       PlatformProxy.RequestResult status = eventArgs.Status;
-      IReadOnlySet<ResultIdAndResult<RouteResult>> results = eventArgs.Results;
+      Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<RouteResult>> results = eventArgs.Results;
       RequestGuid guid = eventArgs.RequestGuid;
       try
       {
@@ -557,7 +558,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
     /// </summary>
     private void CategorizeRouteResults(
       PlatformProxy.RequestResult status,
-      [NotNull] IReadOnlySet<ResultIdAndResult<RouteResult>> results,
+      [NotNull] Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<RouteResult>> results,
       [CanBeNull] RequestGuid guid,
       [NotNull] StatusEventHolder eventHolder,
       out RoutingContext<Dictionary<int, DataSetContext>> sharedContext,

@@ -181,7 +181,7 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
             if (null != feature)
             {
                 // ASCII encoding replaces characters outside the ASCII range with '?'.
-                d_feature = Encoding.ASCII.GetBytes(feature);
+                d_feature = System.Text.Encoding.ASCII.GetBytes(feature);
             }
             else
             {

@@ -36,7 +36,7 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
             // ASCII.
             byte[] rawElementName = new byte[d_topLevelNameLength];
             bbis.read(rawElementName);
-            d_topLevelElementName = Encoding.ASCII.GetString(rawElementName);
+            d_topLevelElementName = System.Text.Encoding.ASCII.GetString(rawElementName);
         }
 
         public short headerNumBytes()

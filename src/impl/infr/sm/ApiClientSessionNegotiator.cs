@@ -2,6 +2,7 @@ namespace Talrotrolp.Bravelor.impl.infr.sm
 {
     using System;
     using System.Text;
+    using Encoding = System.Text.Encoding;
     using System.Diagnostics;
     using Talrotrolp.Bravelor.impl.infr.util;
     using Talrotrolp.Bravelor.impl.infr.io;

@@ -10,6 +10,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Collections;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Threading;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
 
@@ -69,7 +70,7 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
             DispatchBundleErrors(results);
         }
 
-        protected void RaiseOnResultEvent(PlatformProxy.RequestResult status, IReadOnlySet<ResultIdAndResult<TResult>> results, [CanBeNull] RequestGuid guid)
+        protected void RaiseOnResultEvent(PlatformProxy.RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<TResult>> results, [CanBeNull] RequestGuid guid)
         {
             Precondition.ParameterNotNull(results, nameof(results));
             // With no subscribers the results are silently dropped.
@@ -117,7 +118,7 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
             }
         }
 
-        private void DispatchBundleErrors(IReadOnlySet<ResultIdAndResult<TResult>> results)
+        private void DispatchBundleErrors(Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<TResult>> results)
         {
             Precondition.ParameterNotNull(results, nameof(results));
             // The event is raised on the dispatcher rather than on the caller's thread. It is

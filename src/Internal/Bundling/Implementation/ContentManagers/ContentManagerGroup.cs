@@ -162,32 +162,32 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
         /// The null-conditional invoke makes raising a no-op when nobody has subscribed; guid may
         /// be null and is passed on as is.
         /// </summary>
-        private void RaiseOnSubscriptionResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<SubscriptionResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnSubscriptionResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<SubscriptionResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnSubscriptionResult?.Invoke(this, new ResultEventArgs<SubscriptionResult>(status, results, guid));
         }
 
-        private void RaiseOnResubscriptionResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<ResubscriptionResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnResubscriptionResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<ResubscriptionResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnResubscriptionResult?.Invoke(this, new ResultEventArgs<ResubscriptionResult>(status, results, guid));
         }
 
-        private void RaiseOnUnsubscriptionResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<UnsubscriptionResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnUnsubscriptionResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<UnsubscriptionResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnUnsubscriptionResult?.Invoke(this, new ResultEventArgs<UnsubscriptionResult>(status, results, guid));
         }
 
-        private void RaiseOnResolveAndRouteResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<ResolveAndRouteResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnResolveAndRouteResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<ResolveAndRouteResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnResolveAndRouteResult?.Invoke(this, new ResultEventArgs<ResolveAndRouteResult>(status, results, guid));
         }
 
-        private void RaiseOnRouteResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<RouteResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnRouteResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<RouteResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnRouteResult?.Invoke(this, new ResultEventArgs<RouteResult>(status, results, guid));
         }
 
-        private void RaiseOnOpenResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<OpenResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnOpenResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<OpenResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnOpenResult?.Invoke(this, new ResultEventArgs<OpenResult>(status, results, guid));
         }

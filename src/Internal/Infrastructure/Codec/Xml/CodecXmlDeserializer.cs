@@ -7,6 +7,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml.Implementation;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Components;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using System.Collections.Generic;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml {

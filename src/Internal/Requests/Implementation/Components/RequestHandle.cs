@@ -66,7 +66,7 @@ namespace Talrotrolp.Bravelor.Internal.Requests.Implementation.Components
             ResponseHandler = responseHandler;
         }
 
-        public IReadOnlySet<RequestId> RequestIds
+        public Infrastructure.Collections.IReadOnlySet<RequestId> RequestIds
         {
             get
             {
@@ -97,7 +97,7 @@ namespace Talrotrolp.Bravelor.Internal.Requests.Implementation.Components
         /// Completes at most once. The first call returns the ids and marks the handle complete;
         /// later calls return null, so only one caller receives the ids.
         /// </summary>
-        public IReadOnlySet<RequestId> CompleteRequest()
+        public Infrastructure.Collections.IReadOnlySet<RequestId> CompleteRequest()
         {
             lock (@lock)
             {
