@@ -88,7 +88,7 @@ namespace Talrotrolp.Bravelor.Internal
                 + "Failed to load the library: '"
                 + dllName + "', the following paths were searched:\n"
                 + "\tApplication path: '"
-                + Path.GetDirectoryName(
+                + System.IO.Path.GetDirectoryName(
                     Process.GetCurrentProcess().MainModule.FileName
                     ) + "'\n"
                 + "\tCurrent directory path: '"

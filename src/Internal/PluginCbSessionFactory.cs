@@ -117,7 +117,7 @@ namespace Talrotrolp.Bravelor.Internal
             return session;
         }
 
-        public virtual void destroySession(Session session)
+        public virtual void destroySession(Infrastructure.Sessions.Session session)
         {
         }
     }

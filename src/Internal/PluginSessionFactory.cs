@@ -10,6 +10,6 @@ namespace Talrotrolp.Bravelor.Internal
     internal interface PluginSessionFactory
     {
         ApiSession createSession(ICbChannel channel, SessionInfo sessionInfo, LoggerCreator loggerCreator);
-        void destroySession(Session session);
+        void destroySession(Infrastructure.Sessions.Session session);
     }
 }

@@ -80,7 +80,7 @@ namespace Talrotrolp.Bravelor.Internal.Dapi
             }
 
             return "Failed to load the library: '" + supportDLL + "', the following paths were searched:\n" +
-                    "\tApplication path: '" + Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) +
+                    "\tApplication path: '" + System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) +
                         "'\n" +
                     "\tCurrent directory path: '" + System.IO.Directory.GetCurrentDirectory() + "'\n" +
                     "\tSystem path: '" + Environment.SystemDirectory + "'\n" +

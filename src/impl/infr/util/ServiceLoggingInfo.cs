@@ -2,6 +2,7 @@ namespace Talrotrolp.Bravelor.impl.infr.util
 {
     using System;
     using System.IO;
+    using Path = System.IO.Path;
 
     internal class ServiceLoggingInfo
     {
