@@ -6,7 +6,6 @@ namespace Talrotrolp.Bravelor.impl
     using Talrotrolp.Bravelor.impl;
     using Talrotrolp.Bravelor.impl.infr.io;
     using Talrotrolp.Bravelor.impl.infr.util;
-    using Talrotrolp.Bravelor.impl.infr.codec.serializable;
 
     /// <summary>
     /// Status changes of a session. A FAILOVER connection is reported as a separate value from a

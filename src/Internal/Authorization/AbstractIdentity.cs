@@ -1,4 +1,3 @@
-using Talrotrolp.Bravelor.Internal.ErrorHandling;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 
 namespace Talrotrolp.Bravelor.Internal.Authorization

@@ -6,22 +6,16 @@ using Talrotrolp.Bravelor.Internal.AdminEvents;
 using Talrotrolp.Bravelor.Internal.Authorization;
 using Talrotrolp.Bravelor.Internal.Authorization.Implementation;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.AdminMessages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Security;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
 using Talrotrolp.Bravelor.Internal.Requests;
 using Talrotrolp.Bravelor.Internal.Routing;
-using Talrotrolp.Bravelor.Internal.Routing.EndpointSelector;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.SessionImplementation;
-using Talrotrolp.Bravelor.Internal.SessionImplementation.CommandProcessing;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Utilities;
 using Talrotrolp.Bravelor.Internal.TickDelivery;
-using Talrotrolp.Bravelor.Internal.TickDelivery.Implementation;
-using Talrotrolp.Bravelor.Internal.TopicManagement.Implementation;
 using JetBrains.Annotations;
 
 namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation

@@ -11,7 +11,6 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Collections;
 using Talrotrolp.Bravelor.Internal.Infrastructure.ExtensionMethods;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Logging;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement;

@@ -17,12 +17,8 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
 using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
-using Talrotrolp.Bravelor.Internal.Platform.Messaging;
-using Talrotrolp.Bravelor.Internal.Schema;
-using Talrotrolp.Bravelor.Internal.SchemaDataModel;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.ServiceManagement;
-using Talrotrolp.Bravelor.Internal.Session.Interfaces;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Components;
 using Talrotrolp.Bravelor.Internal.TickDelivery;
 

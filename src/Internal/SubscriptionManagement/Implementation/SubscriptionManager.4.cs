@@ -15,7 +15,6 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation {
     using Interfaces;
     using Infrastructure.Messages.SubscriptionManagement;
     using Logging;
-    using Requests.Entries;
     using Requests;
     using ServiceImplementation;
     using ServiceManagement;

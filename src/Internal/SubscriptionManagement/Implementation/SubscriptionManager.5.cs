@@ -8,7 +8,6 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
     using System.Text;
     using Authorization;
     using AdminEvents;
-    using Infrastructure.Codec.Decode;
     using Infrastructure.Codec.Encodable;
     using Infrastructure.Io;
     using Infrastructure.Messages;

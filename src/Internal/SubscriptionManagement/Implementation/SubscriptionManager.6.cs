@@ -19,7 +19,6 @@ using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.ServiceManagement;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Components;
 using JetBrains.Annotations;
-using LogSeverity = Talrotrolp.Bravelor.Internal.Logging.LogSeverity;
 
 
 namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation

@@ -9,7 +9,6 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.ExtensionMethods;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options.TickDelivery;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Sessions;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
@@ -21,14 +20,9 @@ using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
 using Talrotrolp.Bravelor.Internal.Routing;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
-using Talrotrolp.Bravelor.Internal.SessionLayer;
-using Talrotrolp.Bravelor.Internal.Subscription;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Components;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Handlers;
-using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Messages;
 using Talrotrolp.Bravelor.Internal.TickDelivery;
-using Talrotrolp.Bravelor.Internal.TickDelivery.Components;
-using Talrotrolp.Bravelor.Internal.TickDelivery.Keys;
 using JetBrains.Annotations;
 
 namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation

@@ -3,34 +3,26 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Talrotrolp.Bravelor.Internal.Annotations;
 using Talrotrolp.Bravelor.Internal.AdminEvents;
-using Talrotrolp.Bravelor.Internal.Api;
 using Talrotrolp.Bravelor.Internal.Authorization;
 using Talrotrolp.Bravelor.Internal.Authorization.Implementation;
 using Talrotrolp.Bravelor.Internal.Bundling;
 using Talrotrolp.Bravelor.Internal.Bundling.Components;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Tick;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Objects;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
 using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
-using Talrotrolp.Bravelor.Internal.MessageImplementation;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
-using Talrotrolp.Bravelor.Internal.Requests.Encodable;
 using Talrotrolp.Bravelor.Internal.Routing;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.ServiceManagement;
-using Talrotrolp.Bravelor.Internal.Services;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Handlers;
 using Talrotrolp.Bravelor.Internal.TickDelivery;
-using Talrotrolp.Bravelor.Internal.Utils;
 
 namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
 {

@@ -12,7 +12,6 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Threading;
 using Talrotrolp.Bravelor.Internal.Logging;
 using static Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
 using Talrotrolp.Bravelor.Internal.Requests;
-using Talrotrolp.Bravelor.Internal.Utils;
 using JetBrains.Annotations;
 
 namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers

@@ -15,7 +15,7 @@ using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
 using JetBrains.Annotations;
 
-using static Talrotrolp.Bravelor.Internal.Bundling.Implementation.Components.ContentManagerErrorHelper;
+using static Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers.ContentManagerErrorHelper;
 
 namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
 {
