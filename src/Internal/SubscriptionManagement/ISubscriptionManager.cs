@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Talrotrolp.Bravelor.Internal.Authorization;
+using Talrotrolp.Bravelor.Internal.Authorization.Implementation;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
