@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
+using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 
 using static Talrotrolp.Bravelor.Internal.Infrastructure.Utilities.NativeMethods;
 
@@ -79,7 +80,7 @@ namespace Talrotrolp.Bravelor.Internal.Dapi
             }
 
             return "Failed to load the library: '" + supportDLL + "', the following paths were searched:\n" +
-                    "\tApplication path: '" + Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) +
+                    "\tApplication path: '" + System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) +
                         "'\n" +
                     "\tCurrent directory path: '" + System.IO.Directory.GetCurrentDirectory() + "'\n" +
                     "\tSystem path: '" + Environment.SystemDirectory + "'\n" +

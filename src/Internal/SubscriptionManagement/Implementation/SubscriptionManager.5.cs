@@ -8,7 +8,6 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
     using System.Text;
     using Authorization;
     using AdminEvents;
-    using Infrastructure.Codec.Decode;
     using Infrastructure.Codec.Encodable;
     using Infrastructure.Io;
     using Infrastructure.Messages;
@@ -21,6 +20,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
     using Handlers;
     using Infrastructure.ExtensionMethods;
     using Logging;
+    using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
     using Requests;
     using ServiceImplementation;
     using ServiceManagement;

@@ -17,13 +17,13 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
     /// Fronts six typed content managers, one per request kind, so callers include content by type,
     /// collect every encoded request in one call, and receive results through one event per kind.
     /// </summary>
-    internal class ContentManagerGroup : IContentManagerGroup
+    internal class ContentManagerGroup : IContentManagerGroup, IDisposable
     {
         private readonly IContentManager<SubscriptionRequestContent, SubscriptionResult> _subscriptionRequestContentManager;
         private readonly IContentManager<UnsubscriptionRequestContent, UnsubscriptionResult> _unsubscriptionRequestContentManager;
         private readonly IContentManager<ResubscriptionRequestContent, ResubscriptionResult> _resubscriptionRequestContentManager;
-        private readonly IContentManager<ResolveAndRouteRequestContent, ResolveAndRouteResult> _resolveAndRouteRequestContentManager;
-        private readonly IContentManager<RouteRequestContent, RouteResult> _routeRequestContentManager;
+        private readonly IRoutableContentManager<ResolveAndRouteRequestContent, ResolveAndRouteResult> _resolveAndRouteRequestContentManager;
+        private readonly IRoutableContentManager<RouteRequestContent, RouteResult> _routeRequestContentManager;
         private readonly IContentManager<OpenRequestContent, OpenResult> _openRequestContentManager;
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
         /// </summary>
         private readonly List<IContentManager> _encoders;
 
-        public ContentManagerGroup(IContentManager<SubscriptionRequestContent, SubscriptionResult> subscriptionRequestContentManager, IContentManager<UnsubscriptionRequestContent, UnsubscriptionResult> unsubscriptionRequestContentManager, IContentManager<ResubscriptionRequestContent, ResubscriptionResult> resubscriptionRequestContentManager, IContentManager<ResolveAndRouteRequestContent, ResolveAndRouteResult> resolveAndRouteRequestContentManager, IContentManager<RouteRequestContent, RouteResult> routeRequestContentManager, IContentManager<OpenRequestContent, OpenResult> openRequestContentManager)
+        public ContentManagerGroup(IContentManager<SubscriptionRequestContent, SubscriptionResult> subscriptionRequestContentManager, IContentManager<UnsubscriptionRequestContent, UnsubscriptionResult> unsubscriptionRequestContentManager, IContentManager<ResubscriptionRequestContent, ResubscriptionResult> resubscriptionRequestContentManager, IRoutableContentManager<ResolveAndRouteRequestContent, ResolveAndRouteResult> resolveAndRouteRequestContentManager, IRoutableContentManager<RouteRequestContent, RouteResult> routeRequestContentManager, IContentManager<OpenRequestContent, OpenResult> openRequestContentManager)
         {
             _subscriptionRequestContentManager = subscriptionRequestContentManager;
             _unsubscriptionRequestContentManager = unsubscriptionRequestContentManager;
@@ -111,6 +111,43 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
         }
 
         /// <summary>
+        /// Only the routable managers offer Add, which returns a sealed encoded request when the
+        /// content no longer fits the open one, else null.
+        /// </summary>
+        public EncodedRequestWithHandler Add(ResolveAndRouteRequestContent content, Int64 resultId)
+        {
+            return _resolveAndRouteRequestContentManager.Add(content, resultId);
+        }
+
+        public EncodedRequestWithHandler Add(RouteRequestContent content, Int64 resultId)
+        {
+            return _routeRequestContentManager.Add(content, resultId);
+        }
+
+        /// <summary>
+        /// Seals what the two routable managers hold open, resolve-and-route before route. A null
+        /// from a manager means it had nothing to encode.
+        /// </summary>
+        public IReadOnlyCollection<EncodedRequestWithHandler> EncodeAndClear()
+        {
+            var encodedRequestWithHandlerCollection = new List<EncodedRequestWithHandler>();
+
+            var resolveAndRouteRequestWithHandler = _resolveAndRouteRequestContentManager.EncodeAndClear();
+            if (resolveAndRouteRequestWithHandler != null)
+            {
+                encodedRequestWithHandlerCollection.Add(resolveAndRouteRequestWithHandler);
+            }
+
+            var routeRequestWithHandler = _routeRequestContentManager.EncodeAndClear();
+            if (routeRequestWithHandler != null)
+            {
+                encodedRequestWithHandlerCollection.Add(routeRequestWithHandler);
+            }
+
+            return encodedRequestWithHandlerCollection;
+        }
+
+        /// <summary>
         /// Materialised with ToList so each manager's EncodeRequests runs exactly once, at this
         /// call, rather than again on every enumeration of the result.
         /// </summary>
@@ -125,32 +162,32 @@ namespace Talrotrolp.Bravelor.Internal.Bundling.Implementation.ContentManagers
         /// The null-conditional invoke makes raising a no-op when nobody has subscribed; guid may
         /// be null and is passed on as is.
         /// </summary>
-        private void RaiseOnSubscriptionResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<SubscriptionResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnSubscriptionResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<SubscriptionResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnSubscriptionResult?.Invoke(this, new ResultEventArgs<SubscriptionResult>(status, results, guid));
         }
 
-        private void RaiseOnResubscriptionResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<ResubscriptionResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnResubscriptionResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<ResubscriptionResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnResubscriptionResult?.Invoke(this, new ResultEventArgs<ResubscriptionResult>(status, results, guid));
         }
 
-        private void RaiseOnUnsubscriptionResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<UnsubscriptionResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnUnsubscriptionResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<UnsubscriptionResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnUnsubscriptionResult?.Invoke(this, new ResultEventArgs<UnsubscriptionResult>(status, results, guid));
         }
 
-        private void RaiseOnResolveAndRouteResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<ResolveAndRouteResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnResolveAndRouteResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<ResolveAndRouteResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnResolveAndRouteResult?.Invoke(this, new ResultEventArgs<ResolveAndRouteResult>(status, results, guid));
         }
 
-        private void RaiseOnRouteResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<RouteResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnRouteResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<RouteResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnRouteResult?.Invoke(this, new ResultEventArgs<RouteResult>(status, results, guid));
         }
 
-        private void RaiseOnOpenResultEvent(RequestResult status, IReadOnlySet<ResultIdAndResult<OpenResult>> results, [CanBeNull] RequestGuid guid)
+        private void RaiseOnOpenResultEvent(RequestResult status, Infrastructure.Collections.IReadOnlySet<ResultIdAndResult<OpenResult>> results, [CanBeNull] RequestGuid guid)
         {
             OnOpenResult?.Invoke(this, new ResultEventArgs<OpenResult>(status, results, guid));
         }
