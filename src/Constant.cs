@@ -84,7 +84,7 @@ namespace Talrotrolp.Bravelor
         /// Return the value of this constant as a <see cref="Datetime"/>. 
         /// </summary>
         [Obsolete("Deprecated since 3.2.1. Use GetValueAsDatetime() instead")]
-        public Datetime GetValueAsDate()
+        public virtual Datetime GetValueAsDate()
         {
             // Forwards to GetValueAsDatetime, so the same datatype rules apply despite the
             // narrower name: it is valid for DATE, TIME, DATETIME or ENUMERATION. An override of
@@ -96,7 +96,7 @@ namespace Talrotrolp.Bravelor
         /// Return the value of this constant as a <see cref="Datetime"/>. 
         /// </summary>
         [Obsolete("Deprecated since 3.2.1. Use GetValueAsDatetime() instead")]
-        public Datetime GetValueAsTime()
+        public virtual Datetime GetValueAsTime()
         {
             // Same forwarding as GetValueAsDate: it returns whatever GetValueAsDatetime returns,
             // with no check that the datatype is TIME.

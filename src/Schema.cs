@@ -5,6 +5,11 @@ namespace Talrotrolp.Bravelor
     /// </summary>
     public abstract class Schema
     {
+        /// <summary>
+        /// Maximum count of values of an element that allows any number of them.
+        /// </summary>
+        public const int UNBOUNDED = SchemaElementDefinition.UNBOUNDED;
+
         public enum Status
         {
             ACTIVE = 0,

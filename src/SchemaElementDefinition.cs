@@ -12,6 +12,16 @@ namespace Talrotrolp.Bravelor
         public const int UNBOUNDED = -1;
 
         /// <summary>
+        /// Formatting modes of an element's values, as the codec carries them; FORMAT_MASK selects
+        /// the mode from a formatting mode that also holds flags.
+        /// </summary>
+        public const int FORMAT_GENERAL = Internal.Infrastructure.Codec.Ber.BerConstants.Default;
+        public const int FORMAT_HEX = Internal.Infrastructure.Codec.Ber.BerConstants.Hex;
+        public const int FORMAT_BASE64 = Internal.Infrastructure.Codec.Ber.BerConstants.Base64;
+        public const int FORMAT_TEXT = Internal.Infrastructure.Codec.Ber.BerConstants.Text;
+        public const int FORMAT_MASK = Internal.Infrastructure.Codec.Ber.BerConstants.TypeMask;
+
+        /// <summary>
         /// User data associated with this element, by default this is null.
         /// This can be used by the API user to store their user specific data
         /// that can be retrieved later.

@@ -18,6 +18,7 @@ using Talrotrolp.Bravelor.Internal.Requests;
 using Talrotrolp.Bravelor.Internal.Requests.Implementation;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Talrotrolp.Bravelor.Internal {
  /// <summary>

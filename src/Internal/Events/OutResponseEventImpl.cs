@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Talrotrolp.Bravelor.Internal.Events {
     /// <summary>

@@ -6,6 +6,7 @@ using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Talrotrolp.Bravelor.Internal.Events {
     /// <summary>

@@ -6,7 +6,6 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
-using Talrotrolp.Bravelor.Internal.Service;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation;
 using Talrotrolp.Bravelor.Test;

@@ -1,7 +1,6 @@
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Xml;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
-using Talrotrolp.Bravelor.Internal.Service;
 using JetBrains.Annotations;
 using Talrotrolp.Bravelor.Test;
 
