@@ -80,7 +80,7 @@ namespace Talrotrolp.Bravelor.Internal
                   // FLOAT32 compares bit patterns rather than float values, so 0.0f and -0.0f
                   // differ, and a NaN matches only a constant with the identical NaN bits.
                   default: {
-                    return impl.infr.io.BitConverter2.SingleToInt32Bits(constant.GetValueAsFloat32())
+                    return BitConverter2.SingleToInt32Bits(constant.GetValueAsFloat32())
 		        == d_value;
                   }
                 }
@@ -124,7 +124,7 @@ namespace Talrotrolp.Bravelor.Internal
                   }
                   default: {
                     foreach (Constant constant in constantsList.Values) {
-                        if (impl.infr.io.BitConverter2.SingleToInt32Bits(constant.GetValueAsFloat32())
+                        if (BitConverter2.SingleToInt32Bits(constant.GetValueAsFloat32())
                             == d_value) {
                             return constant;
                         }
@@ -162,7 +162,7 @@ namespace Talrotrolp.Bravelor.Internal
         }
 
         public override float rawFloat32Value(int index) {
-            return impl.infr.io.BitConverter2.Int32BitsToSingle(d_value);
+            return BitConverter2.Int32BitsToSingle(d_value);
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Talrotrolp.Bravelor.Internal
                 return d_value.ToString();
               }
               case Schema.Datatype.FLOAT32: {
-                return impl.infr.io.BitConverter2.Int32BitsToSingle(d_value).ToString();
+                return BitConverter2.Int32BitsToSingle(d_value).ToString();
               }
               // No other datatype is expected in a 32-bit element.
               default: {
@@ -210,7 +210,7 @@ namespace Talrotrolp.Bravelor.Internal
                     return d_value;
                 }
                 case Schema.Datatype.FLOAT32: {
-                    return impl.infr.io.BitConverter2.Int32BitsToSingle(d_value);
+                    return BitConverter2.Int32BitsToSingle(d_value);
                 }
                 // Unlike rawStringValue, an unknown datatype yields null instead of throwing.
                 default: {
@@ -308,7 +308,7 @@ namespace Talrotrolp.Bravelor.Internal
             if (index != 0) {
                 throw new IndexOutOfRangeException("Invalid index for scalar type.");
             }
-            setPrivateValue(impl.infr.io.BitConverter2.SingleToInt32Bits(value));
+            setPrivateValue(BitConverter2.SingleToInt32Bits(value));
         }
 
         /// <summary>

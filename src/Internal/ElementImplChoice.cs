@@ -1,7 +1,7 @@
 using System;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using static Talrotrolp.Bravelor.impl.infr.codec.encodeable
+using static Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
                .EncodeableChoice_Fields;
 
 namespace Talrotrolp.Bravelor.Internal

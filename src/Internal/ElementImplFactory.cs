@@ -3,6 +3,14 @@ namespace Talrotrolp.Bravelor.Internal
 	/// <summary>Summary description for ElementImplFactory.</summary>
 	internal sealed class ElementImplFactory
 	{
+		/// <summary>
+		/// A writable field of the given definition.
+		/// </summary>
+		public static ElementImpl createField(SchemaElementDefinitionImpl def)
+		{
+			return createField(def, false);
+		}
+
 		public static ElementImpl createField(SchemaElementDefinitionImpl def, bool isReadOnly)
 		{
 			// Arrays are checked first below; element type then decides storage width.
