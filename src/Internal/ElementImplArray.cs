@@ -649,7 +649,7 @@ namespace Talrotrolp.Bravelor.Internal
                 if (attrInfo.arrayConstituent() is ElementImpl) {
                     ElementImpl elem
                         = (ElementImpl)manipulator.manipulate(
-                                (Encodeable)attrInfo.arrayConstituent());
+                                (IEncodable)attrInfo.arrayConstituent());
                     if (elem == null) {
                         return -1;
                     }

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using Talrotrolp.Bravelor.Internal.AdminEvents;
 using Talrotrolp.Bravelor.Internal.Authorization;
-using Talrotrolp.Bravelor.Internal.Bridge.Schema;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Exceptions;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;

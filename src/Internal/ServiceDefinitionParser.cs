@@ -51,7 +51,7 @@ namespace Talrotrolp.Bravelor.Internal
     }
 
     public static SchemaImpl parseSchema(ByteBufferInputStream bbis) {
-      SchemaSchema schemaSchema = ServiceDefinitionSchema.schemaOfSchema();
+      SchemaElementDefinitionImpl schemaSchema = ServiceDefinitionSchema.schemaOfSchema();
       ElementImplComposite valueDdf =
         (ElementImplComposite)ElementImplFactory.createField(schemaSchema, true);
       // As with service definitions, an I/O decode failure yields null rather than an exception.

@@ -1,4 +1,3 @@
-using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Interfaces;
 using Talrotrolp.Bravelor.Internal.Interfaces;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using System;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Text;
 using Talrotrolp.Bravelor.Internal.Logging;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 

@@ -53,7 +53,7 @@ namespace Talrotrolp.Bravelor.Internal.ServiceImplementation
             PublisherType = svcDefinition.isContributer(ServiceName)
                 ? svcDefinition.IsPubSubContributor(ServiceName)
                     ? PublisherType.RequestResponseContributor
-                    : PublisherType.PureContributor
+                    : PublisherType.PubSubContributor
                 : PublisherType.LocalPublisher;
             SolicitedRecapEventName = svcDefinition.solicitedRecapEventName(ServiceName);
             UnSolicitedRecapEventName = svcDefinition.unSolicitedRecapEventName(ServiceName);
