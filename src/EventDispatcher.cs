@@ -40,11 +40,6 @@ namespace Talrotrolp.Bravelor
             d_impl.stop(IEventDispatcher.StopOption.SYNC);
         }
 
-        public bool IsStarted
-        {
-            get { return d_impl.isStarted(); }
-        }
-
         internal EventDispatcherImpl dispatcherImpl()
         {
             return d_impl;

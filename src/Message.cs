@@ -57,15 +57,6 @@ namespace Talrotrolp.Bravelor
 
         public abstract Fragment FragmentType { get; }
 
-        public abstract Recap RecapType { get; }
-
-        /// <summary>
-        /// The id of the request this message answers, or null.
-        /// </summary>
-        public abstract string RequestId { get; }
-
-        public abstract DateTime TimeReceived { get; }
-
         public abstract bool IsValid { get; }
 
         /// <summary>

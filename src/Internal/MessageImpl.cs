@@ -231,30 +231,6 @@ yield return GetCorrelationID(i);
             /// </summary>
             public Recap RecapImpl { get; set; }
 
-            public override Recap RecapType
-            {
-                get
-                {
-                    return RecapImpl;
-                }
-            }
-
-            public override string RequestId
-            {
-                get
-                {
-                    return d_requestId;
-                }
-            }
-
-            public override DateTime TimeReceived
-            {
-                get
-                {
-                    return d_timeReceived;
-                }
-            }
-
             /// <summary>
             /// The HasElement and GetElementAs* members below forward to the root element
             /// unchanged; missing or mistyped fields behave as ElementImpl defines.

@@ -104,9 +104,10 @@ namespace Talrotrolp.Bravelor.Tests
 
             var dispatcher = new EventDispatcher(2);
             Assert.True(dispatcher.Start());
-            Assert.True(dispatcher.IsStarted);
             dispatcher.Stop();
-            Assert.False(dispatcher.IsStarted);
+            // Stop waits for the threads, so the dispatcher can start again at once.
+            Assert.True(dispatcher.Start());
+            dispatcher.Stop();
         }
     }
 }
