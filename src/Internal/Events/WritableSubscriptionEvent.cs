@@ -7,6 +7,7 @@ using Talrotrolp.Bravelor.Internal.Logging;
 using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Talrotrolp.Bravelor.Internal.Events {
     /// <summary>
