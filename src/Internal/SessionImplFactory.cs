@@ -13,8 +13,10 @@ namespace Talrotrolp.Bravelor.Internal
             ISessionEventHandler handler, EventDispatcherImpl dispatcher)
         {
             // Each call builds a new session from the given options, handler and dispatcher; no
-            // instance is cached or shared between calls.
-            return new SessionImpl(sessionOptions, handler, dispatcher);
+            // instance is cached or shared between calls. The null collaborators are replaced
+            // with their defaults by the SessionImpl constructor.
+            return new SessionImpl(sessionOptions, handler, dispatcher, null, null, null, null, null,
+                                   null, null, null, null, null, null, null, null, null);
         }
     }
 }

@@ -196,7 +196,7 @@ namespace Talrotrolp.Bravelor.Internal.Platform
 
             // The channel factory must be built after clientSessionFactory because it takes that
             // factory as an argument.
-            channelFactory = cbChannelConnectorFactory ?? new CbChannelConnectorFactory(
+            channelFactory = cbChannelConnectorFactory ?? new Infrastructure.Network.Implementation.CbChannelConnectorFactory(
                                  clientMode,
                                  clientSessionFactory,
                                  this.asyncDispatcher,
@@ -365,6 +365,23 @@ namespace Talrotrolp.Bravelor.Internal.Platform
         /// Only Started counts. Starting, Stopping and Failed all report false.
         /// </summary>
         public bool IsConnected() => sessionState == SessionState.Started;
+
+        /// <summary>
+        /// Started is up; a connection that was stopped is terminated; any other state is down.
+        /// </summary>
+        public PlatformControllerStatus GetStatus()
+        {
+            switch (sessionState)
+            {
+                case SessionState.Started:
+                    return PlatformControllerStatus.CONNECTION_UP;
+                case SessionState.Stopping:
+                case SessionState.Stopped:
+                    return PlatformControllerStatus.CONNECTION_TERMINATED;
+                default:
+                    return PlatformControllerStatus.CONNECTION_DOWN;
+            }
+        }
 
         /// <summary>
         /// Size is the sum of Limit - Position over all buffers, and a null payload counts as 0.
@@ -701,7 +718,7 @@ namespace Talrotrolp.Bravelor.Internal.Platform
 
         private void SessionCreationCallback(
             SessionFactory.SessionCreationStatus status,
-            Session apiSession,
+            ApiSession apiSession,
             ErrorInfo errorInfo,
             uint generationCounter)
         {
@@ -771,7 +788,7 @@ namespace Talrotrolp.Bravelor.Internal.Platform
         {
             // Only read failures are screened by generation and state. Successful reads go
             // straight to MessageCallback.
-            if (status != ReadStatus.SUCCESS)
+            if (status != ReadStatus.Success)
             {
                 logger.Warning("Read failed, ReadStatus: {0}", status);
                 ApiCbSession sessionToStop;
@@ -1168,7 +1185,7 @@ namespace Talrotrolp.Bravelor.Internal.Platform
 
             public void handleSessionCreationStatus(
                 SessionFactory.SessionCreationStatus status,
-                Session session,
+                ApiSession session,
                 ErrorInfo errorInfo)
                 => enclosingInstance.SessionCreationCallback(status, session, errorInfo, generationCounter);
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace Talrotrolp.Bravelor.impl.infr.util {
+namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities {
     /// <summary>
     /// Thin wrapper that forwards every call to one System.Threading.Timer.
     /// </summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace Talrotrolp.Bravelor.impl.infr.util
+namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
 {
     /// <summary>
     /// Creates timer managers through an interface, so callers can swap in another factory.
