@@ -32,6 +32,7 @@ using Talrotrolp.Bravelor.Internal.Platform;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces.Utilities;
 using Talrotrolp.Bravelor.Internal.RdpAuthorization;
+using Talrotrolp.Bravelor.Internal.RdpAuthorization.Implementation;
 using Talrotrolp.Bravelor.Internal.Requests;
 using Talrotrolp.Bravelor.Internal.Requests.Implementation;
 using Talrotrolp.Bravelor.Internal.Routing;

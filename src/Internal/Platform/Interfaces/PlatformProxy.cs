@@ -219,6 +219,12 @@ namespace Talrotrolp.Bravelor.Internal.Platform.Interfaces
             RequestGuid guid);
 
         /// <summary>
+        /// Called for a message that no request is waiting for.
+        /// </summary>
+        /// <returns>true if the event was successfully handled, false otherwise</returns>
+        public delegate bool OutOfBandMsgCallback(MessageProlog prolog, ByteBuffer payload, ConnectionContext context);
+
+        /// <summary>
         /// Numeric error codes for this layer. The values are not contiguous, so add new codes
         /// without renumbering the existing ones.
         /// </summary>
