@@ -30,7 +30,6 @@ using Talrotrolp.Bravelor.Internal.Interfaces;
 using Talrotrolp.Bravelor.Internal.Logging;
 using Talrotrolp.Bravelor.Internal.Platform;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
-using Talrotrolp.Bravelor.Internal.Platform.Interfaces.Utilities;
 using Talrotrolp.Bravelor.Internal.RdpAuthorization;
 using Talrotrolp.Bravelor.Internal.RdpAuthorization.Implementation;
 using Talrotrolp.Bravelor.Internal.Requests;

@@ -8,7 +8,7 @@ using Talrotrolp.Bravelor.Internal.RdpAuthorization.Implementation;
 
 namespace Talrotrolp.Bravelor.Internal.Aik
 {
-    internal class AikIdentity : RdpIdentity, PrologAppender.IPrologAppender
+    internal class AikIdentity : RdpIdentity, Infrastructure.Messages.PrologAppender.IPrologAppender
     {
         /// <summary>
         /// Feature values are compared ordinally with this string; any other value, including null,

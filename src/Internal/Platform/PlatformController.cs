@@ -10,7 +10,7 @@ using Talrotrolp.Bravelor.Internal.Logging;
 using Talrotrolp.Bravelor.Internal.Platform.Implementation;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using JetBrains.Annotations;
-using PlatformIdentifier = Talrotrolp.Bravelor.Internal.Platform.ConnectionContext.PlatformIdentifier;
+using PlatformIdentifier = Talrotrolp.Bravelor.Internal.ConnectionContext.PlatformIdentifier;
 
 namespace Talrotrolp.Bravelor.Internal.Platform
 {

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Talrotrolp.Bravelor.Internal.Interfaces;
-using static Talrotrolp.Bravelor.Internal.SessionImplementation.AbstractSession;
+using static Talrotrolp.Bravelor.AbstractSession;
 
 namespace Talrotrolp.Bravelor.Internal.SessionImplementation
 {

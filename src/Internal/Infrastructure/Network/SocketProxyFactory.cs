@@ -1,4 +1,3 @@
-using Talrotrolp.Bravelor.Internal.Infrastructure.Dashboard;
 
 
 using System.Net.Sockets;

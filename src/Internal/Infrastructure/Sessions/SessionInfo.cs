@@ -9,6 +9,8 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Sessions
 {
+    using Compression = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Compression;
+
     internal class SessionInfo
     {
         public enum ConnectionProperty

@@ -1,5 +1,4 @@
 using Talrotrolp.Bravelor.Internal.Authorization.Implementation;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Managers.Session.Implementation.Connection;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.ServiceManagement;
@@ -8,16 +7,11 @@ using Talrotrolp.Bravelor.Internal.SubscriptionManagement;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Handlers;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Service;
 
 using Talrotrolp.Bravelor.Internal.Routing;
 using Talrotrolp.Bravelor.Internal.Bundling;
 using Talrotrolp.Bravelor.Internal.RoutingDomainManagement;
-using Talrotrolp.Bravelor.Internal.Abstraction.Interfaces.ServiceConnections;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Elements.Implementation;
 using Talrotrolp.Bravelor.Internal.ServiceConnections.Implementation.Components;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Constants;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Enums;
 
 namespace Talrotrolp.Bravelor.Internal.SessionImplementation.Factories
 {

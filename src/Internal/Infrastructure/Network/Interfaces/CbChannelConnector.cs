@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
-using Name = Talrotrolp.Bravelor.Internal.Infrastructure.Collections.Name;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network.Interfaces
 {
