@@ -121,7 +121,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Sessions.Negotiation {
             stringBuilder.Append('\0');
             int padding = SystemUtilities.ComputeWordAlignedPaddingLength(stringBuilder.Length);
             stringBuilder.Append('\0', padding);
-            return Encoding.UTF8.GetBytes(stringBuilder.ToString());
+            return System.Text.Encoding.UTF8.GetBytes(stringBuilder.ToString());
         }
 
         private void HandleHandshakeStatus(Status status, SslStream stream) {
@@ -572,7 +572,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Sessions.Negotiation {
 
                     string featureStr = "null";
                     if (connectMsg.feature() != null) {
-                        featureStr = Encoding.UTF8.GetString(connectMsg.feature());
+                        featureStr = System.Text.Encoding.UTF8.GetString(connectMsg.feature());
                         AddFeatures(sessionInfo, featureStr);
                     }
 
