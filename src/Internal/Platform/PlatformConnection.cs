@@ -1065,7 +1065,7 @@ namespace Talrotrolp.Bravelor.Internal.Platform
             }
 
             var responseCallback = requestInfo.ResponseCallback;
-            var result = isPartialResponse ? PlatformProxy.RequestResult.PARTIAL_DATA : PlatformProxy.RequestResult.SUCCESS;
+            var result = isPartialResponse ? PlatformProxy.RequestResult.PARTIAL_RESPONSE : PlatformProxy.RequestResult.FINAL_RESPONSE;
             // ERRORCOMM overrides the result even for a partial response, but the request stays
             // registered if it was partial.
             if (prolog.MessageType == MessageType.ERRORCOMM)
