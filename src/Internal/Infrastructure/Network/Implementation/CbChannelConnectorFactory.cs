@@ -1,4 +1,3 @@
-using Talrotrolp.Bravelor.Internal.Dapi;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Network.Interfaces;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Sessions;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Threading;
@@ -48,7 +47,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network.Implementation
                                                 asyncDispatcher,
                                                 timerEventManagerFactory,
                                                 new DnsResolver(),
-                                                new DapiSupAdapter(),
+                                                new Dapi.DapiSupAdapter(),
                                                 new SocketProxyFactory(),
                                                 new SocketStreamFactory(),
                                                 loggerCreator);
