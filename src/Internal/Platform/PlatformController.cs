@@ -11,7 +11,7 @@ using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Platform.Implementation;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using JetBrains.Annotations;
-using PlatformIdentifier = Talrotrolp.Bravelor.Internal.Platform.ConnectionContext.PlatformIdentifier;
+using PlatformIdentifier = Talrotrolp.Bravelor.Internal.ConnectionContext.PlatformIdentifier;
 
 namespace Talrotrolp.Bravelor.Internal.Platform
 {
