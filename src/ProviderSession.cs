@@ -8,7 +8,6 @@ namespace Talrotrolp.Bravelor
     using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
     using Talrotrolp.Bravelor.Internal.Interfaces;
     using Talrotrolp.Bravelor.Internal.SessionImplementation;
-    using Talrotrolp.Bravelor.Internal.SessionImplementation.Events;
 
     /// <summary>
     /// A session over which a Provider provides services and publishes data.

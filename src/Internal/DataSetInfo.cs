@@ -8,8 +8,8 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.TickDelivery;
 
-using CorrelationID = Talrotrolp.Bravelor.Internal.CorrelationID;
-using OperationType = Talrotrolp.Bravelor.Internal.SubscriptionListUpdate.OperationType;
+using CorrelationID = Talrotrolp.Bravelor.CorrelationID;
+using OperationType = Talrotrolp.Bravelor.Internal.OperationType;
 
 namespace Talrotrolp.Bravelor.Internal
 {

@@ -1,6 +1,5 @@
 using System;
 using Talrotrolp.Bravelor.Internal.Interfaces;
-using Talrotrolp.Bravelor.Internal.Messages.Options;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Exceptions;

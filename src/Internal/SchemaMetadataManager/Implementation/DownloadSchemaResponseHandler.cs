@@ -3,7 +3,6 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.Requests;
-using Talrotrolp.Bravelor.Internal.Utils;
 using static Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
 
 namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation {

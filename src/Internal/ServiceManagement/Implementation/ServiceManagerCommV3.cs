@@ -7,12 +7,10 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Api;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Enum;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
 using Talrotrolp.Bravelor.Internal.Logging;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
-using Talrotrolp.Bravelor.Internal.ServiceManagement.API;
 using Talrotrolp.Bravelor.Internal.Requests;
 using JetBrains.Annotations;
 

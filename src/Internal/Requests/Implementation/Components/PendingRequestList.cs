@@ -11,9 +11,6 @@ using Name = Talrotrolp.Bravelor.Internal.Infrastructure.Collections.Name;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 
 using CorrelationId = Talrotrolp.Bravelor.CorrelationID;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Constants;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Enums;
-using Talrotrolp.Bravelor.Internal.Service;
 using Talrotrolp.Bravelor.Internal.ServiceConnections.Implementation.Components;
 
 namespace Talrotrolp.Bravelor.Internal.Requests.Implementation.Components

@@ -1,5 +1,4 @@
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
-using Talrotrolp.Bravelor.Internal.Utils;
 
 namespace Talrotrolp.Bravelor.Internal.Requests.Implementation.Components
 {

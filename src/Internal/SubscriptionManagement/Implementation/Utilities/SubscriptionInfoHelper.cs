@@ -4,7 +4,6 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagemen
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 using Talrotrolp.Bravelor.Internal.SessionImplementation;
 using Talrotrolp.Bravelor.Internal.TickDelivery;
-using Talrotrolp.Bravelor.Internal.TickDelivery.Implementation;
 
 namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Utilities
 {
