@@ -18,6 +18,15 @@ namespace Talrotrolp.Bravelor {namespace Internal {namespace Infrastructure {nam
 		public const int Primitive        = 0x0;
 		public const int Constructed      = 0x20;
 
+		// The same values under the names the encoders and decoders use.
+		public const int CONTEXT_SPECIFIC = ContextSpecific;
+		public const int TAG_CONTEXT      = ContextSpecific;
+		public const int PRIMITIVE        = Primitive;
+		public const int FORM_PRIMITIVE   = Primitive;
+		public const int CONSTRUCTED      = Constructed;
+		public const int FORM_CONSTRUCTED = Constructed;
+		public const int BER_CONSTRUCTED  = Constructed;
+
 		// BPE Formatting modes: These appear in the Tag Octets of BER encoded
 		// values. The differentiation between text and list modes are
 		// necessary for the receiving serialization/deserialization code to

@@ -25,5 +25,14 @@ namespace Talrotrolp.Bravelor.Internal.Events.SelfDescribing
         DateTimeTz = 16,
         Raw = 17,
         HpTime = 18,
+
+        // The same codes under the names the field element uses.
+        Bool = Boolean,
+        Int32 = Long,
+        UnsignedInt32 = ULong,
+        Int64 = Long64,
+        UnsignedInt64 = ULong64,
+        Float32 = IeeeFloat,
+        Float64 = IeeeDouble,
     }
 }

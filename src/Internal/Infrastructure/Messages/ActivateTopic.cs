@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
 {

@@ -1,5 +1,4 @@
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
 {

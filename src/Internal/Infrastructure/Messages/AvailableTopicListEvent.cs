@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
 {

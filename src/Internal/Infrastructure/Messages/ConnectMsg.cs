@@ -160,7 +160,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         {
             if (feature != null)
             {
-                d_feature = Encoding.UTF8.GetBytes(feature);
+                d_feature = System.Text.Encoding.UTF8.GetBytes(feature);
                 return;
             }
             d_feature = null;

@@ -7,6 +7,10 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
   internal enum MessageType : uint
   {
     /// <summary>
+    /// No message type set; an empty prolog carries 0.
+    /// </summary>
+    Undefined = 0,
+    /// <summary>
     /// Lower bound of the code range; the bound names are not messages themselves.
     /// </summary>
     MIN_MESSAGE_TYPE = 900,

@@ -7,7 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 
 
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable.Schema;
+using static Talrotrolp.Bravelor.Schema;
 using Array = System.Array;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Diagnostics.CodeAnalysis;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable.Schema;
 using System.Linq.Expressions;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages

@@ -96,7 +96,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         {
             // Delegates to the shared helper EqualsClass, which decides how the type is checked
             // before the typed Equals applies.
-            return this.EqualsClass(obj);
+            return ObjectEx.EqualsClass(this, obj);
         }
 
         public bool Equals(Result that)

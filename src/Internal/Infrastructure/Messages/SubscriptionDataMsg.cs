@@ -1,7 +1,6 @@
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages {
 using System.Diagnostics.CodeAnalysis;
 
-using Talrotrolp.Bravelor.Internal.Impl;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;

@@ -3,7 +3,6 @@ using System.Linq;
 
 using Talrotrolp.Bravelor.Internal.Events;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
-using Talrotrolp.Bravelor.Internal.Infrastructure.exceptions;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Talrotrolp.Bravelor.Common;
 
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Talrotrolp.Bravelor.Common;
 
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 

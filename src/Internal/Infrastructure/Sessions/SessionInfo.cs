@@ -54,7 +54,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Sessions
             return null;
         }
 
-        public Compression compression { get; set; }
+        public Messages.Compression compression { get; set; }
 
         private Dictionary<string, List<string>> d_features = new Dictionary<string, List<string>>();
 

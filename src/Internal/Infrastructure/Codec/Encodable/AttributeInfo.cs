@@ -1,5 +1,7 @@
 using System;
 
+using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Ber;
+
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
 {
 	/// <summary>
@@ -51,6 +53,49 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
 						 Schema.Datatype? arrayDatatype)
 		: this(id, formattingMode, name, isUnsigned, arrayConstituent, arrayDatatype, null)
 		{}
+		/// <summary>
+		/// The generated schema classes that name the attribute before its formatting mode.
+		/// </summary>
+		public AttributeInfo(int id,
+						 string name,
+						 int formattingMode)
+		: this(id, formattingMode, name)
+		{}
+
+		public AttributeInfo(int id,
+						 string name,
+						 int formattingMode,
+						 Object arrayConstituent,
+						 Schema.Datatype? arrayDatatype)
+		: this(id, formattingMode, name, arrayConstituent, arrayDatatype)
+		{}
+
+		/// <summary>
+		/// The generated message classes that give the attribute's datatype in place of its
+		/// formatting mode; the mode is derived from the datatype as a schema element derives it.
+		/// </summary>
+		public AttributeInfo(int id,
+						 Schema.Datatype datatype,
+						 string name)
+		: this(id, formattingModeOf(datatype), name)
+		{}
+
+		public AttributeInfo(int id,
+						 Schema.Datatype datatype,
+						 string name,
+						 bool isUnsigned)
+		: this(id, formattingModeOf(datatype), name, isUnsigned)
+		{}
+
+		public AttributeInfo(int id,
+						 Schema.Datatype datatype,
+						 string name,
+						 bool isUnsigned,
+						 Object arrayConstituent,
+						 Schema.Datatype? arrayDatatype)
+		: this(id, formattingModeOf(datatype), name, isUnsigned, arrayConstituent, arrayDatatype)
+		{}
+
 		public AttributeInfo(int id,
 						 int formattingMode,
 						 string name,
@@ -104,6 +149,26 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
         public void setisEnumerationType(bool isEnumerationType)
         {
             d_isEnumerationType = isEnumerationType;
+        }
+
+        private static int formattingModeOf(Schema.Datatype datatype)
+        {
+            switch (datatype)
+            {
+                case Schema.Datatype.STRING:
+                case Schema.Datatype.CHAR:
+                    return BerConstants.Text;
+                case Schema.Datatype.BOOL:
+                case Schema.Datatype.FLOAT32:
+                case Schema.Datatype.FLOAT64:
+                case Schema.Datatype.INT32:
+                case Schema.Datatype.INT64:
+                    return BerConstants.Dec;
+                case Schema.Datatype.BYTEARRAY:
+                    return BerConstants.Hex;
+                default:
+                    return BerConstants.Default;
+            }
         }
     }
 }

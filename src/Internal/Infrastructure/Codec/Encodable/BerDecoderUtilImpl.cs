@@ -390,7 +390,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             BytesConsumedCounter bytesConsumed)
         {
 
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tagtype for primitive element");
@@ -411,7 +411,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             bool isUnsigned,
             BytesConsumedCounter bytesConsumed)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                     "Bad tagtype for primitive element");
@@ -438,7 +438,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
            bool isUnsigned,
            BytesConsumedCounter bytesConsumed)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tagtype for primitive element");
@@ -461,7 +461,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
            bool isUnsigned,
            BytesConsumedCounter bytesConsumed)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tagtype for primitive element");
@@ -484,7 +484,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
            bool isUnsigned,
            BytesConsumedCounter bytesConsumed)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tagtype for primitive element");
@@ -506,7 +506,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             bool isUnsigned,
             BytesConsumedCounter bytesConsumed)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tagtype for primitive element");
@@ -528,7 +528,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
           int formattingMode,
           BytesConsumedCounter bytesConsumed)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tagtype for primitive element");
@@ -549,7 +549,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
           int formattingMode,
           BytesConsumedCounter bytesConsumed)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tagtype for primitive element");
@@ -570,7 +570,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             int formattingMode,
             BytesConsumedCounter bytesConsumed)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tagtype for primitive element");
@@ -591,7 +591,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
           DateTimeType datetimeType,
           BytesConsumedCounter bytesConsumed)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tagtype for primitive element");
@@ -766,7 +766,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
                                         bytesConsumed.BytesConsumed))
             {
                 if (BerUtil.PeekTagClass(bbis)
-                        != BerTagClasses.TAG_CONTEXT_SPECIFIC)
+                        != BerConstants.ContextSpecific)
                 {
                     return (-1);
                 }
@@ -829,7 +829,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
                 int constituentType =
                         BerUtil.PeekTagType(bbis);
                 if (BerUtil.PeekTagClass(bbis)
-                        != BerTagClasses.TAG_CONTEXT_SPECIFIC)
+                        != BerConstants.ContextSpecific)
                 {
                     throw new IOException("Bad tagclass for tagged choice");
                 }
@@ -1065,7 +1065,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             int tagType,
             BytesConsumedCounter counter)
         {
-            if (tagType != BerTagTypes.TAG_CONSTRUCTED)
+            if (tagType != BerConstants.Constructed)
             {
                 throw new IOException(
                         "Unexpected tagtype");
@@ -1077,7 +1077,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
                 if (length > 0 || (length == -1 && bbis.PeekByte() != 0))
                 {
                     if (BerUtil.PeekTagClass(bbis)
-                            != BerTagClasses.TAG_CONTEXT_SPECIFIC)
+                            != BerConstants.ContextSpecific)
                     {
                         throw new IOException("Unexpectd tagclass");
                     }
@@ -1116,7 +1116,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
                 counter.BytesConsumed += length;
                 return;
             }
-            if (tagType != BerTagTypes.TAG_CONSTRUCTED)
+            if (tagType != BerConstants.Constructed)
             {
                 throw new IOException(
                         "Bad tag type for skip");
@@ -1140,7 +1140,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             bool isUnsigned,
             BytesConsumedCounter counter)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tag for byte array");
@@ -1168,7 +1168,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             bool isUnsigned,
             BytesConsumedCounter counter)
         {
-            if (tagType != BerTagTypes.TAG_PRIMITIVE)
+            if (tagType != BerConstants.Primitive)
             {
                 throw new IOException(
                         "Bad tag for byte array");
@@ -1194,7 +1194,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
                 BytesConsumedCounter counter)
         {
             if (BerUtil.PeekTagClass(bbis)
-                    != BerTagClasses.TAG_CONTEXT_SPECIFIC)
+                    != BerConstants.ContextSpecific)
             {
                 throw new IOException("Bad tagclass for choice");
             }
@@ -1202,7 +1202,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             int id = BerUtil.GetIdentifierOctets(
                     bbis,
                     counter);
-            SelectionInfo selInfo = choice.lookupSelectionInfo(
+            AttributeInfo selInfo = choice.lookupSelectionInfo(
                     id);
 
             if (selInfo != null)

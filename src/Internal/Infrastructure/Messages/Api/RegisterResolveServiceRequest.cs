@@ -23,7 +23,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Api
         /// </summary>
         public static readonly AttributeInfo[] ATTRIBUTE_INFO_ARRAY = new AttributeInfo[]
         {
-            new AttributeInfo(ATTRIBUTE_ID_SERVICECODE, Schema.Datatype.INT, "ServiceCode", false),
+            new AttributeInfo(ATTRIBUTE_ID_SERVICECODE, Schema.Datatype.INT32, "ServiceCode", false),
             new AttributeInfo(ATTRIBUTE_ID_SERVICENAME, Schema.Datatype.STRING, "ServiceName", false)
         };
 

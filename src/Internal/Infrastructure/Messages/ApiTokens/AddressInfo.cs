@@ -18,7 +18,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.ApiTokens
         /// </summary>
         public static readonly AttributeInfo[] ATTRIBUTE_INFO_ARRAY = {
             new AttributeInfo(ATTRIBUTE_ID_DEVICE_ADDRESS, Schema.Datatype.STRING, "deviceAddress", false),
-            new AttributeInfo(ATTRIBUTE_ID_ADDRESS_TYPE, Schema.Datatype.INT,
+            new AttributeInfo(ATTRIBUTE_ID_ADDRESS_TYPE, Schema.Datatype.INT32,
                     "addressType"),
         };
 

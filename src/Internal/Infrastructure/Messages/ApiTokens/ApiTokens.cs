@@ -26,7 +26,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.ApiTokens
         {
             new AttributeInfo(
                 ATTRIBUTE_ID_CODE,
-                Datatype.INT,
+                Datatype.INT32,
                 "code", // "code"
                 false, null, null),
 

@@ -26,7 +26,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.ApiTokens
         public static readonly AttributeInfo[] ATTRIBUTE_INFO_ARRAY =
         {
             new AttributeInfo(ATTRIBUTE_ID_ORIGINAL, Schema.Datatype.STRING, "original", false),
-            new AttributeInfo(ATTRIBUTE_ID_NUM_COPIES, Schema.Datatype.INT, "numCopies", false),
+            new AttributeInfo(ATTRIBUTE_ID_NUM_COPIES, Schema.Datatype.INT32, "numCopies", false),
         };
 
         public const string CLASS_NAME = "CloneTokenRequest";

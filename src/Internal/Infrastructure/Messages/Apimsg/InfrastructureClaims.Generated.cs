@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Talrotrolp.Bravelor.Internal.Interface;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apimsg {

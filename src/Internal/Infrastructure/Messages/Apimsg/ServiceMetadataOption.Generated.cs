@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Talrotrolp.Bravelor.Internal.Interface;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch;
 using Talrotrolp.Bravelor.Internal.Infrastructure;

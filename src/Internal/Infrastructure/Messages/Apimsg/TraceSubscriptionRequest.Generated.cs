@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Talrotrolp.Bravelor.Internal.Interface;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apimsg {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Operations;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apinisvc
 {

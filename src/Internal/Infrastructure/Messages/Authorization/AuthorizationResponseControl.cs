@@ -1,7 +1,6 @@
 using System;
 
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable.Utils;
 using Schema = Talrotrolp.Bravelor.Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
@@ -107,11 +106,11 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
         /// </summary>
         public int ManipulateAttributes(AttributeManipulator manip)
         {
-            d_errorCode = manip.manipulateAttribute<int>(d_errorCode, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ERRORCODE]);
-            d_authorizationTokenType = manip.manipulateAttribute<int>(d_authorizationTokenType, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN_TYPE]);
-            d_authorizationToken = manip.manipulateAttribute<byte[]>(d_authorizationToken, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN]);
-            d_authorizationExpiryInterval = manip.manipulateAttribute<int>(d_authorizationExpiryInterval, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_EXPIRY_INTERVAL]);
-            d_authorizationType = manip.manipulateAttribute<int?>(d_authorizationType, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TYPE]);
+            d_errorCode = manip.manipulateAttribute(d_errorCode, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ERRORCODE]);
+            d_authorizationTokenType = manip.manipulateAttribute(d_authorizationTokenType, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN_TYPE]);
+            d_authorizationToken = manip.manipulateAttribute(d_authorizationToken, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN]);
+            d_authorizationExpiryInterval = manip.manipulateAttribute(d_authorizationExpiryInterval, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_EXPIRY_INTERVAL]);
+            d_authorizationType = manip.manipulateAttribute(d_authorizationType, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TYPE]);
             return 0;
         }
 
@@ -127,7 +126,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
                     d_errorCode = manip.manipulateAttribute(d_errorCode, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ERRORCODE]);
                     break;
                 case ATTRIBUTE_ID_AUTHORIZATION_TOKEN_TYPE:
-                    d_authorizationTokenType = manip.manipulateAttribute<int>(d_authorizationTokenType, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN_TYPE]);
+                    d_authorizationTokenType = manip.manipulateAttribute(d_authorizationTokenType, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN_TYPE]);
                     break;
                 case ATTRIBUTE_ID_AUTHORIZATION_TOKEN:
                     d_authorizationToken = manip.manipulateAttribute(d_authorizationToken, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN]);
@@ -153,19 +152,19 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
             switch (attributeId)
             {
                 case ATTRIBUTE_ID_ERRORCODE:
-                    visitor.visitAttribute<int>(d_errorCode, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ERRORCODE]);
+                    visitor.visitAttribute(d_errorCode, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ERRORCODE]);
                     break;
                 case ATTRIBUTE_ID_AUTHORIZATION_TOKEN_TYPE:
-                    visitor.visitAttribute<int>((int)(d_authorizationTokenType), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN_TYPE]);
+                    visitor.visitAttribute((int)(d_authorizationTokenType), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN_TYPE]);
                     break;
                 case ATTRIBUTE_ID_AUTHORIZATION_TOKEN:
-                    visitor.visitAttribute<byte[]>((byte[])(d_authorizationToken), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN]);
+                    visitor.visitAttribute((byte[])(d_authorizationToken), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN]);
                     break;
                 case ATTRIBUTE_ID_AUTHORIZATION_EXPIRY_INTERVAL:
-                    visitor.visitAttribute<int>((int)(d_authorizationExpiryInterval), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_EXPIRY_INTERVAL]);
+                    visitor.visitAttribute((int)(d_authorizationExpiryInterval), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_EXPIRY_INTERVAL]);
                     break;
                 case ATTRIBUTE_ID_AUTHORIZATION_TYPE:
-                    visitor.visitAttribute<int?>((int?)(d_authorizationType), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TYPE]);
+                    visitor.visitAttribute((int?)(d_authorizationType), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TYPE]);
                     break;
                 default:
                     throw new ArgumentException("Invalid attributeid: " + attributeId.ToString() + ".");
@@ -179,11 +178,11 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
         /// </summary>
         public int AccessAttributes(AttributeVisitor visitor)
         {
-            visitor.visitAttribute<int>(d_errorCode, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ERRORCODE]);
-            visitor.visitAttribute<int>(d_authorizationTokenType, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN_TYPE]);
-            visitor.visitAttribute<byte[]>((byte[])(d_authorizationToken), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN]);
-            visitor.visitAttribute<int>((int)(d_authorizationExpiryInterval), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_EXPIRY_INTERVAL]);
-            visitor.visitAttribute<int?>((int?)(d_authorizationType), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TYPE]);
+            visitor.visitAttribute(d_errorCode, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ERRORCODE]);
+            visitor.visitAttribute(d_authorizationTokenType, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN_TYPE]);
+            visitor.visitAttribute((byte[])(d_authorizationToken), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TOKEN]);
+            visitor.visitAttribute((int)(d_authorizationExpiryInterval), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_EXPIRY_INTERVAL]);
+            visitor.visitAttribute((int?)(d_authorizationType), ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTHORIZATION_TYPE]);
             return 0;
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable.Utils;
 using Schema = Talrotrolp.Bravelor.Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
@@ -122,9 +121,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
             manip.manipulateAttribute<int>(d_producerEids, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_PRODUCER_EIDS]);
             manip.manipulateAttribute<uint>(d_consumerServices, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_CONSUMER_SERVICES]);
             manip.manipulateAttribute<uint>(d_producerServices, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_PRODUCER_SERVICES]);
-            d_bpuid = manip.manipulateAttribute<long?>(d_bpuid, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_BPUID]);
-            d_useCached = manip.manipulateAttribute<int?>(d_useCached, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_USE_CACHED]);
-            d_source = manip.manipulateAttribute<int?>(d_source, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_SOURCE]);
+            d_bpuid = manip.manipulateAttribute(d_bpuid, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_BPUID]);
+            d_useCached = manip.manipulateAttribute(d_useCached, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_USE_CACHED]);
+            d_source = manip.manipulateAttribute(d_source, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_SOURCE]);
             return 0;
         }
 

@@ -1,7 +1,6 @@
 using System;
 
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable.Utils;
 using Schema = Talrotrolp.Bravelor.Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
@@ -76,9 +75,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
         /// </summary>
         public int ManipulateAttributes(AttributeManipulator manip)
         {
-            d_reason = manip.manipulateAttribute<int>(d_reason, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_REASON]);
-            d_bpuid = manip.manipulateAttribute<long?>(d_bpuid, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_BPUID]);
-            d_source = manip.manipulateAttribute<int?>(d_source, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_SOURCE]);
+            d_reason = manip.manipulateAttribute(d_reason, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_REASON]);
+            d_bpuid = manip.manipulateAttribute(d_bpuid, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_BPUID]);
+            d_source = manip.manipulateAttribute(d_source, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_SOURCE]);
             return 0;
         }
 

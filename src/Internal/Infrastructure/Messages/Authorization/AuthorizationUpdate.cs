@@ -1,7 +1,6 @@
 using System;
 
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable.Utils;
 using Schema = Talrotrolp.Bravelor.Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
@@ -72,7 +71,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
         /// </summary>
         public int ManipulateAttributes(AttributeManipulator manip)
         {
-            d_eventId = manip.manipulateAttribute<int>(d_eventId, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_EVENTID]);
+            d_eventId = manip.manipulateAttribute(d_eventId, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_EVENTID]);
             manip.manipulateAttribute((IEncodable)d_authUpdateInfo, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_AUTH_UPDATE_INFO]);
             return 0;
         }

@@ -263,7 +263,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.PermissionService
     public static readonly AttributeInfo[] ATTRIBUTE_INFO_ARRAY = {
             new AttributeInfo(
                 ATTRIBUTE_ID_CODE, 
-                Schema.Datatype.INT,
+                Schema.Datatype.INT32,
                 "code",
                 false),
             new AttributeInfo(

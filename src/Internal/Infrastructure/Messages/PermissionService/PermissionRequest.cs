@@ -274,7 +274,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.PermissionService
                 "ServiceName"),
             new AttributeInfo(
                 ATTRIBUTE_ID_UPDATETIME, 
-                Schema.Datatype.INT,
+                Schema.Datatype.INT32,
                 "UpdateTime",
                 false) 
         };

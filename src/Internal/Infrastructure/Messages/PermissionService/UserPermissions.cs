@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Schema;
+using static Talrotrolp.Bravelor.Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.PermissionService
 {

@@ -1,14 +1,6 @@
 using System;
 using Datetime = Talrotrolp.Bravelor.Datetime;
-using Element = Talrotrolp.Bravelor.Element;
-using Event = Talrotrolp.Bravelor.Event;
-using Identity = Talrotrolp.Bravelor.Identity;
-using Message = Talrotrolp.Bravelor.Message;
 using Name = Talrotrolp.Bravelor.Name;
-using Request = Talrotrolp.Bravelor.Request;
-using Service = Talrotrolp.Bravelor.Service;
-using Session = Talrotrolp.Bravelor.Session;
-using SessionOptions = Talrotrolp.Bravelor.SessionOptions;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SchemaDownload
 {

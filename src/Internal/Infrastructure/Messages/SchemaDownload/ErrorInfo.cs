@@ -2,6 +2,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SchemaDownload
 {
     using System;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
+    using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// Message carrying a numeric error code and a text message; both are written and read as

@@ -2,6 +2,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SchemaDownload
 {
     using System;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
+    using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// One chunk of one file in a multi-file, multi-chunk download; the number fields say where

@@ -2,6 +2,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SchemaDownload
 {
     using System;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
+    using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// Choice message that holds either a download request or a resolve request, never both;

@@ -2,6 +2,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SchemaDownload
 {
     using System;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
+    using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// One schema object in a resolve response: its name, version, checksum and an optional catalog

@@ -2,6 +2,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SchemaDownload
 {
     using System;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
+    using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// Request to resolve a schema by name, sent with a user agent string.

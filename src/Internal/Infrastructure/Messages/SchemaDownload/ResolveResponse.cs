@@ -1,6 +1,7 @@
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SchemaDownload {
 	using System.Collections.Generic;
 	using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
+	using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// Response holding the list of schema objects a resolve request found; an empty list means

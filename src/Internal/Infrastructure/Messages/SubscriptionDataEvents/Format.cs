@@ -1,15 +1,6 @@
 using Datetime = Talrotrolp.Bravelor.Datetime;
-using Element = Talrotrolp.Bravelor.Element;
-using Event = Talrotrolp.Bravelor.Event;
-using Identity = Talrotrolp.Bravelor.Identity;
-using Message = Talrotrolp.Bravelor.Message;
 using Name = Talrotrolp.Bravelor.Name;
-using Request = Talrotrolp.Bravelor.Request;
-using Service = Talrotrolp.Bravelor.Service;
-using Session = Talrotrolp.Bravelor.Session;
-using SessionOptions = Talrotrolp.Bravelor.SessionOptions;
 using CorrelationID = Talrotrolp.Bravelor.CorrelationID;
-using TopicList = Talrotrolp.Bravelor.Session.TopicList;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionDataEvents
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using JetBrains.Annotations;
-using Schema;
+using static Talrotrolp.Bravelor.Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement
 {

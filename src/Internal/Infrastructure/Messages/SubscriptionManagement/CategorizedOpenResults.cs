@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Talrotrolp.Bravelor.Internal.SubscriptionManagement.ChangesProcessing;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation;
-using Talrotrolp.Bravelor.Internal.SubscriptionManagement.SubscriptionResolving;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement
 {

@@ -1,6 +1,5 @@
 using System;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement
 {

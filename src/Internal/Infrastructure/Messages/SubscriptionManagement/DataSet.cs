@@ -7,7 +7,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManag
     using Talrotrolp.Bravelor.Internal;
     using Talrotrolp.Bravelor.Internal.Infrastructure;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-    using Talrotrolp.Bravelor.Internal.Schema;
+    using static Talrotrolp.Bravelor.Schema;
 
     /// <summary>
     /// Class DataSet

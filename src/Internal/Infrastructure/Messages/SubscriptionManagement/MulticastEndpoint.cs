@@ -6,7 +6,6 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManag
     using Talrotrolp.Bravelor.Internal;
     using Talrotrolp.Bravelor.Internal.Infrastructure;
     using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-    using Talrotrolp.Bravelor.Internal.Schema;
 
     /// <summary>
     /// Class MulticastEndpoint

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encoder;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Formatter;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Schema;
-using Element = Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Message.Element;
+using static Talrotrolp.Bravelor.Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement
 {

@@ -1,10 +1,5 @@
 using System;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encoder;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Formatter;
-using Element = Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Message.Element;
-using ValueWithCreateFlag = Talrotrolp.Bravelor.Internal.Infrastructure.Common.ValueWithCreateFlag;
-using SchemaDefinitionProviders = Talrotrolp.Bravelor.Internal.Infrastructure.Schema.SchemaDefinitionProviders;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement
 {

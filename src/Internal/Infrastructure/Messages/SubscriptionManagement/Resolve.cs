@@ -1,9 +1,5 @@
 using System;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encoder;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Formatter;
-using Talrotrolp.Bravelor.Internal.Infrastructure.Schema;
-using Element = Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Message.Element;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement
 {

@@ -53,8 +53,8 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManag
         /// </summary>
         public int ManipulateAttributes(AttributeManipulator manip)
         {
-            d_id = manip.manipulateAttribute<int>(d_id, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ID]);
-            d_uts = manip.manipulateAttribute<string>(d_uts, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_UTS]);
+            d_id = manip.manipulateAttribute(d_id, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ID]);
+            d_uts = manip.manipulateAttribute(d_uts, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_UTS]);
             return 0;
         }
 
@@ -62,8 +62,8 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManag
         {
             switch(attributeId)
             {
-                case ATTRIBUTE_ID_ID: d_id = manip.manipulateAttribute<int>(d_id, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ID]); break;
-                case ATTRIBUTE_ID_UTS: d_uts = manip.manipulateAttribute<string>(d_uts, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_UTS]); break;
+                case ATTRIBUTE_ID_ID: d_id = manip.manipulateAttribute(d_id, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ID]); break;
+                case ATTRIBUTE_ID_UTS: d_uts = manip.manipulateAttribute(d_uts, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_UTS]); break;
                 // Unknown ids throw here, whereas LookupAttributeInfo returns null for the same
                 // input.
                 default: throw new System.ArgumentException("Invalid attributeid: " + attributeId.ToString());
@@ -75,8 +75,8 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManag
         {
             switch(attributeId)
             {
-                case ATTRIBUTE_ID_ID: visitor.visitAttribute<int>(d_id, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ID]); break;
-                case ATTRIBUTE_ID_UTS: visitor.visitAttribute<string>(d_uts, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_UTS]); break;
+                case ATTRIBUTE_ID_ID: visitor.visitAttribute(d_id, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ID]); break;
+                case ATTRIBUTE_ID_UTS: visitor.visitAttribute(d_uts, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_UTS]); break;
                 default: throw new System.ArgumentException("Invalid attributeid: " + attributeId.ToString());
             }
             return 0;
@@ -84,8 +84,8 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManag
 
         public int AccessAttributes(AttributeVisitor visitor)
         {
-            visitor.visitAttribute<int>(d_id, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ID]);
-            visitor.visitAttribute<string>(d_uts, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_UTS]);
+            visitor.visitAttribute(d_id, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_ID]);
+            visitor.visitAttribute(d_uts, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_UTS]);
             return 0;
         }
 

@@ -1,5 +1,4 @@
 using System;
-using Schema = Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Schema = Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Schema;
+using Schema = Talrotrolp.Bravelor.Schema;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement
 {

@@ -1,15 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Datetime = Talrotrolp.Bravelor.Datetime;
-using Element = Talrotrolp.Bravelor.Element;
-using Event = Talrotrolp.Bravelor.Event;
-using Identity = Talrotrolp.Bravelor.Identity;
-using Message = Talrotrolp.Bravelor.Message;
 using Name = Talrotrolp.Bravelor.Name;
-using Request = Talrotrolp.Bravelor.Request;
-using Service = Talrotrolp.Bravelor.Service;
-using Session = Talrotrolp.Bravelor.Session;
-using SessionOptions = Talrotrolp.Bravelor.SessionOptions;
 
 #pragma warning disable 219
 #pragma warning disable 162
