@@ -168,7 +168,13 @@ namespace Talrotrolp.Bravelor.Internal.Platform.Interfaces
             IO_ERROR,
             ERROR_COMM,
             AUTH_FAILURE,
-            SEND_FAILURE
+            SEND_FAILURE,
+            CANCELLED,
+
+            // The same outcomes under the names some callers use.
+            SUCCESS = FINAL_RESPONSE,
+            OK = FINAL_RESPONSE,
+            PARTIAL_DATA = PARTIAL_RESPONSE
         }
 
         /// <summary>
