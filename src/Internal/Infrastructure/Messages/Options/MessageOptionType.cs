@@ -1,0 +1,11 @@
+namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options
+{
+    /// <summary>
+    /// Prolog option types looked up in received requests.
+    /// </summary>
+    internal static class MessageOptionType
+    {
+        public const short PROTOCOL_OPTION_AUTH_USER_INFO = MessageOption.PROTOCOL_OPTION_AUTH_USER_INFO;
+        public const short TAIL_OPTION_API_IDENT = MessageOption.TAIL_OPTION_API_IDENT;
+    }
+}
