@@ -7,7 +7,6 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
 using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
 using Talrotrolp.Bravelor.Internal.Events.SelfDescribing;
-using Talrotrolp.Bravelor.Internal.Schema;
 using static Talrotrolp.Bravelor.Internal.Events.SelfDescribing.SelfDescribingUtils;
 
 namespace Talrotrolp.Bravelor.Internal
