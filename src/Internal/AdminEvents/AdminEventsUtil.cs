@@ -14,6 +14,7 @@ namespace Talrotrolp.Bravelor.Internal.AdminEvents
     using ErrorInfo = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.ErrorInfo;
     using ResultCode = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.ResultCode;
     using SubscriptionException = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionException;
+    using Error = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManagement.Error;
 
     /// <summary>
     /// Builds the admin messages and events that the session publishes on its own, against the
