@@ -90,11 +90,11 @@ namespace Talrotrolp.Bravelor.Internal {
             d_messages.Add(new TopicMessage(topic,messageInfo));
         }
 
-        internal override MessageIteratorImpl iterator() {
+        internal override Interfaces.IMessageIterator iterator() {
             return new ProviderEventIterator(d_messages);
         }
 
-        private class ProviderEventIterator : MessageIteratorImpl {
+        private class ProviderEventIterator : Interfaces.IMessageIterator {
             private int d_currentIndex = 0;
             private List<TopicMessage> d_messages;
 
@@ -106,16 +106,16 @@ namespace Talrotrolp.Bravelor.Internal {
                 d_messages = messages;
             }
 
-            public bool isValid() {
-                return d_currentIndex < maxIndex();
+            public bool IsValid {
+                get { return d_currentIndex < maxIndex(); }
             }
 
-            public bool next() {
+            public bool Next() {
                 return (++d_currentIndex) < maxIndex();
             }
 
-            public MessageImpl value() {
-                // No bounds guard here; call only while isValid() is true.
+            public MessageImpl Value() {
+                // No bounds guard here; call only while IsValid is true.
                 TopicMessage topicMessage = d_messages[d_currentIndex];
                 // Create Message on the fly from the topic message.
                 return new MessageImpl(

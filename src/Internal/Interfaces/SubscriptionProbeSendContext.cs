@@ -3,7 +3,6 @@ using Talrotrolp.Bravelor.Internal.Authorization.Implementation;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
-using PlatformMessageType = Talrotrolp.Bravelor.Internal.ServiceAPI.PlatformMessageType;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
 
 namespace Talrotrolp.Bravelor.Internal.Interfaces

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 
-using Talrotrolp.Bravelor.Internal.Infrastructure.Dashboard;
 
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
 {

@@ -22,7 +22,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation {
             this.handle = handle;
         }
 
-        public void OnResponse(PlatformProxy.RequestResult result, MessageProlog prolog, ByteBuffer payload) {
+        public void OnResponse(PlatformProxy.RequestResult result, MessageProlog prolog, ByteBuffer payload, RequestGuid guid) {
             // Called once per response with the stored arguments; the handler itself keeps no
             // state about whether it has already run.
             resloveCallback(handle, result, prolog, payload, serviceName, completionCallback);

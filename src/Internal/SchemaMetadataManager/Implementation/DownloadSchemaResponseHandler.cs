@@ -25,7 +25,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation {
         /// Forwards the result, prolog and payload unchanged and adds the stored name and id, so
         /// one callback can tell which download a response answers.
         /// </summary>
-        public void OnResponse(RequestResult result, MessageProlog prolog, ByteBuffer payload) {
+        public void OnResponse(RequestResult result, MessageProlog prolog, ByteBuffer payload, RequestGuid guid) {
             schemaDownloadCallback.OnComplete(result, prolog, payload, serviceName, schemaId);
         }
     }

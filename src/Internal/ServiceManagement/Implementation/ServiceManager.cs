@@ -25,7 +25,7 @@ using Talrotrolp.Bravelor.Internal.ServiceManagement.Delegates;
 using Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation.Components;
 using Talrotrolp.Bravelor.Internal.Infrastructure;
 
-using ConnectionContext = Talrotrolp.Bravelor.Internal.Interfaces.ConnectionContext;
+using ConnectionContext = Talrotrolp.Bravelor.Internal.ConnectionContext;
 using EventImpl = Talrotrolp.Bravelor.Internal.Interfaces.EventImpl;
 
 namespace Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation

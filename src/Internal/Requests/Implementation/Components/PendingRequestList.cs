@@ -6,7 +6,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Platform.Interfaces;
-using Name = Talrotrolp.Bravelor.Internal.Infrastructure.Collections.Name;
+using Name = Talrotrolp.Bravelor.Name;
 
 using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 

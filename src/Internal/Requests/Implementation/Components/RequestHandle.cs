@@ -3,7 +3,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Collections;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
-using Name = Talrotrolp.Bravelor.Internal.Infrastructure.Collections.Name;
+using Name = Talrotrolp.Bravelor.Name;
 using CorrelationId = Talrotrolp.Bravelor.CorrelationID;
 using Talrotrolp.Bravelor.Internal.ServiceConnections.Implementation.Components;
 
