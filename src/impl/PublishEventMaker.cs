@@ -1,4 +1,5 @@
 using Talrotrolp.Bravelor.impl.intf;
+using Talrotrolp.Bravelor.Internal.ServiceImplementation;
 
 namespace Talrotrolp.Bravelor.impl
 {

@@ -1,4 +1,5 @@
 using System.Collections;
+using Talrotrolp.Bravelor.Internal.Requests.Implementation.Components;
 
 namespace Talrotrolp.Bravelor.impl {
     /// <summary>

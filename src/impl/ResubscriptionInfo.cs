@@ -1,3 +1,5 @@
+using Talrotrolp.Bravelor.Internal.ServiceImplementation;
+
 namespace Talrotrolp.Bravelor.impl
 {
     /// <summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections;
+using Talrotrolp.Bravelor.Internal;
 namespace Talrotrolp.Bravelor.impl {
 internal class ServiceDefinitionResolveCache {
     private Hashtable d_svcDefinitionNameCache;

@@ -1,6 +1,9 @@
 using System;
 using Talrotrolp.Bravelor.impl.compat.util.concurrent.atomic;
 using Talrotrolp.Bravelor.impl.intf;
+using Talrotrolp.Bravelor.Internal.ServiceImplementation;
+using Talrotrolp.Bravelor.Internal.Authorization.Implementation;
+using Talrotrolp.Bravelor.Internal.Compatibility.Utilities.Concurrent.Atomic;
 
 namespace Talrotrolp.Bravelor.impl
 {

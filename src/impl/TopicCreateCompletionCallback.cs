@@ -1,4 +1,5 @@
 using Talrotrolp.Bravelor.impl.infr.msg;
+using Talrotrolp.Bravelor.Internal;
 
 namespace Talrotrolp.Bravelor.impl
 {

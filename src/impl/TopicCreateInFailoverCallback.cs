@@ -1,3 +1,5 @@
+using Talrotrolp.Bravelor.Internal;
+
 namespace Talrotrolp.Bravelor.impl
 {
     interface TopicCreateInFailoverCallback

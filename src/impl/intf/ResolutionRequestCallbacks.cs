@@ -1,3 +1,5 @@
+using Talrotrolp.Bravelor.Internal;
+
 #pragma warning disable IDE1006 // Naming Styles
 
 namespace Talrotrolp.Bravelor.impl.intf

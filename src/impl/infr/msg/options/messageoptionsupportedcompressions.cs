@@ -1,5 +1,5 @@
 using System;
-using Talrotrolp.Bravelor.impl.infr.io;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
 
 namespace Talrotrolp.Bravelor.impl.infr.msg.options
 {
