@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+
+using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
+using Talrotrolp.Bravelor.Internal.Requests;
+
+namespace Talrotrolp.Bravelor.Stubs
+{
+    /// <summary>
+    /// Answers one V1 message that a client sent after the handshake. The payload is the bytes
+    /// after the prolog, without the padding.
+    /// </summary>
+    internal delegate void MessageHandler(ServerConnection connection, MessageProlog prolog, byte[] payload);
+
+    /// <summary>
+    /// Listens on 127.0.0.1, runs the handshake with each client on a thread of its own, then hands
+    /// every message to the handler registered for its type; messages with no handler are dropped.
+    /// The console program and the tests both start it through Start/Stop.
+    /// </summary>
+    internal class PlatformServer
+    {
+        /// <summary>
+        /// The features the server grants in CONNECTGRANT: none of ROUTER_ID, CLUSTER_INFO_SUPPORTED,
+        /// ALIVE_REQUEST_SUPPORTED, KEEPALIVE_SEND_INTERVAL or RDPAUTH_SUPPORTED, so the client takes
+        /// its legacy start path and legacy subscriptions.
+        /// </summary>
+        public const string DefaultFeatures = "APIPLUS_SUPPORTED:1\r\n";
+
+        private readonly X509Certificate2 d_certificate;
+        private readonly Dictionary<MessageType, MessageHandler> d_handlers =
+            new Dictionary<MessageType, MessageHandler>();
+        private readonly List<ServerConnection> d_connections = new List<ServerConnection>();
+        private readonly object d_lock = new object();
+        private TcpListener d_listener;
+        private Thread d_acceptThread;
+
+        /// <param name="certificate">With a certificate the server asks each client for TLS
+        /// (START_TLS) after CONNECTGRANT and serves it with this certificate; null for plain TCP.
+        /// </param>
+        public PlatformServer(X509Certificate2 certificate = null)
+        {
+            d_certificate = certificate;
+            Features = DefaultFeatures;
+            SetHandler(MessageType.ALIVE_REQUEST, AnswerAliveRequest);
+            SetHandler(MessageType.REQUEST, EchoRequest);
+        }
+
+        public int Port { get; private set; }
+
+        public string Features { get; set; }
+
+        /// <summary>
+        /// Where the server writes one line per connection and per unhandled message; null for none.
+        /// </summary>
+        public TextWriter Log { get; set; }
+
+        public X509Certificate2 Certificate
+        {
+            get { return d_certificate; }
+        }
+
+        /// <summary>
+        /// Registers the handler for a message type, replacing the one before.
+        /// </summary>
+        public void SetHandler(MessageType messageType, MessageHandler handler)
+        {
+            lock (d_lock)
+            {
+                d_handlers[messageType] = handler;
+            }
+        }
+
+        /// <summary>
+        /// Starts listening on 127.0.0.1:port (0 takes a free port; Port gives the one taken).
+        /// </summary>
+        public void Start(int port)
+        {
+            d_listener = new TcpListener(IPAddress.Loopback, port);
+            d_listener.Start();
+            Port = ((IPEndPoint)d_listener.LocalEndpoint).Port;
+            d_acceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "PlatformServer.Accept" };
+            d_acceptThread.Start();
+        }
+
+        /// <summary>
+        /// Stops listening and closes every connection.
+        /// </summary>
+        public void Stop()
+        {
+            if (d_listener == null)
+            {
+                return;
+            }
+            d_listener.Stop();
+            d_acceptThread.Join();
+            d_listener = null;
+            List<ServerConnection> connections;
+            lock (d_lock)
+            {
+                connections = new List<ServerConnection>(d_connections);
+                d_connections.Clear();
+            }
+            foreach (ServerConnection connection in connections)
+            {
+                connection.Close();
+            }
+        }
+
+        internal void Write(string format, params object[] args)
+        {
+            TextWriter log = Log;
+            if (log != null)
+            {
+                lock (log)
+                {
+                    log.WriteLine(format, args);
+                }
+            }
+        }
+
+        internal void Dispatch(ServerConnection connection, MessageProlog prolog, byte[] payload)
+        {
+            MessageHandler handler;
+            lock (d_lock)
+            {
+                d_handlers.TryGetValue(prolog.MessageType, out handler);
+            }
+            if (handler == null)
+            {
+                Write("{0}: no handler for {1}, dropped", connection, prolog.MessageType);
+                return;
+            }
+            handler(connection, prolog, payload);
+        }
+
+        internal void Remove(ServerConnection connection)
+        {
+            lock (d_lock)
+            {
+                d_connections.Remove(connection);
+            }
+        }
+
+        private void AcceptLoop()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = d_listener.AcceptTcpClient();
+                }
+                catch (SocketException)
+                {
+                    return;
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
+                ServerConnection connection = new ServerConnection(this, client);
+                lock (d_lock)
+                {
+                    d_connections.Add(connection);
+                }
+                connection.Start();
+            }
+        }
+
+        /// <summary>
+        /// ALIVE_REQUEST is answered with ALIVE_RESPONSE carrying the same context id and options
+        /// (the client's TIMESTAMP), as the client itself answers one.
+        /// </summary>
+        private static void AnswerAliveRequest(ServerConnection connection, MessageProlog prolog, byte[] payload)
+        {
+            prolog.MessageType = MessageType.ALIVE_RESPONSE;
+            connection.Send(prolog, null);
+        }
+
+        /// <summary>
+        /// For now a REQUEST is answered by a RESPONSE to the same service with the request's
+        /// context id, request GUID and payload.
+        /// </summary>
+        private static void EchoRequest(ServerConnection connection, MessageProlog prolog, byte[] payload)
+        {
+            MessageProlog response = new MessageProlog(MessageType.RESPONSE, prolog.ServiceCode);
+            response.SetContextId(prolog.ContextId, prolog.ContextIdNumWords);
+            response.PayloadEncoding = prolog.PayloadEncoding;
+            RequestGuid guid = prolog.GetRequestGuid();
+            if (guid != null)
+            {
+                response.SetRequestGuid(guid);
+            }
+            connection.Send(response, payload);
+        }
+    }
+}

@@ -1,0 +1,66 @@
+// A plain stand-in for the platform server, for the library's tests and its example. It is not the
+// platform: it speaks the wire protocol as the library's own classes define it (the handshake, the
+// keepalive and, for now, requests answered by echoing their context id), over plain TCP or TLS,
+// on 127.0.0.1 only.
+//
+//     dotnet run --project stubs/PlatformServer -- --port N [--tls --cert server.pfx --password pw]
+//
+// Port 0 takes a free port; the port listened on is printed.
+
+using System;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+
+namespace Talrotrolp.Bravelor.Stubs
+{
+    internal static class Program
+    {
+        private static int Main(string[] args)
+        {
+            int port = 8194;
+            bool tls = false;
+            string certPath = null;
+            string password = null;
+            for (int i = 0; i < args.Length; ++i)
+            {
+                switch (args[i])
+                {
+                    case "--port":
+                        port = int.Parse(args[++i]);
+                        break;
+                    case "--tls":
+                        tls = true;
+                        break;
+                    case "--cert":
+                        certPath = args[++i];
+                        break;
+                    case "--password":
+                        password = args[++i];
+                        break;
+                    default:
+                        Console.Error.WriteLine("usage: PlatformServer --port N [--tls --cert file.pfx [--password pw]]");
+                        return 2;
+                }
+            }
+            if (tls && certPath == null)
+            {
+                Console.Error.WriteLine("--tls needs --cert file.pfx");
+                return 2;
+            }
+
+            X509Certificate2 certificate =
+                tls ? X509CertificateLoader.LoadPkcs12FromFile(certPath, password) : null;
+            PlatformServer server = new PlatformServer(certificate);
+            server.Log = Console.Out;
+            server.Start(port);
+            Console.WriteLine("PlatformServer listening on 127.0.0.1:{0}{1}", server.Port, tls ? " (TLS)" : "");
+
+            ManualResetEvent stop = new ManualResetEvent(false);
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => stop.Set();
+            stop.WaitOne();
+            server.Stop();
+            return 0;
+        }
+    }
+}
