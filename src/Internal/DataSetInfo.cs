@@ -47,8 +47,8 @@ namespace Talrotrolp.Bravelor.Internal
             StreamId         = streamId;
             UpdateState = UpdateStateType.None;
             SubscriptionLost = false;
-            // A snapshot subscription starts as PSEUDO; any other starts as ACTIVE.
-            LastStreamStatus = isSnapshot ? StreamStatus.PSEUDO : StreamStatus.ACTIVE;
+            // A snapshot subscription starts as Snapshot; any other starts as Activated.
+            LastStreamStatus = isSnapshot ? StreamStatus.Snapshot : StreamStatus.Activated;
             ongoingUpdate = null;
 
         }
@@ -70,7 +70,7 @@ namespace Talrotrolp.Bravelor.Internal
             StreamId = streamId;
             UpdateState = UpdateStateType.None;
             SubscriptionLost = false;
-            LastStreamStatus = isSnapshot ? StreamStatus.PSEUDO : StreamStatus.ACTIVE;
+            LastStreamStatus = isSnapshot ? StreamStatus.Snapshot : StreamStatus.Activated;
             ongoingUpdate = null;
         }
 

@@ -226,7 +226,7 @@ namespace Talrotrolp.Bravelor.Internal
                 {
                     Logger.Verbose("Received a FORCED_RECAP_TICK_TYPE message (eventId=10000) on service {0} which has 'extended2' header with 'isSolicited' flag set to true.",
                         entry.Service.Name);
-                }else if((tickHeader.tickId() == 10000 || tickHeader.tickId() == 9999) && tickHeader.InitPaintType == InitPaintType.None)
+                }else if((tickHeader.tickId() == 10000 || tickHeader.tickId() == 9999) && tickHeader.InitPaintType == InitPaintType.NotInitPaint)
                 {
                     Logger.Verbose("Received a recap message with eventId={0} but no init paint flags in the 'extended2' header",
                         tickHeader.tickId());

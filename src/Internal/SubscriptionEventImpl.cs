@@ -44,6 +44,16 @@ namespace Talrotrolp.Bravelor.Internal
             get { return d_isValid; }
         }
 
+        public bool appendToDataLoss(SubscriptionDataLossEventImpl dataLossEvent)
+        {
+            return dataLossEvent.Append(Type);
+        }
+
+        public SubscriptionDataLossEventImpl createDataLoss()
+        {
+            return new SubscriptionDataLossEventImpl(Type);
+        }
+
         /// <summary>
         /// The registry is read through the snapshot function when one was given, so the iterator
         /// sees the subscriptions as they are when iteration starts.

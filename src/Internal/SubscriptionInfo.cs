@@ -107,10 +107,10 @@ namespace Talrotrolp.Bravelor.Internal
                 requestLabel,
                 -1);
             this.dataSetList = new List<DataSetInfo>();
-            // Every subscription starts as Pending. The status is held as an int inside an atomic
+            // Every subscription starts as Subscribing. The status is held as an int inside an atomic
             // integer so that reads and getAndSet act on a single value.
             this.subscriptionStatus = new JaltetraAtomicInteger(
-                (int)SubscriptionManagement.Implementation.Components.SubscriptionStatus.Pending);
+                (int)SubscriptionManagement.Implementation.Components.SubscriptionStatus.Subscribing);
             this.correlationId = correlationId;
             this.identity = identity;
             pendingResubscriptions = new Queue<SubscriptionRequestInfo>();

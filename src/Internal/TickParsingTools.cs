@@ -6,6 +6,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Talrotrolp.Bravelor.Internal.Logging;
 using Logger = Talrotrolp.Bravelor.Internal.Logging.Logger;
+using Datatype = Talrotrolp.Bravelor.Schema.Datatype;
 using Talrotrolp.Bravelor.Internal.Events.SelfDescribing;
 using static Talrotrolp.Bravelor.Internal.Events.SelfDescribing.SelfDescribingUtils;
 

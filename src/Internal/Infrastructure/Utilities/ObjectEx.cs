@@ -35,5 +35,13 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
             var other = obj as T;
             return other != null && @this.Equals(other);
         }
+
+        // The struct counterpart of EqualsClass: false for a null obj or one of another type.
+        [Pure]
+        public static bool EqualsStruct<T>(T @this, object obj)
+            where T : struct, IEquatable<T>
+        {
+            return obj is T && @this.Equals((T)obj);
+        }
     }
 }

@@ -68,7 +68,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                     terminatedSnapshotRequests,
                     guids));
                 this.logger.Verbose("Published {0} for {1} outstanding requests",
-                    AdminMessageDefinitions.Names.RequestFailure,
+                    Names.RequestFailure,
                     terminatedSnapshotRequests.Count);
             }
 
@@ -81,7 +81,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
             if (message == null)
             {
                 this.logger.Warning("Failed to create {0} message for CID: {1}",
-                    AdminMessageDefinitions.Names.RequestTemplateTerminated, snapshotContext.StatusCid());
+                    Names.RequestTemplateTerminated, snapshotContext.StatusCid());
                 return;
             }
 
@@ -121,7 +121,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                                     "Topic: '{0}'" +
                                     "DataSet UTS: '{1}'" +
                                     "RequestId: '{2}'.", topicString, uts, guid);
-                return this.ConnectivityHasNewHosts(connectivity, handles);
+                return ConnectivityHasNewHosts(connectivity, handles);
             }
 
             string routerId = routedResult.route().routerId();

@@ -174,10 +174,10 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
         // that are resent here.
         SendPendingRequests(serviceCode);
 
-        // Only data sets that a legacy failover left in Activating are moved to Activated here;
+        // Only data sets that a legacy failover left Deactivated are moved to Activated here;
         // the others are driven by their own responses.
         var activationPredicate = new Predicate<DataSetInfo>(ds => ds.UpdateState == UpdateStateType.LegacyFailoverInProgress &&
-                                                                   ds.State == DataGramDeliveryState.Activating);
+                                                                   ds.LastStreamStatus == StreamStatus.Deactivated);
 
         foreach (var subscriptionInfoDataSets in GetFilteredDataSets(connectionContext, activationPredicate))
         {
@@ -456,7 +456,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
     {
       // A tick that is not a recap, or that ends a recap, completes the recap; any other recap
       // subtype means more recap ticks follow.
-      return tickSubType == RecapSubType.NotRecap ||
+      return tickSubType == RecapSubType.RecapTypeNotSet ||
              tickSubType == RecapSubType.RecapEnd;
     }
 

@@ -49,7 +49,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
             foreach (DataSetInfo dataSetInfo in subscriptionInfo.GetDataSetInfos())
             {
                 // Already Processed
-                if (dataSetInfo.UpdateState != UpdateState.None)
+                if (dataSetInfo.UpdateState != UpdateStateType.None)
                 {
                     continue;
                 }
@@ -286,7 +286,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
             Precondition.ParameterNotNull(subscriptionForTermination, "subscriptionForTermination");
 
             // Only process once
-            if (dataSet.UpdateState == UpdateState.None)
+            if (dataSet.UpdateState == UpdateStateType.None)
             {
                 // Only want to do once per subscription, so only do when adding
                 if (!subscriptionForTermination.Add(subInfo))
@@ -297,7 +297,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                 // Data sets are closed and the status set to Cancelled before
                 // TerminateSubscription runs, so the later steps see the subscription as already
                 // cancelled.
-                CloseAndClearDataSets(subInfo, eventHolder);
+                CloseAndClearDataSets(subInfo, eventHolder, null);
                 subInfo.SetSubscriptionStatus(SubscriptionStatus.Cancelled);
 
                 // Terminates the subscription including mapping and registry clean-up.
@@ -346,7 +346,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
 
         /// <summary>
         /// Chooses which snapshot requests receive this recap data, based on the recap sub-type.
-        /// Normal serves a complete recap in one go: waiting requests are moved into receiving and
+        /// RecapTypeNotSet (no recap) serves a complete recap in one go: waiting requests are moved into receiving and
         /// then all receiving requests are cleared and served. RecapStart only admits requests that
         /// are currently waiting. RecapEnd serves and releases the receiving ones. Ticks in between
         /// go to whoever is receiving, without changing any state.
@@ -359,7 +359,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
             IList<CorrelationID> correlationIds;
             switch (tickSubType)
             {
-                case RecapSubType.Normal:
+                case RecapSubType.RecapTypeNotSet:
                     context.MoveWaitingRequestsToReceivingState();
                     correlationIds = context.ClearReceivingRequests();
                     break;
@@ -369,7 +369,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                 case RecapSubType.RecapEnd:
                     correlationIds = context.ClearReceivingRequests();
                     break;
-                case RecapSubType.Tick:
+                case RecapSubType.RecapIntermediate:
                 default:
                     correlationIds = context.GetReceivingRequests();
                     break;
@@ -416,7 +416,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                 {
                     context.StatusCid()
                 };
-                CancelSubscriptionsWhileLocked(correlationIDs);
+                CancelSubscriptionsWhileLocked(correlationIDs, null);
             }
         }
 
@@ -556,7 +556,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
         private SubscriptionInfo CreateSubscriptionInfo(Subscription subscription,
             AbstractIdentity identity, string userOptions)
         {
-            var topicStringAndSubInfo = ValidateSubscription(subscription);
+            var topicStringAndSubInfo = ValidateSubscription(subscription, false);
             string topic = TopicString.Util.getTopic(subscription.SubscriptionString);
             if (subscription.IsResolved)
             {

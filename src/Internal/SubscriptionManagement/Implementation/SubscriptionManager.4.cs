@@ -480,9 +480,9 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation {
             var perAuthTokenResubListMap = new Dictionary<AbstractIdentity,
                 Dictionary<ServiceImpl, List<SubscriptionInfo>>>();
 
-            // In Strict mode the first preprocessing error is rethrown, so the error list is never
+            // In FailOnFirstError mode the first preprocessing error is rethrown, so the error list is never
             // needed and stays null.
-            List<SubscriptionPreprocessError> errors = mode == SubscriptionPreprocessMode.Strict ? null
+            List<SubscriptionPreprocessError> errors = mode == SubscriptionPreprocessMode.FailOnFirstError ? null
                                                        : new List<SubscriptionPreprocessError>();
 
             var openedServiceSet = new HashSet<ServiceImpl>();
@@ -493,12 +493,12 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation {
                         openedServiceSet, resubId, userOptions);
                 } catch(Exception ex) {
                     logger.Warning("Failed to preprocess resubscription", ex);
-                    if(mode == SubscriptionPreprocessMode.Strict) {
+                    if(mode == SubscriptionPreprocessMode.FailOnFirstError) {
                         throw;
                     }
                     SubscriptionPreprocessError.ErrorCode code =
-                         ex is NotFoundException ? SubscriptionPreprocessError.ErrorCode.NOT_FOUND
-                         : SubscriptionPreprocessError.ErrorCode.ERROR;
+                         ex is NotFoundException ? SubscriptionPreprocessError.ErrorCode.CorrelationIdError
+                         : SubscriptionPreprocessError.ErrorCode.InvalidSubscriptionString;
                     var error = new SubscriptionPreprocessError(subscription.CorrelationID, 
                                     subscription.SubscriptionString, code, ex.Message);							
                     // In non-strict mode a failing subscription is reported and skipped while the

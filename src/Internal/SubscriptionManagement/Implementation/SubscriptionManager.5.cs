@@ -262,7 +262,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                                 resultCode, cid, subInfo.TopicString, guid);
                     }
                     logger.Debug("{0}", subscriptionStatus);
-                    eventHolder.AppendMessage(subscriptionStatus);
+                    eventHolder.AppendMessage(subscriptionStatus, false);
                 }
                 subscriptionFailureCb.Invoke(cid);
                 // Data sets are closed after the failure callback runs, and their access callbacks
@@ -540,7 +540,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                 var streamHandle = streamHandles[i];
                 closeMessage.streamHandleList().Add(streamHandle);
                 bool isLastSubInfo = i == streamHandles.Count - 1;
-                if (!isLastSubInfo && !requestSplitter.ShouldSplit(bytesNeeded, closeMessage.streamHandleList().Count))
+                if (!isLastSubInfo && !requestSplitter.ShouldSplit<Close>(bytesNeeded, closeMessage.streamHandleList().Count))
                 {
                     continue;
                 }

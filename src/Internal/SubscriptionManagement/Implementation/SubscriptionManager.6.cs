@@ -141,7 +141,9 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                         sub,
                         uts,
                         routedStream.routeResult(),
-                        connectivity.Keys.ToList());
+                        connectivity.Keys.ToList(),
+                        null,
+                        null);
                     var service = TopicString.Util.getServiceName(new TopicString.Resolved(uts));
 
                     // When the service's connection has changed, the connection view is updated
@@ -411,7 +413,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                     || opType == OpType.Resubscribe
                     || opType == OpType.Failover
                     || opType == OpType.Reresolve
-                    || (opType == OpType.Reroute && this.ReRouteIsSubscriptionLost(routeContext.DataSetsToReplace)))
+                    || (opType == OpType.Reroute && ReRouteIsSubscriptionLost(routeContext.DataSetsToReplace)))
                 {
                     this.ProcessSubscriptionFailure(resultCode, subInfo, eventHolder, guid);
                 }
@@ -435,7 +437,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                     || opType == OpType.Resubscribe
                     || opType == OpType.Failover
                     || opType == OpType.Reresolve
-                    || (opType == OpType.Reroute && this.ReRouteIsSubscriptionLost(openContext.DataSetsToReplace)))
+                    || (opType == OpType.Reroute && ReRouteIsSubscriptionLost(openContext.DataSetsToReplace)))
                 {
                     this.ProcessSubscriptionFailure(resultCode, subInfo, eventHolder, guid);
                 }
@@ -568,7 +570,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
             AbstractIdentity identity,
             IList<MessageOption> userOptionsList,
             OpType opType,
-            ConnectionContext connection)
+            ConnectionContext connection = null)
         {
             // retrieve connectivity handles
 
@@ -591,7 +593,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                 }
                 else
                 {
-                    var resCode = this.CreateResultCode(
+                    var resCode = CreateResultCode(
                             CreateError("No connection to send subscription request"));
 
                     this.ProcessSubscribeFailure(subscriptionList, resCode,
@@ -655,7 +657,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
             SubscriptionInfo subscriptionInfo,
             OpType opType)
         {
-            var topic = this.GetTopicFromSubscriptionInfo(subscriptionInfo, opType);
+            var topic = GetTopicFromSubscriptionInfo(subscriptionInfo, opType);
             return this.GetServiceFromTopic(topic);
         }
 
@@ -674,7 +676,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
             IReadOnlyList<string> connectivity,
             ConnectionContext sendContext)
         {
-            var topic = this.GetTopicFromSubscriptionInfo(subscriptionInfo, opType);
+            var topic = GetTopicFromSubscriptionInfo(subscriptionInfo, opType);
             var service = this.GetServiceFromTopic(topic);
 
             // Only a first subscribe moves the status to Subscribing; re-resolve and resubscribe
@@ -767,7 +769,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
             else if ((EndpointSelectorStatus.Hopeless == endpointStatus) ||
                 (EndpointSelectorStatus.Hopeless == connectivityStatus))
             {
-                var error = this.CreateResultCode("No connection to send routable request");
+                var error = CreateResultCode("No connection to send routable request");
                 this.ProcessResolveAndRouteNoConnectionFailure(requestItems, opType, error);
             }
             else

@@ -485,9 +485,9 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                 }
             }
 
-            // Start goes on even with no data sets to replace, because a new subscription has none
+            // Subscribe goes on even with no data sets to replace, because a new subscription has none
             // yet.
-            if (dataSetsBeingReplaced.Count == 0 && opType != OpType.Start)
+            if (dataSetsBeingReplaced.Count == 0 && opType != OpType.Subscribe)
                 return;
 
             var routedStreamList = topicRouting.routedStreamList();
@@ -540,7 +540,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
 
                 subStatus = ReasonResubscription;
             }
-            else if (opType == OpType.Start)
+            else if (opType == OpType.Subscribe)
             {
                 subscriptionInfo.AddDataSetInfos(resolvedDataSets);
                 subStatus = ReasonSubscription;
@@ -569,7 +569,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
                         serverAddress, subStatus, guid);
 
                 logger.Debug("{0}", subscriptionStatus);
-                eventHolder.AppendMessage(subscriptionStatus);
+                eventHolder.AppendMessage(subscriptionStatus, subscriptionInfo.IsSnapshotSubscription());
             }
             subscriptionInfo.SetSubscriptionStatus(Components.SubscriptionStatus.Subscribed);
         }

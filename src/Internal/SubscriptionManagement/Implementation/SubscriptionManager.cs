@@ -636,7 +636,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
 
                 // Only datasets on this connection whose key has this service code are
                 // deactivated. Other services on the same connection are untouched.
-                foreach (KeyValuePair<SubscriptionInfo, List<DataSetInfo>> pair in GetFilteredDataSets(connectionContext, sk => sk.ServiceId == serviceCode))
+                foreach (KeyValuePair<SubscriptionInfo, List<DataSetInfo>> pair in GetFilteredDataSets(connectionContext, sk => sk.Service.GetServiceId() == serviceCode))
                 {
                     SubscriptionInfo info = pair.Key;
                     List<DataSetInfo> datasetsList = pair.Value;

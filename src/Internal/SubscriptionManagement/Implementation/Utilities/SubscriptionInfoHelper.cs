@@ -48,7 +48,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Uti
             string uts, ConnectionContext ctx)
         {
             DataSetInfo dataSet = new DataSetInfo(cid, service, topicString, permissions, eventFilter, fieldFilter,
-                uts, ctx);
+                uts, ctx, DataSetInfo.UnknownStreamHandle, DataSetInfo.UnknownStreamId, subInfo.IsSnapshotSubscription());
             subInfo.AddDataSetInfo(dataSet);
             return dataSet;
         }
