@@ -7,7 +7,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
     static class EnumerableEx
     {
         [Pure]
-        public static bool SequenceEquals<T>([CanBeNull] IEnumerable<T> left, IEnumerable<T> right)
+        public static bool SequenceEquals<T>([CanBeNull] this IEnumerable<T> left, IEnumerable<T> right)
         {
             // Two nulls, or the same instance, count as equal.
             if (ReferenceEquals(left, right))

@@ -25,7 +25,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
         //
         // Note: Does not work with structs.
         [Pure]
-        public static bool EqualsClass<T>(T @this, object obj)
+        public static bool EqualsClass<T>(this T @this, object obj)
             where T : class, IEquatable<T>
         {
             // Reports a null @this under the name obj.
@@ -34,6 +34,14 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
             // A null obj, or one of another type, makes the result false.
             var other = obj as T;
             return other != null && @this.Equals(other);
+        }
+
+        // The same pattern for structs: obj must be a boxed T.
+        [Pure]
+        public static bool EqualsStruct<T>(this T @this, object obj)
+            where T : struct, IEquatable<T>
+        {
+            return obj is T other && @this.Equals(other);
         }
     }
 }

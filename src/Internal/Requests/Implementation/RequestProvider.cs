@@ -728,7 +728,7 @@ namespace Talrotrolp.Bravelor.Internal.Requests.Implementation
 						// The same request element is re-encoded for each part, so the window must
 						// be set before each SendRequestSinglePart call encodes it.
 						pivotElem.setEncodingWindow(runningNum, lastWindowIndex);
-						var bundleReqOption = new MessageOptionRequestInfo(MessageOptionRequestInfo.RequestOrigin.SPLIT,
+						var bundleReqOption = new MessageOptionRequestInfo(MessageOptionRequestInfo.RequestOrigin.ClientSplit,
 							bundleNum,
 							runningNum,
 							totalNumValues);
@@ -1258,7 +1258,7 @@ namespace Talrotrolp.Bravelor.Internal.Requests.Implementation
 				prolog.AppendOption(resumeEncodingTypeOption);
 			}
 
-			var resubmitOption = new MessageOptionRequestInfo(MessageOptionRequestInfo.RequestOrigin.IMPLICIT_RESUBMIT);
+			var resubmitOption = new MessageOptionRequestInfo(MessageOptionRequestInfo.RequestOrigin.ServerResubmit);
 			prolog.AppendOption(resubmitOption);
 
 			if (userRequest.UserOptionsList != null)

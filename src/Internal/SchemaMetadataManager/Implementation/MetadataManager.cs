@@ -77,7 +77,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                 List<CorrelationID> correlationIds = new List<CorrelationID> { requestHandle.CorrelationId };
                 // Cancels by correlation id so a late resolve or download response for this
                 // request is dropped by the request provider.
-                requestProvider.CorrelationCanceler().Cancel(correlationIds, text: null);
+                requestProvider.CorrelationCanceler().Cancel(correlationIds, userOptionsList: null);
                 if (requestHandle.ContextId.HasValue)
                 {
                     long contextId = requestHandle.ContextId.Value;

@@ -771,13 +771,13 @@ namespace Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation
                     registrationParts  |= RegistrationPartsValues.Operations;
                 }
                 if (service.SubscriberResolutionServiceId.HasValue &&
-                    service.PublisherType == PublisherType.Unspecified)
+                    service.PublisherType == PublisherType.LocalPublisher)
                 {
                     registrationParts |= RegistrationPartsValues.Subscribing;
                 }
 
                 if (service.PublisherResolutionServiceId.HasValue &&
-                    service.PublisherType == PublisherType.Unspecified)
+                    service.PublisherType == PublisherType.LocalPublisher)
                 {
                     registrationParts |= RegistrationPartsValues.Publishresolution;
                 }
@@ -1525,9 +1525,8 @@ namespace Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation
 
             // Checking authorization for response contribution.
             var unAuthorized = new HashSet<uint>();
-            foreach (Operation op in service.Operations)
+            foreach (var id in service.GetOperationServiceIds())
             {
-                var id = ((OperationImpl)op).ServiceId();
                 if (!identity.IsAuthorizedToProvide(id) && !unAuthorized.Contains(id))
                 {
                     unAuthorized.Add(id);

@@ -19,7 +19,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options.ServiceId
             Encode();
         }
 
-        public ServiceIdentificationOption(uint serviceCatalogId, int? permissionId)
+        public ServiceIdentificationOption(uint serviceCatalogId, int? permissionId = null)
         {
             // The uint catalog id is stored as an int; values above int.MaxValue become negative
             // and come back unchanged through the getter.
