@@ -19,12 +19,6 @@ namespace Talrotrolp.Bravelor.Internal
         private static int nextConnectionId;
 
         /// <summary>
-        /// The shared primary context uses platform -1 and connection 0. Generated numbers start at
-        /// 1, so they differ from it until the counter wraps.
-        /// </summary>
-        private static readonly ConnectionContext primaryConnectionContext = new ConnectionContext(new PlatformIdentifier(-1), 0);
-
-        /// <summary>
         /// The precomputed hash value.
         /// </summary>
         private readonly int hash;
@@ -79,11 +73,6 @@ namespace Talrotrolp.Bravelor.Internal
         /// <param name="platformId">The platform identifier.</param>
         public ConnectionContext(int platformId): this(new PlatformIdentifier(platformId))
         {
-        }
-
-        public static ConnectionContext primaryConnection()
-        {
-            return primaryConnectionContext;
         }
 
         /// <summary>

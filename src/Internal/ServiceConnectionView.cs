@@ -14,12 +14,14 @@ namespace Talrotrolp.Bravelor.Internal
     internal class ServiceConnectionView : IServiceConnectionView
     {
         private readonly Dictionary<ServiceImpl, ConnectionContext> d_subConnectionServiceCodeMap;
+        private readonly Dictionary<uint, ConnectionContext> d_connectionServiceCodeMap;
         private readonly object d_lock = new object();
         private readonly Logger logger;
 
         public ServiceConnectionView(LoggerCreator loggerCreator)
         {
             d_subConnectionServiceCodeMap = new Dictionary<ServiceImpl, ConnectionContext>();
+            d_connectionServiceCodeMap = new Dictionary<uint, ConnectionContext>();
             logger = loggerCreator.Create(nameof(ServiceConnectionView));
         }
 
@@ -74,6 +76,33 @@ namespace Talrotrolp.Bravelor.Internal
             }
 
             return serviceNames;
+        }
+
+        public void UpdateConnection(ConnectionContext ctx, uint serviceCode)
+        {
+            lock (d_lock)
+            {
+                logger.Debug("Updating service code {0} to connection {1}", serviceCode, ctx);
+                d_connectionServiceCodeMap[serviceCode] = ctx;
+            }
+        }
+
+        public ConnectionContext GetConnection(uint serviceCode)
+        {
+            lock (d_lock)
+            {
+                return d_connectionServiceCodeMap.TryGetValue(serviceCode, out ConnectionContext ctx)
+                    ? ctx
+                    : null;
+            }
+        }
+
+        public List<uint> GetAllServiceCodes(ConnectionContext ctx)
+        {
+            lock (d_lock)
+            {
+                return d_connectionServiceCodeMap.Where(x => object.Equals(x.Value, ctx)).Select(x => x.Key).ToList();
+            }
         }
     }
 }

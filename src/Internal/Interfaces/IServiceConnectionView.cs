@@ -16,5 +16,11 @@ namespace Talrotrolp.Bravelor.Internal.Interfaces
     /// Lists every service mapped to one connection, for example to move them when it drops.
     /// </summary>
     List<ServiceImpl> GetAllSubServiceCodes(ConnectionContext ctx);
+    /// <summary>
+    /// The same view for request service codes, kept by the request probe.
+    /// </summary>
+    void UpdateConnection(ConnectionContext ctx, uint serviceCode);
+    ConnectionContext GetConnection(uint serviceCode);
+    List<uint> GetAllServiceCodes(ConnectionContext ctx);
   }
 }

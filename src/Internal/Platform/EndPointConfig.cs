@@ -38,7 +38,7 @@ namespace Talrotrolp.Bravelor.Internal.Platform
 
         public override bool Equals(object obj)
         {
-            return this.EqualsClass(obj);
+            return ObjectEx.EqualsClass(this, obj);
         }
 
         public bool Equals(EndPointConfig other)

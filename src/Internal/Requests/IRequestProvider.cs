@@ -217,6 +217,14 @@ namespace Talrotrolp.Bravelor.Internal.Requests
         IEnumerable<uint> GetServiceCodes( ConnectionContext ctx );
 
         /// <summary>
+        ///     Whether a request for the service code is pending, and the identity it was sent for
+        /// </summary>
+        /// <param name="userHandle">Identity of the pending request</param>
+        /// <param name="serviceCode">Service code</param>
+        /// <returns>true if a request is pending</returns>
+        bool IsRequestPending( out Authorization.Implementation.UserHandleImpl userHandle, uint serviceCode );
+
+        /// <summary>
         ///     Connection is no longer valid.
         /// </summary>
         /// <param name="connectionContext">Connection context</param>

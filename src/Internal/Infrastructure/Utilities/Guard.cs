@@ -8,7 +8,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
         [AssertionMethod]
         public static void ParameterNotNull(
             [AssertionCondition(AssertionConditionType.IS_NOT_NULL)]
-            [CanBeNull] object argument,
+            [CanBeNull] this object argument,
             [NotNull] string parameterName)
         {
             // A null parameterName is itself a usage error and is rejected before the argument is

@@ -25,7 +25,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
         //
         // Note: Does not work with structs.
         [Pure]
-        public static bool EqualsClass<T>(this T @this, object obj)
+        public static bool EqualsClass<T>(T @this, object obj)
             where T : class, IEquatable<T>
         {
             // Reports a null @this under the name obj.

@@ -17,7 +17,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
         [AssertionMethod]
         public static void ParameterNotNull<T>(
             [AssertionCondition(AssertionConditionType.IS_NOT_NULL)]
-            [CanBeNull] this T argument,
+            [CanBeNull] T argument,
             [NotNull] string parameterName)
         {
             if (argument == null)

@@ -431,6 +431,17 @@ namespace Talrotrolp.Bravelor.Internal.Requests.Implementation
 			}
 		}
 
+		public bool IsRequestPending(out Authorization.Implementation.UserHandleImpl userHandle, uint serviceCode)
+		{
+			lock (@lock)
+			{
+				// The identity of the first user request with a part sent for this service code.
+				var userRequest = cidRequestMap.Values.FirstOrDefault(x => x.OngoingRequests.Any(r => r.ServiceCode() == serviceCode));
+				userHandle = userRequest?.Identity as Authorization.Implementation.UserHandleImpl;
+				return userRequest != null;
+			}
+		}
+
 		public void SendForceRequest(IResponseHandler responseHandler,
 			MessageProlog prolog,
 			ByteBufferOutputStream payload,

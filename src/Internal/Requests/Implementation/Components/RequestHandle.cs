@@ -22,7 +22,7 @@ namespace Talrotrolp.Bravelor.Internal.Requests.Implementation.Components
             timer = null;
             // Defaults to the primary connection; only the constructor taking a ConnectionContext
             // overrides it.
-            Connection = ConnectionContext.primaryConnection();
+            Connection = ConnectionContext.Any;
         }
 
         public RequestHandle(CorrelationID correlationId, IList<MessageOption> userOptions,
