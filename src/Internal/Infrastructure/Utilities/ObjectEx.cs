@@ -36,12 +36,12 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
             return other != null && @this.Equals(other);
         }
 
-        // The struct counterpart of EqualsClass: false for a null obj or one of another type.
+        // The same pattern for structs: obj must be a boxed T.
         [Pure]
-        public static bool EqualsStruct<T>(T @this, object obj)
+        public static bool EqualsStruct<T>(this T @this, object obj)
             where T : struct, IEquatable<T>
         {
-            return obj is T && @this.Equals((T)obj);
+            return obj is T other && @this.Equals(other);
         }
     }
 }

@@ -431,6 +431,17 @@ namespace Talrotrolp.Bravelor.Internal.Requests.Implementation
 			}
 		}
 
+		public bool IsRequestPending(out Authorization.Implementation.UserHandleImpl userHandle, uint serviceCode)
+		{
+			lock (@lock)
+			{
+				// The identity of the first user request with a part sent for this service code.
+				var userRequest = cidRequestMap.Values.FirstOrDefault(x => x.OngoingRequests.Any(r => r.ServiceCode() == serviceCode));
+				userHandle = userRequest?.Identity as Authorization.Implementation.UserHandleImpl;
+				return userRequest != null;
+			}
+		}
+
 		public void SendForceRequest(IResponseHandler responseHandler,
 			MessageProlog prolog,
 			ByteBufferOutputStream payload,
@@ -728,7 +739,7 @@ namespace Talrotrolp.Bravelor.Internal.Requests.Implementation
 						// The same request element is re-encoded for each part, so the window must
 						// be set before each SendRequestSinglePart call encodes it.
 						pivotElem.setEncodingWindow(runningNum, lastWindowIndex);
-						var bundleReqOption = new MessageOptionRequestInfo(MessageOptionRequestInfo.RequestOrigin.SPLIT,
+						var bundleReqOption = new MessageOptionRequestInfo(MessageOptionRequestInfo.RequestOrigin.ClientSplit,
 							bundleNum,
 							runningNum,
 							totalNumValues);
@@ -1258,7 +1269,7 @@ namespace Talrotrolp.Bravelor.Internal.Requests.Implementation
 				prolog.AppendOption(resumeEncodingTypeOption);
 			}
 
-			var resubmitOption = new MessageOptionRequestInfo(MessageOptionRequestInfo.RequestOrigin.IMPLICIT_RESUBMIT);
+			var resubmitOption = new MessageOptionRequestInfo(MessageOptionRequestInfo.RequestOrigin.ServerResubmit);
 			prolog.AppendOption(resubmitOption);
 
 			if (userRequest.UserOptionsList != null)
