@@ -1580,7 +1580,7 @@ namespace Talrotrolp.Bravelor.Internal
         private void HandleAikAuthorization(RdpAuthStatus status, RequestGuid guid,
                                             ErrorInfo errorInfo)
         {
-            if (status == RdpAuthStatus.SUCCESS)
+            if (status == RdpAuthStatus.Success)
             {
                 logger.Debug("AIK authorization succeeded.");
                 TryTransitionToSessionEstablished();
@@ -1723,7 +1723,7 @@ namespace Talrotrolp.Bravelor.Internal
                                                    UserHandleImpl identity,
                                                    RequestGuid guid)
         {
-            if (status == SingleStepAuthStatus.Success)
+            if (status == SingleStepAuthStatus.AuthSuccess)
             {
                 HandleAuthorizationSuccess(correlationId, identity);
                 return;

@@ -144,7 +144,7 @@ namespace Talrotrolp.Bravelor.Internal
             get
             {
                 return SessionIdentityAuthOptions.AuthOptionsType
-                    != AuthOptions.AuthOptionsTypeDef.None;
+                    != Authorization.Implementation.AuthOptionsType.None;
             }
         }
         public bool RecordSubscriptionDataReceiveTimes { get; set; } = false;

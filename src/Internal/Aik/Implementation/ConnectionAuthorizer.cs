@@ -109,7 +109,7 @@ namespace Talrotrolp.Bravelor.Internal.Aik.Implementation {
                 return;
             }
             // The correlation is cancelled only when a request was actually outstanding.
-            requestProvider.CorrelationCanceler().Cancel(new List<CorrelationID> {cid});
+            requestProvider.CorrelationCanceler().Cancel(new List<CorrelationID> {cid}, null);
         }
 
         public void Deauthorize() {

@@ -75,7 +75,7 @@ namespace Talrotrolp.Bravelor.Internal.Authorization.Implementation
                 // ClearActiveRequest. A request holding a token uses User credentials; one without
                 // uses App credentials.
                 this.activeRequestCid = value.Cid;
-                this.authCredentialType = value.HasToken() ? AuthCredentialType.User : AuthCredentialType.App;
+                this.authCredentialType = value.HasToken() ? AuthCredentialType.Token : AuthCredentialType.NonToken;
             }
         }
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Net.Security;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
-using System.Threading;
 using System.Threading.Tasks;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Network.Interfaces;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
@@ -17,14 +16,12 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
   /// <summary>
   /// Runs the client side of the TLS handshake the server asks for with START_TLS. The peer is
   /// accepted only if its certificate chains to one of the trusted certificates of the TLS
-  /// options; the client certificate, if the options have one, is offered. A handshake that
-  /// does not finish within the options' handshake timeout is aborted and fails.
+  /// options; no client certificate is offered.
   /// </summary>
   internal class TlsInitialHandshaker : ITlsInitialHandshaker
   {
     private readonly TlsOptions tlsOptions;
     private readonly SslStreamFactory sslStreamFactory;
-    private readonly ITimerEventManagerFactory timerEventManagerFactory;
     private readonly SslProtocols sslProtocols;
     private readonly Logger logger;
 
@@ -36,24 +33,13 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
     {
       this.tlsOptions = tlsOptions;
       this.sslStreamFactory = sslStreamFactory;
-      this.timerEventManagerFactory = timerEventManagerFactory;
       this.sslProtocols = sslProtocols;
       this.logger = loggerCreator.Create(nameof(TlsInitialHandshaker));
     }
 
     public void DoHandshake(HandshakeFinished cb, Stream stream)
     {
-      var sslStream = sslStreamFactory.Create(stream, ChooseClientCertificate, CheckPeerCertificate);
-      // Disposing the stream is what aborts a handshake still in progress.
-      var timer = timerEventManagerFactory.TimerEventManager(
-        state =>
-        {
-          logger.Warning("TLS handshake timed out after {0}ms", tlsOptions.TlsHandshakeTimeoutMs);
-          sslStream.Dispose();
-        },
-        null,
-        tlsOptions.TlsHandshakeTimeoutMs,
-        Timeout.Infinite);
+      var sslStream = sslStreamFactory.Create(stream, null, CheckPeerCertificate);
 
       var options = new SslClientAuthenticationOptions
       {
@@ -68,7 +54,6 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
       }
       catch (Exception e)
       {
-        timer.Dispose();
         logger.Warning("TLS handshake failed to start", e);
         cb(Status.FAILURE, sslStream);
         return;
@@ -76,7 +61,6 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
 
       handshake.ContinueWith(task =>
       {
-        timer.Dispose();
         if (task.IsFaulted || task.IsCanceled)
         {
           logger.Warning("TLS handshake failed", task.Exception?.GetBaseException());
@@ -86,15 +70,6 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
         logger.Info("TLS handshake done: {0} {1}", sslStream.SslProtocol, sslStream.CipherAlgorithm);
         cb(Status.SUCCESS, sslStream);
       }, TaskScheduler.Default);
-    }
-
-    private X509Certificate ChooseClientCertificate(object sender,
-                                                    string targetHost,
-                                                    X509CertificateCollection localCertificates,
-                                                    X509Certificate remoteCertificate,
-                                                    string[] acceptableIssuers)
-    {
-      return tlsOptions.ClientCredentials;
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
 
     internal class DisplayIP
     {
-        private static readonly Logger Logger = LoggerCreator.CreateUnscoped(nameof(DisplayIP));
+        private static readonly Logging.Logger Logger = LoggerCreator.CreateUnscoped(nameof(DisplayIP));
 
         //
         // Public interface

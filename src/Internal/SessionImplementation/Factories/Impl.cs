@@ -7,6 +7,7 @@ using Talrotrolp.Bravelor.Internal.SubscriptionManagement;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation;
 using Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation.Handlers;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
+using Talrotrolp.Bravelor.Internal.Logging;
 
 using Talrotrolp.Bravelor.Internal.Routing;
 using Talrotrolp.Bravelor.Internal.Bundling;
@@ -22,9 +23,9 @@ namespace Talrotrolp.Bravelor.Internal.SessionImplementation.Factories
     internal class DefaultSessionEventManagerFactory : ISessionEventManagerFactory
     {
         public ISessionEventManager CreateSessionEventManager(ISessionEventHandler eventHandler,
-            Interfaces.IEventDispatcher dispatcher, SessionOptionsImpl options, SchemaImpl adminSchema, int sessionId)
+            Interfaces.IEventDispatcher dispatcher, SessionOptionsImpl options, SchemaImpl adminSchema, LoggerCreator loggerCreator)
         {
-            return new SessionEventManager(eventHandler, dispatcher, options, adminSchema, sessionId);
+            return new SessionEventManager(eventHandler, dispatcher, options, adminSchema, loggerCreator);
         }
     }
 
@@ -39,15 +40,15 @@ namespace Talrotrolp.Bravelor.Internal.SessionImplementation.Factories
             EventPublisher dataPublisher, SubscriptionFailureCallback subscriptionFailureCb, IServiceManager serviceManager,
             Requests.IRequestProvider requestProvider, Platform.Interfaces.PlatformProxy platformProxy, Interfaces.IServiceConnectionView serviceConnectionView,
             PointOfPresenceIdList activePopIdList, PointOfPresenceIdMap activePopIdCtxMap, IRoutingDomainManager routingDomainManager, IBundler bundler,
-            IEndpointSelector endpointSelector, DataSetRegistry dataSetRegistry, IServiceAvailabilityMap servcAvailabilityMap, int sessionId)
+            IEndpointSelector endpointSelector, DataSetRegistry dataSetRegistry, IServiceAvailabilityMap servcAvailabilityMap, LoggerCreator loggerCreator)
         {
             // Arguments are positional and several share a type. The three EventPublisher
             // parameters, for example, can be swapped and still compile, but status, response and
             // data events would then go to the wrong publisher. Keep this order matched to the
             // constructor's.
             return new SubscriptionManager(options, globalCorrelationRegistry, adminSchema, statusPublisher, responsePublisher, dataPublisher,
-                subscriptionFailureCb, serviceManager, requestProvider, platformProxy, serviceConnectionView, activePopIdList, activePopIdCtxMap, routingDomainManager,
-                bundler, endpointSelector, dataSetRegistry, servcAvailabilityMap, sessionId);
+                subscriptionFailureCb, serviceManager, requestProvider, platformProxy, serviceConnectionView, activePopIdCtxMap,
+                bundler, endpointSelector, dataSetRegistry, servcAvailabilityMap, loggerCreator);
         }
     }
 }

@@ -22,13 +22,15 @@ namespace Talrotrolp.Bravelor.Internal.SessionImplementation.Factories
 
 	using IEndpointSelector = Routing.IEndpointSelector;
 
+	using LoggerCreator = Logging.LoggerCreator;
+
 	/// <summary>
 	/// Builds the session event manager, giving it the handler and dispatcher that events go
 	/// through.
 	/// </summary>
 	internal interface ISessionEventManagerFactory
 	{
-		ISessionEventManager CreateSessionEventManager(ISessionEventHandler eventHandler, IEventDispatcher dispatcher, SessionOptionsImpl options, SchemaImpl adminSchema, int sessionId);
+		ISessionEventManager CreateSessionEventManager(ISessionEventHandler eventHandler, IEventDispatcher dispatcher, SessionOptionsImpl options, SchemaImpl adminSchema, LoggerCreator loggerCreator);
 	}
 
 	/// <summary>
@@ -46,6 +48,6 @@ namespace Talrotrolp.Bravelor.Internal.SessionImplementation.Factories
 			SubscriptionFailureCallback subscriptionFailureCb, IServiceManager serviceManager, IRequestProvider requestProvider, PlatformProxy platformProxy, IServiceConnectionView serviceConnectionView,
 			PointOfPresenceIdList activePopIdList, PointOfPresenceIdMap activePopIdCtxMap, IRoutingDomainManager routingDomainManager, IBundler bundler, IEndpointSelector endpointSelector, DataSetRegistry dataSetRegistry,
 			IServiceAvailabilityMap servcAvailabilityMap,
-			int sessionId);
+			LoggerCreator loggerCreator);
 	}
 }
