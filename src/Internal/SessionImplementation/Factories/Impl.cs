@@ -36,8 +36,8 @@ namespace Talrotrolp.Bravelor.Internal.SessionImplementation.Factories
     internal class DefaultSubscriptionManagerFactory : ISubscriptionManagerFactory
     {
         public ISubscriptionManager CreateSubscriptionManager(SessionOptionsImpl options,
-            CorrelationRegistry globalCorrelationRegistry, SchemaImpl adminSchema, EventPublisher statusPublisher, EventPublisher responsePublisher,
-            EventPublisher dataPublisher, SubscriptionFailureCallback subscriptionFailureCb, IServiceManager serviceManager,
+            CorrelationRegistry globalCorrelationRegistry, SchemaImpl adminSchema, IEventPublisher statusPublisher, IEventPublisher responsePublisher,
+            IEventPublisher dataPublisher, SubscriptionFailureCallback subscriptionFailureCb, IServiceManager serviceManager,
             Requests.IRequestProvider requestProvider, Platform.Interfaces.PlatformProxy platformProxy, Interfaces.IServiceConnectionView serviceConnectionView,
             PointOfPresenceIdList activePopIdList, PointOfPresenceIdMap activePopIdCtxMap, IRoutingDomainManager routingDomainManager, IBundler bundler,
             IEndpointSelector endpointSelector, DataSetRegistry dataSetRegistry, IServiceAvailabilityMap servcAvailabilityMap, LoggerCreator loggerCreator)

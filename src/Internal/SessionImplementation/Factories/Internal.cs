@@ -44,7 +44,7 @@ namespace Talrotrolp.Bravelor.Internal.SessionImplementation.Factories
 		/// availability map are passed in and not owned by the manager.
 		/// </summary>
 		ISubscriptionManager CreateSubscriptionManager(
-			SessionOptionsImpl options, CorrelationRegistry globalCorrelationRegistry, SchemaImpl adminSchema, EventPublisher statusPublisher, EventPublisher responsePublisher, EventPublisher dataPublisher,
+			SessionOptionsImpl options, CorrelationRegistry globalCorrelationRegistry, SchemaImpl adminSchema, IEventPublisher statusPublisher, IEventPublisher responsePublisher, IEventPublisher dataPublisher,
 			SubscriptionFailureCallback subscriptionFailureCb, IServiceManager serviceManager, IRequestProvider requestProvider, PlatformProxy platformProxy, IServiceConnectionView serviceConnectionView,
 			PointOfPresenceIdList activePopIdList, PointOfPresenceIdMap activePopIdCtxMap, IRoutingDomainManager routingDomainManager, IBundler bundler, IEndpointSelector endpointSelector, DataSetRegistry dataSetRegistry,
 			IServiceAvailabilityMap servcAvailabilityMap,
