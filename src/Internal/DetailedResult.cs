@@ -39,6 +39,14 @@ namespace Talrotrolp.Bravelor.Internal
         {
         }
 
+        /// <summary>
+        /// Defaults the subcategory to empty.
+        /// </summary>
+        public DetailedResult(int resultCode, string resultText, string source, string category)
+            :this(resultCode, resultText, source, category, "")
+        {
+        }
+
         public DetailedResult(int resultCode, string resultText, string source, string category, string subcategory)
         {
             d_resultCode = resultCode;

@@ -294,7 +294,7 @@ namespace Talrotrolp.Bravelor.Internal
                                                                                   TopicCreated,
                                                                                   new CorrelationID(),
                                                                                   topicId, 
-                                                                                  topic.UserTopic,
+                                                                                  topic.UserTopic.ToString(),
                                                                                   null);
                 GetLogger().Verbose("Publishing message: {0}", adminEvent, null);
                 EventPublisher.PublishEvent(EventFactory.createSimpleEvent(Event.EventType.TOPIC_STATUS, adminEvent));
@@ -305,7 +305,7 @@ namespace Talrotrolp.Bravelor.Internal
                                                         topic.IsActive() ? TopicActivated : TopicDeactivated,
                                                         new CorrelationID(),
                                                         topicId, 
-                                                        topic.UserTopic,
+                                                        topic.UserTopic.ToString(),
                                                         null);
                 GetLogger().Verbose("Publishing message: {0}", statusMessage, null);
                 EventPublisher.PublishEvent(EventFactory.createSimpleEvent(Event.EventType.TOPIC_STATUS, statusMessage));

@@ -318,7 +318,7 @@ namespace Talrotrolp.Bravelor.Internal
                                                                          TopicDeleted,
                                                                          new CorrelationID(),
                                                                          topic.TopicId,
-                                                                         topic.UserTopic));
+                                                                         topic.UserTopic.ToString()));
                     }
                 }
 
@@ -660,7 +660,7 @@ namespace Talrotrolp.Bravelor.Internal
                     {
                         //The user requested the create topic events as well to be sent
                         //for which the create didn't happen.
-                        resolutionStatus = (int)ResolutionStatus.RESOLUTION_FAILURE_TOPIC_CREATION;
+                        resolutionStatus = (int)TopicList.TopicStatus.FAILURE;
                         msgImpl = AdminEventsUtil.CreateTopicCreationFailureMessage(
                                                 GetAdminSchema(),
                                                 topicInfo.Cid,
@@ -768,7 +768,7 @@ namespace Talrotrolp.Bravelor.Internal
                     msgImpl = AdminEventsUtil.CreateTopicCreationFailureMessage(
                                                 GetAdminSchema(),
                                                 curr.Cid,
-                                                curr.UserTopic,
+                                                curr.UserTopic.ToString(),
                                                 DetailedResult.FAIL,
                                                 guid);
                 }
@@ -786,7 +786,7 @@ namespace Talrotrolp.Bravelor.Internal
                                                 TopicCreated,
                                                 curr.Cid,
                                                 topicId,
-                                                curr.UserTopic,
+                                                curr.UserTopic.ToString(),
                                                 guid);
                 }
                 var index = resolutionList.GetIndex(curr.Cid);
@@ -798,7 +798,7 @@ namespace Talrotrolp.Bravelor.Internal
                 {
                     entry.Status = topicImpl != null ?
                                         (int)ResolutionStatus.RESOLVED :
-                                        (int)ResolutionStatus.RESOLUTION_FAILURE_TOPIC_CREATION;
+                                        (int)TopicList.TopicStatus.FAILURE;
                     entry.Message = msgImpl;
                 }
                 else
@@ -874,7 +874,7 @@ namespace Talrotrolp.Bravelor.Internal
                 msg = AdminEventsUtil.CreateResolutionSuccessMessage(
                           GetAdminSchema(),
                           topicInfo.Cid,
-                          topicInfo.ResolvedTopic, guid);
+                          topicInfo.ResolvedTopic.ToString(), guid);
             }
             // The topic id is copied onto the message only when it is already known. CreateTopics
             // sets it later for new topics.
@@ -924,13 +924,13 @@ namespace Talrotrolp.Bravelor.Internal
                     MessageImpl adminMsg = AdminEventsUtil.CreateTopicCreationFailureMessage(
                                                     GetAdminSchema(),
                                                     topicInfo.Cid,
-                                                    topicInfo.UserTopic,
+                                                    topicInfo.UserTopic.ToString(),
                                                     result,
                                                     guid);
                     adminStatusMessages.Add(adminMsg);
                     resolutionInfo.ResolutionList.UpdateEntry(
                         topicInfo.Cid,
-                        (int)ResolutionStatus.RESOLUTION_FAILURE_TOPIC_CREATION,
+                        (int)TopicList.TopicStatus.FAILURE,
                         adminMsg);
                 }
                 else {
@@ -1309,7 +1309,7 @@ namespace Talrotrolp.Bravelor.Internal
                                                              TopicDeleted,
                                                              new CorrelationID(),
                                                              topic.TopicId,
-                                                             topic.UserTopic));
+                                                             topic.UserTopic.ToString()));
             }
 
             logger.Verbose("Publishing event: {0}", eventImpl);
