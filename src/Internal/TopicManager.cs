@@ -664,7 +664,7 @@ namespace Talrotrolp.Bravelor.Internal
                         msgImpl = AdminEventsUtil.CreateTopicCreationFailureMessage(
                                                 GetAdminSchema(),
                                                 topicInfo.Cid,
-                                                topicInfo.UserTopic,
+                                                topicInfo.UserTopic.ToString(),
                                                 new DetailedResult((int)ResponseCode.Unknown,
                                                     "Create Topic Failure due to Resolution Failure ",
                                                     Source, "UNCLASSIFIED"),
