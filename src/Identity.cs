@@ -6,7 +6,7 @@ namespace Talrotrolp.Bravelor
 	/// An <c>Identity</c> represents a user whose authorization and entitlements can be checked
 	/// for a <c>Service</c>.
 	/// </summary>
-	public interface Identity 
+	public interface Identity : UserHandle
 	{
 		/// <summary>
 		///  Returns <c>true</c> if this identity has successfully been authorized for use. Otherwise returns <c>false</c>.

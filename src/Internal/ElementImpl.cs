@@ -12,7 +12,7 @@ namespace Talrotrolp.Bravelor.Internal
     /// then call virtual Impl methods. The raw accessors throw by default, so each subclass
     /// overrides only the types it stores.
     /// </summary>
-    abstract class ElementImpl : Element, ICloneable
+    abstract class ElementImpl : Element, ICloneable, IEncodable
     {
         public int d_msgSize;
         
@@ -1618,6 +1618,11 @@ namespace Talrotrolp.Bravelor.Internal
         public abstract override bool IsNull { get; }
 
         public abstract void Reset();
+
+        object IEncodable.CreateNewInstance()
+        {
+            return Clone();
+        }
 
         public abstract override object Clone();
 

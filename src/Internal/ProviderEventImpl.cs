@@ -121,9 +121,10 @@ namespace Talrotrolp.Bravelor.Internal {
                 return new MessageImpl(
                     topicMessage.field(),
                     topicMessage.correlationID(),
+                    MessageImpl.NONE_TIME_RECEIVED,
+                    null,
                     (string)null,
-                    (ServiceImpl)null,
-                    MessageImpl.NONE_TIME_RECEIVED);
+                    (ServiceImpl)null);
             }
 
             private int maxIndex() {

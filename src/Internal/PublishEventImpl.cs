@@ -83,11 +83,11 @@ namespace Talrotrolp.Bravelor.Internal
                             "Invalid message type name " + messageType, e);
                     }
                 }
-                else if (!d_request.operationImpl().Name.Equals(messageType))
+                else if (!d_request.OperationImpl.Name.Equals(messageType))
                 {
                     throw new ArgumentException("Can not append message of type "
                                                 + messageType + ", expecting type "
-                                                + d_request.operationImpl().Name);
+                                                + d_request.OperationImpl.Name);
                 }
 
                 msg = ((ElementImpl)d_request.GetElement(EVENTS)).appendElementImpl();
@@ -111,7 +111,7 @@ namespace Talrotrolp.Bravelor.Internal
         private void setTopicSequenceNumberState(TopicImpl topic, int? sequenceNumber)
         {
 
-            if (topic.SequenceNumberState == SequenceNumberState.None)
+            if (topic.SequenceNumberState == SequenceNumberState.SequenceNumberNotSet)
             {
                 topic.SequenceNumberState = sequenceNumber == null
                     ? SequenceNumberState.LocalSequenceNumber

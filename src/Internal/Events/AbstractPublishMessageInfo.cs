@@ -141,7 +141,7 @@ namespace Talrotrolp.Bravelor.Internal.Events
 
             // Fine even if Tick2 because we don't support includeStatusInfo
             var extendedHeaderFlags
-                = new SubscriptionDataEvents.SubscriptionDataEventHeaderExtended2();
+                = new Infrastructure.Messages.SubscriptionDataEvents.SubscriptionDataEventHeaderExtended2();
 
             // A sequence number goes into the extended header only when the header holds one.
             if (Header.SequenceNumber.HasValue)

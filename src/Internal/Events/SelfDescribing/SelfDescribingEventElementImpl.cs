@@ -70,7 +70,7 @@ namespace Talrotrolp.Bravelor.Internal.Events.SelfDescribing
 
         public override bool Equals(object element)
         {
-            return base.Equals(element);
+            return ReferenceEquals(this, element);
         }
 
         public override int GetHashCode()

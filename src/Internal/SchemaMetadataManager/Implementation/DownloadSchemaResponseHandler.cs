@@ -26,7 +26,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation {
         /// one callback can tell which download a response answers.
         /// </summary>
         public void OnResponse(RequestResult result, MessageProlog prolog, ByteBuffer payload, RequestGuid guid) {
-            schemaDownloadCallback.OnComplete(result, prolog, payload, serviceName, schemaId);
+            schemaDownloadCallback.OnComplete(result, prolog, payload, guid, serviceName, schemaId);
         }
     }
 }

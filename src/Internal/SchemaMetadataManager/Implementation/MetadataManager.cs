@@ -77,7 +77,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                 List<CorrelationID> correlationIds = new List<CorrelationID> { requestHandle.CorrelationId };
                 // Cancels by correlation id so a late resolve or download response for this
                 // request is dropped by the request provider.
-                requestProvider.CorrelationCanceler().Cancel(correlationIds, text: null);
+                requestProvider.CorrelationCanceler().Cancel(correlationIds, null);
                 if (requestHandle.ContextId.HasValue)
                 {
                     long contextId = requestHandle.ContextId.Value;
@@ -111,7 +111,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                 {
                     string text = string.Format("Request Pending with request ID = {0} for service {1}", requestId,
                         serviceName);
-                    logger.Info(text, exception: null);
+                    logger.Info(text, ex: null);
 
                     // Invoked under the lock and before returning, so the caller sees the
                     // rejection synchronously.
@@ -171,7 +171,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
         private void ResolveServiceImplLocked(MetadataRequestHandle handle, string serviceName,
             SchemaDownloadCallback completionCallback)
         {
-            logger.Info("Resolve service by name: {0}", serviceName, exception: null);
+            logger.Info("Resolve service by name: {0}", serviceName, ex: null);
 
             IEncodable request = downloadServiceHelper.createResolveServiceRequest(serviceName);
             IResponseHandler handler = new DelegateResponseHandler((result, prolog, payload, guid) =>
@@ -191,7 +191,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
             MessageProlog prolog, ByteBuffer payload, string serviceName, SchemaDownloadCallback callback,
             [CanBeNull] RequestGuid guid)
         {
-            logger.Info("Processing Resolve response with requestId {0}", guid, exception: null);
+            logger.Info("Processing Resolve response with requestId {0}", guid, ex: null);
 
             lock (requestMutex)
             {
@@ -206,7 +206,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                 // Snag a few status codes that may be sent to us
                 if (requestResult == PlatformProxy.RequestResult.TIMEOUT)
                 {
-                    logger.Error("Resolved Request timed out for {0}", serviceName, exception: null);
+                    logger.Error("Resolved Request timed out for {0}", serviceName, ex: null);
                     DetailedResult errorResult = new DetailedResult(1,
                         "Resolve request timed out", Source);
                     callback.OnError(errorResult, serviceName, guid);
@@ -215,10 +215,10 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
 
                 if (requestResult == PlatformProxy.RequestResult.IO_ERROR)
                 {
-                    logger.Error("Resolved Request: IOError for {0}", serviceName, exception: null);
+                    logger.Error("Resolved Request: IOError for {0}", serviceName, ex: null);
 
                     DetailedResult errorResult = new DetailedResult(2,
-                        "IO Error when Resolving request", Source, "IO_ERROR");
+                        "IO Error when Resolving request", Source, "IO_ERROR", "");
                     callback.OnError(errorResult, serviceName, guid);
                     return;
                 }
@@ -226,7 +226,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                 if (requestResult == PlatformProxy.RequestResult.ERROR_COMM)
                 {
                     logger.Error("Resolved Request: Failed for {0} with requestId {1}.", serviceName, guid,
-                        exception: null);
+                        ex: null);
 
                     DetailedResult errorResult = new DetailedResult(2, "Failed Resolving", Source);
                     callback.OnError(errorResult, serviceName, guid);
@@ -237,7 +237,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                 if (requestResult == PlatformProxy.RequestResult.PARTIAL_RESPONSE)
                 {
                     logger.Error("Partial Response received for resolve for {0} with requestId {1}.", serviceName, guid,
-                        exception: null);
+                        ex: null);
                     DetailedResult errorResult = new DetailedResult(2,
                         "Failed Resolving: Unknown Partial", Source);
                     callback.OnError(errorResult, serviceName, guid);
@@ -258,14 +258,14 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                 // Reached both when parsing threw and when it returned no element.
                 if (null == response)
                 {
-                    logger.Warning("Failed to parse ResolveResponse, RequestId: {0}.", guid, exception: null);
+                    logger.Warning("Failed to parse ResolveResponse, RequestId: {0}.", guid, ex: null);
                     DetailedResult badResponseResult = new DetailedResult(1008,
                         "Failed to Decode ResolveResponse", Source);
                     callback.OnError(badResponseResult, serviceName, guid);
                     return;
                 }
 
-                logger.Info("{0}", response, exception: null);
+                logger.Info("{0}", response, ex: null);
 
                 Name messageType = response.Name;
 
@@ -275,7 +275,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                         downloadServiceHelper.processResolveResponse(response);
                     ServiceDefinitionId serviceDefinitionId = parsedResponse?.Item1;
 
-                    logger.Info("Resolved: {0}", serviceDefinitionId, exception: null);
+                    logger.Info("Resolved: {0}", serviceDefinitionId, ex: null);
                     if (serviceDefinitionId != null)
                     {
                         // Stored on the handle so the catalog id reaches the final callback for
@@ -285,7 +285,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                     }
                     else
                     {
-                        logger.Info("Bad response with requestId {0}.", guid, exception: null);
+                        logger.Info("Bad response with requestId {0}.", guid, ex: null);
                         // Bad Response
                         DetailedResult badResponseResult = new DetailedResult(1009,
                             "Bad Response", Source);
@@ -300,13 +300,13 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
 
                     DetailedResult resolutionError = new DetailedResult(errorCode, errorMessage, Source);
                     logger.Warning("Resolve request for service {0} failed: {1} with requestId {2}.", serviceName,
-                        resolutionError, guid, exception: null);
+                        resolutionError, guid, ex: null);
                     callback.OnError(resolutionError, serviceName, guid);
                 }
                 else
                 {
                     logger.Error("Received unknown response to resolve request with requestId {0}!", guid,
-                        exception: null);
+                        ex: null);
                     DetailedResult badResponseResult = new DetailedResult(1009,
                         "Unknown response to resolve request", Source);
                     callback.OnError(badResponseResult, serviceName, guid);
@@ -322,7 +322,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
             MessageProlog prolog, ByteBuffer payload, [CanBeNull] RequestGuid guid, string serviceName,
             ServiceDefinitionId schemaId, IMetadataManagerCallback callback)
         {
-            logger.Info("Processing Download response for: {0}", schemaId, exception: null);
+            logger.Info("Processing Download response for: {0}", schemaId, ex: null);
 
             lock (requestMutex)
             {
@@ -331,7 +331,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                 if (!requestMap.ContainsKey(handle.RequestId))
                 {
                     logger.Error("Handle for metadataRequestId {0}, object {1} not found with requestId {2}.",
-                        handle.RequestId, handle.ObjectName, guid, exception: null);
+                        handle.RequestId, handle.ObjectName, guid, ex: null);
                     return;
                 }
 
@@ -342,24 +342,24 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                 if (requestResult == PlatformProxy.RequestResult.TIMEOUT)
                 {
                     logger.Error("Download Request timed out for {0} with requestId {1}", serviceName, guid,
-                        exception: null);
+                        ex: null);
                     finalResult = new DetailedResult(3, "Download request timed out", Source,
-                        "IO_ERROR");
+                        "IO_ERROR", "");
                 }
                 else if (requestResult == PlatformProxy.RequestResult.IO_ERROR)
                 {
                     logger.Error("Download Request: IOError for {0} with requestId {1}", serviceName, guid,
-                        exception: null);
+                        ex: null);
                     finalResult = new DetailedResult(4, "IO Error when downloading request",
                         Source,
-                        "IO_ERROR");
+                        "IO_ERROR", "");
                 }
                 else if (requestResult == PlatformProxy.RequestResult.ERROR_COMM)
                 {
                     logger.Error("Download Request: Failed for {0} with requestId {1}", serviceName, guid,
-                        exception: null);
+                        ex: null);
                     finalResult = new DetailedResult(4, "Failed Downloading", Source,
-                        "IO_ERROR");
+                        "IO_ERROR", "");
                 }
                 else
                 {
@@ -375,7 +375,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
 
                     if (null == response)
                     {
-                        logger.Warning("Failed to parse DownloadResponse, RequestId: {0}.", guid, exception: null);
+                        logger.Warning("Failed to parse DownloadResponse, RequestId: {0}.", guid, ex: null);
                         finalResult = new DetailedResult(1008,
                             "Failed to decode DownloadResponse", Source);
                     }
@@ -417,20 +417,20 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                                 else
                                 {
                                     logger.Warning("Bad Schema for service {0} RequestId: {1}", serviceName, guid,
-                                        exception: null);
+                                        ex: null);
                                     finalResult = new DetailedResult(1009,
                                         "Bad Response: Error Downloading", Source);
                                 }
                             }
                             else if (result < 0)
                             {
-                                logger.Error("Error Downloading {0} RequestId: {1}", serviceName, guid, exception: null);
+                                logger.Error("Error Downloading {0} RequestId: {1}", serviceName, guid, ex: null);
                                 finalResult = new DetailedResult(1009,
                                     "Bad Response: Error Downloading", Source);
                             }
                             else // Pending result of a successful first response, more coming. Continue.
                             {
-                                logger.Info("Download is pending", exception: null);
+                                logger.Info("Download is pending", ex: null);
                                 // Returns without a callback so the request stays pending for the
                                 // remaining parts.
                                 return;
@@ -444,12 +444,12 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
 
                             finalResult = new DetailedResult(errorCode, errorMessage, Source);
                             logger.Warning("Schema download for service {0} failed: {1} RequestId: {2}", serviceName,
-                                finalResult, guid, exception: null);
+                                finalResult, guid, ex: null);
                         }
                         else
                         {
                             logger.Error("Received unknown response to download request! RequestId: {0}", guid,
-                                exception: null);
+                                ex: null);
                             finalResult = new DetailedResult(1009,
                                 "Unknown response to download request", Source);
                         }
@@ -473,7 +473,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                     int failureResult = finalResult.resultCode();
                     string failureText = finalResult.resultText();
                     logger.Info("Exiting with failure: {0} RequestId: {1} - {2}", failureResult, guid, failureText,
-                        exception: null);
+                        ex: null);
 
                     downloadServiceHelper.clearDownloadResponse(contextId.Value);
                 }
@@ -492,12 +492,12 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
         private void DownloadSchemaLocked(MetadataRequestHandle handle, ServiceDefinitionId schemaId,
             string serviceName, SchemaDownloadCallback callback)
         {
-            logger.Verbose("In {0}", nameof(DownloadSchemaLocked), exception: null);
+            logger.Verbose("In {0}", nameof(DownloadSchemaLocked), ex: null);
 
             ServiceDefinition definition = serviceDefinitionManager.getServiceDefinition(schemaId);
             if (null != definition && definition.serviceExists(serviceName))
             {
-                logger.Verbose("Schema Already Present", exception: null);
+                logger.Verbose("Schema Already Present", ex: null);
                 // Completes the request right away without sending a download request.
                 OnSchemaPresent(handle, definition, schemaId);
             }
@@ -505,7 +505,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
             {
                 IEncodable request = downloadServiceHelper.createDownloadSchemaRequest(schemaId);
 
-                logger.Info("Sending download request for: {0}", schemaId, exception: null);
+                logger.Info("Sending download request for: {0}", schemaId, ex: null);
                 IResponseHandler handler = new DelegateResponseHandler((result, prolog, payload, guid) =>
                                                                            {
                                                                                callback.OnComplete(result, prolog,

@@ -771,13 +771,13 @@ namespace Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation
                     registrationParts  |= RegistrationPartsValues.Operations;
                 }
                 if (service.SubscriberResolutionServiceId.HasValue &&
-                    service.PublisherType == PublisherType.Unspecified)
+                    service.PublisherType == PublisherType.LocalPublisher)
                 {
                     registrationParts |= RegistrationPartsValues.Subscribing;
                 }
 
                 if (service.PublisherResolutionServiceId.HasValue &&
-                    service.PublisherType == PublisherType.Unspecified)
+                    service.PublisherType == PublisherType.LocalPublisher)
                 {
                     registrationParts |= RegistrationPartsValues.Publishresolution;
                 }

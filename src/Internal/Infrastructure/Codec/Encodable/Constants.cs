@@ -6,5 +6,8 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
     internal static class Constants
     {
         public const int RC_SUCCESS = 0;
+        public const int SUCCESS = RC_SUCCESS;
+        public const int CODEC_NOTFOUND_ELEMENT = -1;
+        public const int CODEC_NULLELEMENT = -2;
     }
 }
