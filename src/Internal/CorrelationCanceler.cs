@@ -8,6 +8,6 @@ namespace Talrotrolp.Bravelor.Internal
     /// </summary>
     internal interface CorrelationCanceler
     {
-        void Cancel(IList<CorrelationID> correlators, IList<MessageOption> userOptionsList);
+        void Cancel(IList<CorrelationID> correlators, IList<MessageOption> userOptionsList = null);
     }
 }

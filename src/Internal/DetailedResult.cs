@@ -39,7 +39,7 @@ namespace Talrotrolp.Bravelor.Internal
         {
         }
 
-        public DetailedResult(int resultCode, string resultText, string source, string category, string subcategory)
+        public DetailedResult(int resultCode, string resultText, string source, string category, string subcategory = "")
         {
             d_resultCode = resultCode;
             d_resultText = resultText;

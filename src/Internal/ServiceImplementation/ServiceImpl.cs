@@ -187,9 +187,6 @@ namespace Talrotrolp.Bravelor.Internal.ServiceImplementation
 
         public override int NumOperations => operations?.Count ?? 0;
 
-        /// <summary>The operations counted by NumOperations; empty when the definition has none.</summary>
-        public IList<OperationImpl> Operations => operations ?? new OperationImpl[0];
-
         /// <summary>
         /// This generation's service definitions carry no secure-logging settings, so no service
         /// asks for secure logging.

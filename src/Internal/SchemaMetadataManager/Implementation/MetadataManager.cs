@@ -77,7 +77,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                 List<CorrelationID> correlationIds = new List<CorrelationID> { requestHandle.CorrelationId };
                 // Cancels by correlation id so a late resolve or download response for this
                 // request is dropped by the request provider.
-                requestProvider.CorrelationCanceler().Cancel(correlationIds, null);
+                requestProvider.CorrelationCanceler().Cancel(correlationIds, userOptionsList: null);
                 if (requestHandle.ContextId.HasValue)
                 {
                     long contextId = requestHandle.ContextId.Value;
@@ -218,7 +218,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                     logger.Error("Resolved Request: IOError for {0}", serviceName, ex: null);
 
                     DetailedResult errorResult = new DetailedResult(2,
-                        "IO Error when Resolving request", Source, "IO_ERROR", "");
+                        "IO Error when Resolving request", Source, "IO_ERROR");
                     callback.OnError(errorResult, serviceName, guid);
                     return;
                 }
@@ -344,7 +344,7 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                     logger.Error("Download Request timed out for {0} with requestId {1}", serviceName, guid,
                         ex: null);
                     finalResult = new DetailedResult(3, "Download request timed out", Source,
-                        "IO_ERROR", "");
+                        "IO_ERROR");
                 }
                 else if (requestResult == PlatformProxy.RequestResult.IO_ERROR)
                 {
@@ -352,14 +352,14 @@ namespace Talrotrolp.Bravelor.Internal.SchemaMetadataManager.Implementation
                         ex: null);
                     finalResult = new DetailedResult(4, "IO Error when downloading request",
                         Source,
-                        "IO_ERROR", "");
+                        "IO_ERROR");
                 }
                 else if (requestResult == PlatformProxy.RequestResult.ERROR_COMM)
                 {
                     logger.Error("Download Request: Failed for {0} with requestId {1}", serviceName, guid,
                         ex: null);
                     finalResult = new DetailedResult(4, "Failed Downloading", Source,
-                        "IO_ERROR", "");
+                        "IO_ERROR");
                 }
                 else
                 {

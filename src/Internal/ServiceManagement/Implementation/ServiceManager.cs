@@ -1525,9 +1525,8 @@ namespace Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation
 
             // Checking authorization for response contribution.
             var unAuthorized = new HashSet<uint>();
-            foreach (Operation op in service.Operations)
+            foreach (var id in service.GetOperationServiceIds())
             {
-                var id = ((OperationImpl)op).ServiceId();
                 if (!identity.IsAuthorizedToProvide(id) && !unAuthorized.Contains(id))
                 {
                     unAuthorized.Add(id);
