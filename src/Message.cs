@@ -55,6 +55,11 @@ namespace Talrotrolp.Bravelor
 
         public abstract string TopicName { get; }
 
+        /// <summary>
+        /// The id of the request this message answers or reports on; null when it has none.
+        /// </summary>
+        public abstract string RequestId { get; }
+
         public abstract Fragment FragmentType { get; }
 
         public abstract bool IsValid { get; }

@@ -22,12 +22,13 @@ namespace Talrotrolp.Bravelor
         }
 
         /// <summary>
-        /// Returns the interned Name for the string, creating it on first use.
+        /// Returns the interned Name for the string, creating it on first use. A null string (an
+        /// anonymous schema type has one) gives NullName.
         /// </summary>
         public static Name GetName(string name)
         {
             if (name == null) {
-                throw new ArgumentNullException(nameof(name));
+                return NullName;
             }
             return s_names.GetOrAdd(name, s => new Name(s));
         }

@@ -182,6 +182,14 @@ yield return GetCorrelationID(i);
                     return d_topicName;
                 }
             }
+
+            public override string RequestId
+            {
+                get
+                {
+                    return d_requestId;
+                }
+            }
             
          public override Service Service
                 {

@@ -9,7 +9,7 @@ namespace Talrotrolp.Bravelor.Tests
     {
         private static Service ReadService()
         {
-            using (Stream xml = File.OpenRead(Path.Combine("Data", "testservice.xml")))
+            using (Stream xml = File.OpenRead(System.IO.Path.Combine("Data", "testservice.xml")))
             {
                 return TestUtil.DeserializeService(xml);
             }

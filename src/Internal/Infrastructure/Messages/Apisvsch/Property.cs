@@ -35,10 +35,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch
         public String Name { get; set; }
 
         /// <summary>
-        /// The XML attribute text is "name" on both properties; the encoder callbacks find this
-        /// field by id 1, not by that text.
+        /// The encoder callbacks find this field by id 1, the XML reader by the "value" attribute.
         /// </summary>
-        [CodecXmlAttribute("name")]
+        [CodecXmlAttribute("value")]
         public String Value { get; set; }
 
         /// <summary>
