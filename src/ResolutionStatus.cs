@@ -1,7 +1,7 @@
 namespace Talrotrolp.Bravelor
 {
 	/// <summary>
-	/// Values are fixed: 0 is unresolved, 1 resolved and 2 to 6 distinct failure reasons.
+	/// Values are fixed: 0 is unresolved, 1 resolved and 2 to 5 distinct failure reasons.
 	/// </summary>
 	public enum ResolutionStatus
 	{
@@ -34,10 +34,5 @@ namespace Talrotrolp.Bravelor
         /// Cannot resolve topic because user does not have an entitlement for the topic
         /// </summary>
         RESOLUTION_FAILURE_TOPIC_AUTHORIZATION_FAILED = 5,
-
-        /// <summary>
-        /// The topic was not created; reported when the results of creating the topics were asked for
-        /// </summary>
-        RESOLUTION_FAILURE_TOPIC_CREATION = 6,
     }
 }

@@ -285,7 +285,7 @@ namespace Talrotrolp.Bravelor.Internal.AdminEvents
       /// </summary>
       public static MessageImpl CreateTopicStatusMessage(
             SchemaImpl adminSchema, Name name, CorrelationID correlationId,
-            Nullable<long> topicId, TopicString topic, RequestGuid guid = null) {
+            Nullable<long> topicId, string topic, RequestGuid guid = null) {
           MessageImpl msg = CreateWritableAdminMsg(name,
                   adminSchema.getTypeDefinitionImpl(
                       AdminEventsUtil.TOPIC_STATUS_EVENTS), correlationId,
@@ -293,19 +293,19 @@ namespace Talrotrolp.Bravelor.Internal.AdminEvents
           if (topicId != null) msg.setTopicId(topicId);
           // A missing "topic" element in the schema lets this throw to the caller, unlike the
           // reason fields, whose lookup failures are only logged.
-          msg.rootElement().setElementImpl(AdminEventsUtil.TOPIC, topic?.ToString());
+          msg.rootElement().setElementImpl(AdminEventsUtil.TOPIC, topic);
           return msg;
       }
 
       public static MessageImpl CreateResolutionSuccessMessage(
-              SchemaImpl adminSchema, CorrelationID correlationId, TopicString topic,
+              SchemaImpl adminSchema, CorrelationID correlationId, string topic,
               RequestGuid guid) {
           MessageImpl msg = CreateWritableAdminMsg(
                   AdminEventsUtil.RESOLUTION_SUCCESS,
                   adminSchema.getTypeDefinitionImpl(
                       AdminEventsUtil.RESOLUTION_STATUS_EVENTS),
                   correlationId, default(string)/* topicName */, guid);
-          msg.rootElement().setElementImpl(AdminEventsUtil.RESOLVED_TOPIC, topic?.ToString());
+          msg.rootElement().setElementImpl(AdminEventsUtil.RESOLVED_TOPIC, topic);
           return msg;
       }
 
@@ -331,7 +331,7 @@ namespace Talrotrolp.Bravelor.Internal.AdminEvents
       public static MessageImpl CreateTopicCreationFailureMessage(
               SchemaImpl adminSchema,
               CorrelationID correlationId,
-              TopicString topic,
+              string topic,
               DetailedResult result,
               RequestGuid guid) {
     	  // Same as the overload below, with the event name fixed to TopicCreateFailure.
@@ -344,7 +344,7 @@ namespace Talrotrolp.Bravelor.Internal.AdminEvents
               SchemaImpl adminSchema,
               Name name,
               CorrelationID correlationId,
-              TopicString topic,
+              string topic,
               DetailedResult result,
               RequestGuid guid) {
           MessageImpl msg = CreateWritableAdminMsg(name,
@@ -359,7 +359,7 @@ namespace Talrotrolp.Bravelor.Internal.AdminEvents
                   result.category(),
                   result.resultText(),
                   result.subcategory());
-              msg.rootElement().setElementImpl(AdminEventsUtil.TOPIC, topic?.ToString());
+              msg.rootElement().setElementImpl(AdminEventsUtil.TOPIC, topic);
           }
           return msg;
       }
