@@ -6,6 +6,8 @@ using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 
+using Talrotrolp.Bravelor.Internal.Infrastructure.Exceptions;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Requests;
 
@@ -34,6 +36,7 @@ namespace Talrotrolp.Bravelor.Stubs
         private readonly X509Certificate2 d_certificate;
         private readonly Dictionary<MessageType, MessageHandler> d_handlers =
             new Dictionary<MessageType, MessageHandler>();
+        private readonly Dictionary<uint, MessageHandler> d_requestHandlers = new Dictionary<uint, MessageHandler>();
         private readonly List<ServerConnection> d_connections = new List<ServerConnection>();
         private readonly object d_lock = new object();
         private TcpListener d_listener;
@@ -42,13 +45,33 @@ namespace Talrotrolp.Bravelor.Stubs
         /// <param name="certificate">With a certificate the server asks each client for TLS
         /// (START_TLS) after CONNECTGRANT and serves it with this certificate; null for plain TCP.
         /// </param>
-        public PlatformServer(X509Certificate2 certificate = null)
+        /// <param name="servicesDirectory">Where the service-definition XML files of the services the
+        /// server holds are; null for Services/ beside the program.</param>
+        public PlatformServer(X509Certificate2 certificate = null, string servicesDirectory = null)
         {
             d_certificate = certificate;
             Features = DefaultFeatures;
+            Catalog = new ServiceCatalog(servicesDirectory ?? ServiceCatalog.DefaultDirectory);
+            RefData = new RefDataService();
+            Subscriptions = new SubscriptionService(Catalog.ServiceCode(SubscriptionService.ServiceName));
             SetHandler(MessageType.ALIVE_REQUEST, AnswerAliveRequest);
-            SetHandler(MessageType.REQUEST, EchoRequest);
+            SetHandler(MessageType.REQUEST, DispatchRequest);
+            SetHandler(MessageType.CANCEL, RefData.HandleCancel);
+            SetHandler(MessageType.SUBSCRIPTION_REQUEST, Subscriptions.HandleSubscribe);
+            SetHandler(MessageType.UNSUBSCRIPTION_REQUEST, Subscriptions.HandleUnsubscribe);
+            SetHandler(MessageType.RESUBSCRIPTION_REQUEST, Subscriptions.HandleResubscribe);
+            SetRequestHandler(ServiceCatalog.SchemaDownloadServiceCode, Catalog.HandleRequest);
+            SetRequestHandler(Catalog.ServiceCode(RefDataService.ServiceName), RefData.HandleRequest);
         }
+
+        /// <summary>
+        /// The services the server holds, for resolution and schema download.
+        /// </summary>
+        public ServiceCatalog Catalog { get; }
+
+        public RefDataService RefData { get; }
+
+        public SubscriptionService Subscriptions { get; }
 
         public int Port { get; private set; }
 
@@ -76,6 +99,18 @@ namespace Talrotrolp.Bravelor.Stubs
         }
 
         /// <summary>
+        /// Registers the handler for REQUEST messages to a service code, replacing the one before;
+        /// requests to other service codes are echoed.
+        /// </summary>
+        public void SetRequestHandler(uint serviceCode, MessageHandler handler)
+        {
+            lock (d_lock)
+            {
+                d_requestHandlers[serviceCode] = handler;
+            }
+        }
+
+        /// <summary>
         /// Starts listening on 127.0.0.1:port (0 takes a free port; Port gives the one taken).
         /// </summary>
         public void Start(int port)
@@ -85,6 +120,7 @@ namespace Talrotrolp.Bravelor.Stubs
             Port = ((IPEndPoint)d_listener.LocalEndpoint).Port;
             d_acceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "PlatformServer.Accept" };
             d_acceptThread.Start();
+            Subscriptions.Start();
         }
 
         /// <summary>
@@ -96,6 +132,7 @@ namespace Talrotrolp.Bravelor.Stubs
             {
                 return;
             }
+            Subscriptions.Stop();
             d_listener.Stop();
             d_acceptThread.Join();
             d_listener = null;
@@ -135,7 +172,14 @@ namespace Talrotrolp.Bravelor.Stubs
                 Write("{0}: no handler for {1}, dropped", connection, prolog.MessageType);
                 return;
             }
-            handler(connection, prolog, payload);
+            try
+            {
+                handler(connection, prolog, payload);
+            }
+            catch (EncodingErrorException e)
+            {
+                Write("{0}: {1} not understood, dropped ({2})", connection, prolog.MessageType, e.InnerException?.Message);
+            }
         }
 
         internal void Remove(ServerConnection connection)
@@ -144,6 +188,31 @@ namespace Talrotrolp.Bravelor.Stubs
             {
                 d_connections.Remove(connection);
             }
+            Subscriptions.Remove(connection);
+        }
+
+        /// <summary>
+        /// A RESPONSE to the same service with the request's context id, request GUID and payload
+        /// encoding.
+        /// </summary>
+        internal static MessageProlog CreateResponse(MessageProlog request)
+        {
+            MessageProlog response = new MessageProlog(MessageType.RESPONSE, request.ServiceCode);
+            response.SetContextId(request.ContextId, request.ContextIdNumWords);
+            response.PayloadEncoding = request.PayloadEncoding;
+            RequestGuid guid = request.GetRequestGuid();
+            if (guid != null)
+            {
+                response.SetRequestGuid(guid);
+            }
+            return response;
+        }
+
+        internal static byte[] ToArray(ByteBuffer buffer)
+        {
+            byte[] bytes = new byte[buffer.Remaining()];
+            Array.Copy(buffer.Array(), buffer.Position, bytes, 0, bytes.Length);
+            return bytes;
         }
 
         private void AcceptLoop()
@@ -182,21 +251,23 @@ namespace Talrotrolp.Bravelor.Stubs
             connection.Send(prolog, null);
         }
 
+        private void DispatchRequest(ServerConnection connection, MessageProlog prolog, byte[] payload)
+        {
+            MessageHandler handler;
+            lock (d_lock)
+            {
+                d_requestHandlers.TryGetValue(prolog.ServiceCode, out handler);
+            }
+            (handler ?? EchoRequest)(connection, prolog, payload);
+        }
+
         /// <summary>
-        /// For now a REQUEST is answered by a RESPONSE to the same service with the request's
-        /// context id, request GUID and payload.
+        /// A REQUEST to a service code with no handler is answered by a RESPONSE carrying the
+        /// request's own payload.
         /// </summary>
         private static void EchoRequest(ServerConnection connection, MessageProlog prolog, byte[] payload)
         {
-            MessageProlog response = new MessageProlog(MessageType.RESPONSE, prolog.ServiceCode);
-            response.SetContextId(prolog.ContextId, prolog.ContextIdNumWords);
-            response.PayloadEncoding = prolog.PayloadEncoding;
-            RequestGuid guid = prolog.GetRequestGuid();
-            if (guid != null)
-            {
-                response.SetRequestGuid(guid);
-            }
-            connection.Send(response, payload);
+            connection.Send(CreateResponse(prolog), payload);
         }
     }
 }
