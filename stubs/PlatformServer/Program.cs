@@ -1,7 +1,9 @@
 // A plain stand-in for the platform server, for the library's tests and its example. It is not the
 // platform: it speaks the wire protocol as the library's own classes define it (the handshake, the
-// keepalive and, for now, requests answered by echoing their context id), over plain TCP or TLS,
-// on 127.0.0.1 only.
+// keepalive, service resolution and schema download, requests, legacy subscriptions and their
+// ticks), over plain TCP or TLS, on 127.0.0.1 only. The services it holds are the definitions in
+// Services/*.xml: //stub/refdata (request/response, RefDataService.cs) and //stub/mktdata
+// (subscriptions, SubscriptionService.cs); requests to other service codes are echoed.
 //
 //     dotnet run --project stubs/PlatformServer -- --port N [--tls --cert server.pfx --password pw]
 //
