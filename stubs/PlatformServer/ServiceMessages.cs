@@ -247,8 +247,8 @@ namespace Talrotrolp.Bravelor.Stubs
     }
 
     /// <summary>
-    /// //stub/mktdata MarketData (event id 1): topic (0), sequenceNumber (1), last (2), bid (3),
-    /// ask (4), volume (5).
+    /// //stub/mktdata MarketData (event id 1): topic (0), sequenceNumber (1), last (2), bid and
+    /// ask a cent either side of last (3, 4), volume (5).
     /// </summary>
     internal sealed class MarketData : FieldSequence
     {
@@ -275,8 +275,8 @@ namespace Talrotrolp.Bravelor.Stubs
             d_values[0] = topic;
             d_values[1] = sequenceNumber;
             d_values[2] = last;
-            d_values[3] = last - 0.01;
-            d_values[4] = last + 0.01;
+            d_values[3] = Math.Round(last - 0.01, 2);
+            d_values[4] = Math.Round(last + 0.01, 2);
             d_values[5] = volume;
         }
 

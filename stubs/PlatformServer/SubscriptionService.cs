@@ -56,7 +56,7 @@ namespace Talrotrolp.Bravelor.Stubs
         /// </summary>
         public static MarketData Values(string topic, int sequenceNumber)
         {
-            return new MarketData(topic, sequenceNumber, RefDataService.Price(topic) + sequenceNumber / 100.0,
+            return new MarketData(topic, sequenceNumber, Math.Round(RefDataService.Price(topic) + sequenceNumber / 100.0, 2),
                                   100L * sequenceNumber);
         }
 
