@@ -66,5 +66,70 @@ namespace Talrotrolp.Bravelor.Tests
                 session.Stop();
             }
         }
+
+        /// <summary>
+        /// Reads the PARTIAL_RESPONSE and RESPONSE messages of one request from a queue (bounded
+        /// wait), with the type of the event each came in.
+        /// </summary>
+        private static List<KeyValuePair<Event.EventType, Message>> Responses(Func<Event> next, CorrelationID cid)
+        {
+            List<KeyValuePair<Event.EventType, Message>> responses = new List<KeyValuePair<Event.EventType, Message>>();
+            for (int i = 0; i < 20; ++i) {
+                Event ev = next();
+                foreach (Message message in ev) {
+                    if (cid.Equals(message.CorrelationID)) {
+                        responses.Add(new KeyValuePair<Event.EventType, Message>(ev.Type, message));
+                    }
+                }
+                if (ev.Type == Event.EventType.RESPONSE) {
+                    break;
+                }
+            }
+            return responses;
+        }
+
+        private static void AssertSecurityData(Message message, string security, int sequenceNumber)
+        {
+            Element data = message.GetElement("securityData").GetValueAsElement(0);
+            Assert.Equal(security, data.GetElementAsString("security"));
+            Assert.Equal(sequenceNumber, data.GetElementAsInt32("sequenceNumber"));
+            Assert.Equal(security.Length, data.GetElementAsInt32("nameLength"));
+            Assert.Equal(Stubs.RefDataService.Price(security), data.GetElementAsFloat64("price"));
+            Assert.Equal(1, data.GetElementAsInt32("fieldCount"));
+        }
+
+        [Fact]
+        public void SendRequestGetsComputedResponses()
+        {
+            using (PlatformServerFixture server = new PlatformServerFixture()) {
+                server.Server.RefData.ItemsPerResponse = 1;
+                Session session = StartSession(server);
+                Assert.True(session.OpenService(RefData));
+                Request request = session.GetService(RefData).CreateRequest("ReferenceDataRequest");
+                request.Append(new Name("securities"), "IBM US Equity");
+                request.Append(new Name("securities"), "VOD LN Equity");
+                request.Append(new Name("fields"), "PX_LAST");
+
+                CorrelationID cid = session.SendRequest(request, new CorrelationID(21));
+                List<KeyValuePair<Event.EventType, Message>> responses = Responses(() => session.NextEvent(5000), cid);
+                Assert.Equal(2, responses.Count);
+                Assert.Equal(Event.EventType.PARTIAL_RESPONSE, responses[0].Key);
+                Assert.Equal(Event.EventType.RESPONSE, responses[1].Key);
+                AssertSecurityData(responses[0].Value, "IBM US Equity", 1);
+                AssertSecurityData(responses[1].Value, "VOD LN Equity", 2);
+
+                server.Server.RefData.ItemsPerResponse = int.MaxValue;
+                EventQueue queue = new EventQueue();
+                session.SendRequest(request, queue, new CorrelationID(22));
+                responses = Responses(() => queue.NextEvent(5000), new CorrelationID(22));
+                Assert.Single(responses);
+                Assert.Equal(Event.EventType.RESPONSE, responses[0].Key);
+                Assert.Equal(2, responses[0].Value.GetElement("securityData").NumValues);
+
+                Request bad = session.GetService(RefData).CreateRequest("ReferenceDataRequest");
+                Assert.Throws<NotFoundException>(() => bad.Append(new Name("currency"), "USD"));
+                session.Stop();
+            }
+        }
     }
 }
