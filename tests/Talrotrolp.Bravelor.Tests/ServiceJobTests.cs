@@ -15,7 +15,7 @@ namespace Talrotrolp.Bravelor.Tests
         private const string RefData = "//stub/refdata";
         private const string MktData = "//stub/mktdata";
 
-        private static Session StartSession(PlatformServerFixture server)
+        private Session StartSession(PlatformServerFixture server)
         {
             SessionOptions options = new SessionOptions();
             options.ServerHost = "127.0.0.1";
@@ -27,17 +27,26 @@ namespace Talrotrolp.Bravelor.Tests
         }
 
         /// <summary>
-        /// Reads events until a message of the given type arrives (bounded wait); returns it.
+        /// Messages read from the session but not yet waited for (one session per test).
         /// </summary>
-        private static Message WaitFor(Session session, string messageType, CorrelationID cid = null)
+        private readonly Queue<Message> d_pending = new Queue<Message>();
+
+        /// <summary>
+        /// Reads messages until one of the given type (and correlation id) arrives, bounded wait;
+        /// the messages before it are skipped, those after it kept for the next wait.
+        /// </summary>
+        private Message WaitFor(Session session, string messageType, CorrelationID cid = null)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(10);
             while (DateTime.UtcNow < end) {
-                Event ev = session.NextEvent(1000);
-                foreach (Message message in ev) {
+                while (d_pending.Count > 0) {
+                    Message message = d_pending.Dequeue();
                     if (message.MessageType.ToString() == messageType && (cid == null || cid.Equals(message.CorrelationID))) {
                         return message;
                     }
+                }
+                foreach (Message message in session.NextEvent(1000)) {
+                    d_pending.Enqueue(message);
                 }
             }
             throw new TimeoutException("no " + messageType);
@@ -128,6 +137,58 @@ namespace Talrotrolp.Bravelor.Tests
 
                 Request bad = session.GetService(RefData).CreateRequest("ReferenceDataRequest");
                 Assert.Throws<NotFoundException>(() => bad.Append(new Name("currency"), "USD"));
+                session.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Reads SUBSCRIPTION_DATA until a tick for the given correlation id arrives; checks its
+        /// values are those the stand-in computes from its topic and sequence number.
+        /// </summary>
+        private Message NextTick(Session session, CorrelationID cid)
+        {
+            Message tick = WaitFor(session, "MarketDataEvents", cid);
+            string topic = tick.GetElementAsString("topic");
+            int sequenceNumber = tick.GetElementAsInt32("sequenceNumber");
+            Assert.True(sequenceNumber > 0);
+            Assert.Equal(Math.Round(Stubs.RefDataService.Price(topic) + sequenceNumber / 100.0, 2),
+                         tick.GetElementAsFloat64("last"));
+            Assert.Equal(100L * sequenceNumber, tick.GetElementAsInt64("volume"));
+            return tick;
+        }
+
+        [Fact]
+        public void SubscribeReceivesComputedTicks()
+        {
+            using (PlatformServerFixture server = new PlatformServerFixture()) {
+                server.Server.Subscriptions.TickInterval = 100;
+                Session session = StartSession(server);
+                CorrelationID ibm = new CorrelationID(31);
+                CorrelationID vod = new CorrelationID(32);
+                session.Subscribe(new List<Subscription> {
+                    new Subscription(MktData + "/IBM", ibm), new Subscription(MktData + "/VOD", vod) });
+                WaitFor(session, "SubscriptionStarted", ibm);
+                WaitFor(session, "SubscriptionStarted", vod);
+                Assert.EndsWith("IBM", NextTick(session, ibm).GetElementAsString("topic"));
+                Assert.EndsWith("VOD", NextTick(session, vod).GetElementAsString("topic"));
+                // The library's Subscribed state.
+                Assert.Equal(Session.SubscriptionStatus.WAITING_FOR_MESSAGES, session.GetSubscriptionStatus(ibm));
+                Assert.Equal(2, new List<Subscription>(session.GetSubscriptions()).Count);
+
+                session.Resubscribe(new List<Subscription> { new Subscription(MktData + "/MSFT", ibm) });
+                Message tick = NextTick(session, ibm);
+                while (!tick.GetElementAsString("topic").EndsWith("MSFT")) {
+                    tick = NextTick(session, ibm);
+                }
+
+                session.Unsubscribe(new List<Subscription> { new Subscription(MktData + "/VOD", vod) });
+                WaitFor(session, "SubscriptionTerminated", vod);
+                Assert.Single(session.GetSubscriptions());
+
+                IList<SubscriptionPreprocessError> errors = session.Subscribe(
+                    new List<Subscription> { new Subscription("", new CorrelationID(33)) },
+                    SubscriptionPreprocessMode.ReturnIndividualErrors);
+                Assert.Equal(SubscriptionPreprocessError.ErrorCode.InvalidSubscriptionString, Assert.Single(errors).Code);
                 session.Stop();
             }
         }
