@@ -78,13 +78,21 @@ namespace Talrotrolp.Bravelor.Stubs
         }
 
         /// <summary>
+        /// How many delayed requests a CANCEL has dropped.
+        /// </summary>
+        public int Cancelled { get; private set; }
+
+        /// <summary>
         /// CANCEL (service code 0, no payload) names the request by its context id alone.
         /// </summary>
         public void HandleCancel(ServerConnection connection, MessageProlog prolog, byte[] payload)
         {
             lock (d_pending)
             {
-                d_pending.Remove(Tuple.Create(connection, prolog.ContextIdAsLong()));
+                if (d_pending.Remove(Tuple.Create(connection, prolog.ContextIdAsLong())))
+                {
+                    ++Cancelled;
+                }
             }
         }
 

@@ -78,9 +78,9 @@ namespace Talrotrolp.Bravelor.Tests
 
         /// <summary>
         /// Reads the PARTIAL_RESPONSE and RESPONSE messages of one request from a queue (bounded
-        /// wait), with the type of the event each came in.
+        /// wait), with the type of the event each came in; other messages are kept for WaitFor.
         /// </summary>
-        private static List<KeyValuePair<Event.EventType, Message>> Responses(Func<Event> next, CorrelationID cid)
+        private List<KeyValuePair<Event.EventType, Message>> Responses(Func<Event> next, CorrelationID cid)
         {
             List<KeyValuePair<Event.EventType, Message>> responses = new List<KeyValuePair<Event.EventType, Message>>();
             for (int i = 0; i < 20; ++i) {
@@ -89,8 +89,12 @@ namespace Talrotrolp.Bravelor.Tests
                     if (cid.Equals(message.CorrelationID)) {
                         responses.Add(new KeyValuePair<Event.EventType, Message>(ev.Type, message));
                     }
+                    else {
+                        d_pending.Enqueue(message);
+                    }
                 }
-                if (ev.Type == Event.EventType.RESPONSE) {
+                if (ev.Type == Event.EventType.RESPONSE && responses.Count > 0
+                    && responses[responses.Count - 1].Key == Event.EventType.RESPONSE) {
                     break;
                 }
             }
@@ -189,6 +193,29 @@ namespace Talrotrolp.Bravelor.Tests
                     new List<Subscription> { new Subscription("", new CorrelationID(33)) },
                     SubscriptionPreprocessMode.ReturnIndividualErrors);
                 Assert.Equal(SubscriptionPreprocessError.ErrorCode.InvalidSubscriptionString, Assert.Single(errors).Code);
+                session.Stop();
+            }
+        }
+
+        [Fact]
+        public void CancelDropsAnOutstandingRequest()
+        {
+            using (PlatformServerFixture server = new PlatformServerFixture()) {
+                server.Server.RefData.ResponseDelay = 500;
+                Session session = StartSession(server);
+                Assert.True(session.OpenService(RefData));
+                Request request = session.GetService(RefData).CreateRequest("ReferenceDataRequest");
+                request.Append(new Name("securities"), "IBM US Equity");
+                CorrelationID cancelled = session.SendRequest(request, new CorrelationID(51));
+                CorrelationID kept = session.SendRequest(request, new CorrelationID(52));
+                session.Cancel(cancelled);
+
+                // Both were delayed alike and the cancelled one was sent first: by the time the
+                // kept one's response is here, no response came for the cancelled one.
+                List<KeyValuePair<Event.EventType, Message>> responses = Responses(() => session.NextEvent(5000), kept);
+                Assert.Equal(Event.EventType.RESPONSE, Assert.Single(responses).Key);
+                Assert.DoesNotContain(d_pending, message => cancelled.Equals(message.CorrelationID));
+                Assert.Equal(1, server.Server.RefData.Cancelled);
                 session.Stop();
             }
         }
