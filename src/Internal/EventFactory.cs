@@ -20,9 +20,9 @@ namespace Talrotrolp.Bravelor.Internal
         {
 		return new SnapshotResponseEventImpl(
 				isFinal ?
-					Event.EventType.PARTIAL_RESPONSE
+					Event.EventType.RESPONSE
 					:
-					Event.EventType.RESPONSE,
+					Event.EventType.PARTIAL_RESPONSE,
 				payload, apiEventOffset, requestCorrelationId,
 				service, timeReceived);
         }

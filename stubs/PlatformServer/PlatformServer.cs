@@ -33,6 +33,12 @@ namespace Talrotrolp.Bravelor.Stubs
         /// </summary>
         public const string DefaultFeatures = "APIPLUS_SUPPORTED:1\r\n";
 
+        /// <summary>
+        /// The point of presence the subscription management routes name; a server whose Features
+        /// add "ROUTER_ID:" + RouterId takes the client onto that path.
+        /// </summary>
+        public const string RouterId = "stub-1";
+
         private readonly X509Certificate2 d_certificate;
         private readonly Dictionary<MessageType, MessageHandler> d_handlers =
             new Dictionary<MessageType, MessageHandler>();
@@ -54,12 +60,17 @@ namespace Talrotrolp.Bravelor.Stubs
             Catalog = new ServiceCatalog(servicesDirectory ?? ServiceCatalog.DefaultDirectory);
             RefData = new RefDataService();
             Subscriptions = new SubscriptionService(Catalog.ServiceCode(SubscriptionService.ServiceName));
+            SubscriptionManagement = new SubscriptionManagementService(
+                Catalog.ServiceCode(SubscriptionService.ServiceName), RouterId);
             SetHandler(MessageType.ALIVE_REQUEST, AnswerAliveRequest);
             SetHandler(MessageType.REQUEST, DispatchRequest);
             SetHandler(MessageType.CANCEL, RefData.HandleCancel);
             SetHandler(MessageType.SUBSCRIPTION_REQUEST, Subscriptions.HandleSubscribe);
             SetHandler(MessageType.UNSUBSCRIPTION_REQUEST, Subscriptions.HandleUnsubscribe);
             SetHandler(MessageType.RESUBSCRIPTION_REQUEST, Subscriptions.HandleResubscribe);
+            SetHandler(MessageType.RESOLVEANDROUTE_REQUEST, SubscriptionManagement.HandleResolveAndRoute);
+            SetHandler(MessageType.OPEN_REQUEST, SubscriptionManagement.HandleOpen);
+            SetHandler(MessageType.RECAP_REQUEST, SubscriptionManagement.HandleRecap);
             SetRequestHandler(ServiceCatalog.SchemaDownloadServiceCode, Catalog.HandleRequest);
             SetRequestHandler(Catalog.ServiceCode(RefDataService.ServiceName), RefData.HandleRequest);
         }
@@ -72,6 +83,8 @@ namespace Talrotrolp.Bravelor.Stubs
         public RefDataService RefData { get; }
 
         public SubscriptionService Subscriptions { get; }
+
+        public SubscriptionManagementService SubscriptionManagement { get; }
 
         public int Port { get; private set; }
 

@@ -151,7 +151,11 @@ namespace Talrotrolp.Bravelor.Tests
         /// </summary>
         private Message NextTick(Session session, CorrelationID cid)
         {
-            Message tick = WaitFor(session, "MarketDataEvents", cid);
+            return AssertTick(WaitFor(session, "MarketDataEvents", cid));
+        }
+
+        private static Message AssertTick(Message tick)
+        {
             string topic = tick.GetElementAsString("topic");
             int sequenceNumber = tick.GetElementAsInt32("sequenceNumber");
             Assert.True(sequenceNumber > 0);
@@ -216,6 +220,31 @@ namespace Talrotrolp.Bravelor.Tests
                 Assert.Equal(Event.EventType.RESPONSE, Assert.Single(responses).Key);
                 Assert.DoesNotContain(d_pending, message => cancelled.Equals(message.CorrelationID));
                 Assert.Equal(1, server.Server.RefData.Cancelled);
+                session.Stop();
+            }
+        }
+
+        [Fact]
+        public void SnapshotRequestTemplateGetsSnapshot()
+        {
+            using (PlatformServerFixture server = new PlatformServerFixture()) {
+                server.Server.Features = Stubs.PlatformServer.DefaultFeatures
+                                         + "ROUTER_ID:" + Stubs.PlatformServer.RouterId + "\r\n";
+                Session session = StartSession(server);
+                RequestTemplate template = session.createSnapshotRequestTemplate(MktData + "/IBM", new CorrelationID(41));
+                WaitFor(session, "RequestTemplateAvailable", new CorrelationID(41));
+                int last = 0;
+                for (int i = 1; i <= 2; ++i) {
+                    CorrelationID cid = session.SendRequest(template, new CorrelationID(41 + i));
+                    KeyValuePair<Event.EventType, Message> snapshot =
+                        Assert.Single(Responses(() => session.NextEvent(5000), cid));
+                    Assert.Equal(Event.EventType.RESPONSE, snapshot.Key);
+                    AssertTick(snapshot.Value);
+                    Assert.Equal(MktData + "/IBM", snapshot.Value.GetElementAsString("topic"));
+                    // Each request gets a recap of its own.
+                    Assert.True(snapshot.Value.GetElementAsInt32("sequenceNumber") > last);
+                    last = snapshot.Value.GetElementAsInt32("sequenceNumber");
+                }
                 session.Stop();
             }
         }
