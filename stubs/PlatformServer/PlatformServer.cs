@@ -62,6 +62,7 @@ namespace Talrotrolp.Bravelor.Stubs
             SetHandler(MessageType.RESUBSCRIPTION_REQUEST, Subscriptions.HandleResubscribe);
             SetRequestHandler(ServiceCatalog.SchemaDownloadServiceCode, Catalog.HandleRequest);
             SetRequestHandler(Catalog.ServiceCode(RefDataService.ServiceName), RefData.HandleRequest);
+            Providers = new ProviderRouter(this, Subscriptions.HandleSubscribe, Subscriptions.HandleUnsubscribe);
         }
 
         /// <summary>
@@ -72,6 +73,8 @@ namespace Talrotrolp.Bravelor.Stubs
         public RefDataService RefData { get; }
 
         public SubscriptionService Subscriptions { get; }
+
+        public ProviderRouter Providers { get; }
 
         public int Port { get; private set; }
 
@@ -189,6 +192,7 @@ namespace Talrotrolp.Bravelor.Stubs
                 d_connections.Remove(connection);
             }
             Subscriptions.Remove(connection);
+            Providers.Remove(connection);
         }
 
         /// <summary>

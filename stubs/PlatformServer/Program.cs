@@ -3,7 +3,8 @@
 // keepalive, service resolution and schema download, requests, legacy subscriptions and their
 // ticks), over plain TCP or TLS, on 127.0.0.1 only. The services it holds are the definitions in
 // Services/*.xml: //stub/refdata (request/response, RefDataService.cs) and //stub/mktdata
-// (subscriptions, SubscriptionService.cs); requests to other service codes are echoed.
+// (subscriptions, SubscriptionService.cs), and //stub/provider, which a provider session registers
+// and serves through the server (ProviderRouter.cs); requests to other service codes are echoed.
 //
 //     dotnet run --project stubs/PlatformServer -- --port N [--tls --cert server.pfx --password pw]
 //
