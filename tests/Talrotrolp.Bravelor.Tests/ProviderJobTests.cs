@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using Xunit;
 
@@ -14,6 +15,8 @@ namespace Talrotrolp.Bravelor.Tests
         private static readonly Name ServiceRegistered = Name.GetName("ServiceRegistered");
         private static readonly Name ServiceRegisterFailure = Name.GetName("ServiceRegisterFailure");
         private static readonly Name ServiceDeregistered = Name.GetName("ServiceDeregistered");
+        private static readonly Name TopicCreated = Name.GetName("TopicCreated");
+        private static readonly Name TopicDeleted = Name.GetName("TopicDeleted");
 
         [Fact]
         public void RegisterAndDeregisterService()
@@ -50,6 +53,51 @@ namespace Talrotrolp.Bravelor.Tests
             }
         }
 
+        [Fact]
+        public void ResolveCreateGetAndDeleteTopics()
+        {
+            using (PlatformServerFixture fixture = new PlatformServerFixture())
+            {
+                ProviderSession provider = StartProvider(fixture);
+                try
+                {
+                    Assert.True(provider.RegisterService(ServiceName, null));
+                    ResolutionList resolutionList = new ResolutionList();
+                    resolutionList.Add(ServiceName + "/IBM");
+                    resolutionList.Add(ServiceName + "/MSFT");
+                    provider.Resolve(resolutionList);
+                    Assert.Equal(ResolutionStatus.RESOLVED, resolutionList.StatusAt(0));
+                    Assert.Equal(ResolutionStatus.RESOLVED, resolutionList.StatusAt(1));
+
+                    TopicList topicList = new TopicList();
+                    topicList.Add(ServiceName + "/IBM");
+                    topicList.Add(ServiceName + "/MSFT");
+                    provider.CreateTopics(topicList);
+                    Assert.Equal(TopicList.TopicStatus.CREATED, topicList.StatusAt(0));
+                    Assert.Equal(TopicList.TopicStatus.CREATED, topicList.StatusAt(1));
+                    Assert.NotNull(WaitFor(provider, TopicCreated));
+                    Topic ibm = provider.GetTopic(topicList.MessageAt(0));
+                    Assert.Equal(ServiceName, ibm.Service.Name);
+
+                    TopicList asyncList = new TopicList();
+                    asyncList.Add(ServiceName + "/ORCL", new CorrelationID(7));
+                    asyncList.Add(ServiceName + "/SAP", new CorrelationID(8));
+                    provider.CreateTopicsAsync(asyncList);
+                    Message created = WaitFor(provider, TopicCreated, new CorrelationID(8));
+                    Assert.Equal(ServiceName + "/SAP", created.GetElementAsString(Name.GetName("topic")));
+                    Assert.Equal(TopicList.TopicStatus.CREATED, asyncList.StatusAt(0));
+
+                    provider.DeleteTopics(new List<Topic> { ibm, provider.GetTopic(topicList.MessageAt(1)) });
+                    Assert.NotNull(WaitFor(provider, TopicDeleted));
+                    Assert.Null(provider.GetTopic(topicList.MessageAt(0)));
+                }
+                finally
+                {
+                    provider.Stop();
+                }
+            }
+        }
+
         private static SessionOptions Options(PlatformServerFixture fixture)
         {
             SessionOptions options = new SessionOptions();
@@ -66,10 +114,10 @@ namespace Talrotrolp.Bravelor.Tests
         }
 
         /// <summary>
-        /// The first message of the given type among the session's events, or null after 10
-        /// seconds without one.
+        /// The first message of the given type (and correlation id, if given) among the session's
+        /// events, or null after 10 seconds without one.
         /// </summary>
-        private static Message WaitFor(AbstractSession session, Name messageType)
+        private static Message WaitFor(AbstractSession session, Name messageType, CorrelationID correlationId = null)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(10);
             while (DateTime.UtcNow < end)
@@ -77,7 +125,8 @@ namespace Talrotrolp.Bravelor.Tests
                 Event ev = session.NextEvent(500);
                 foreach (Message message in ev)
                 {
-                    if (message.MessageType == messageType)
+                    if (message.MessageType == messageType
+                        && (correlationId == null || correlationId.Equals(message.CorrelationID)))
                     {
                         return message;
                     }
