@@ -13,7 +13,7 @@ namespace Talrotrolp.Bravelor.Stubs
     /// Routes between the sessions connected to the stand-in: a provider session registers a
     /// service by name and service codes (REGISTER_SUBSCRIPTION/RESOLVE/REQUEST_SERVICE_REQUEST,
     /// DEREGISTER_SERVICE); a name or code that another connection holds fails. A consumer's
-    /// SUBSCRIPTION_REQUEST to a registered subscription code is answered with a handle of the
+    /// SUBSCRIPTION_REQUEST for topics of a registered service is answered with a handle of the
     /// router's and passed on to the provider, one topic per request; the stream id of the
     /// provider's SUBSCRIPTION_RESPONSE ties its SUBSCRIPTION_DATA ticks to the consumers, each tick
     /// sent on with the consumer's own stream id. A consumer's REQUEST to a registered operation
@@ -23,10 +23,14 @@ namespace Talrotrolp.Bravelor.Stubs
     internal class ProviderRouter
     {
         /// <summary>
-        /// Handles and context ids of the router start here, apart from those of the other
-        /// services.
+        /// Handles of the router start here, apart from those of the other services.
         /// </summary>
         public const long FirstHandle = 1L << 32;
+
+        /// <summary>
+        /// Context ids (one word) of the router's forwarded messages start here.
+        /// </summary>
+        public const long FirstContextId = 0x40000000L;
 
         private readonly PlatformServer d_server;
         private readonly MessageHandler d_subscribeFallback;
@@ -39,6 +43,7 @@ namespace Talrotrolp.Bravelor.Stubs
         // Consumer subscriptions, by router handle.
         private readonly Dictionary<long, Subscriber> d_subscribers = new Dictionary<long, Subscriber>();
         private long d_next = FirstHandle;
+        private long d_nextContextId = FirstContextId;
 
         public ProviderRouter(PlatformServer server, MessageHandler subscribeFallback, MessageHandler unsubscribeFallback)
         {
@@ -171,18 +176,37 @@ namespace Talrotrolp.Bravelor.Stubs
         }
 
         /// <summary>
-        /// Each topic gets a handle (also its stream id) at once and goes to the provider in a
+        /// The provider of the registered service a topic string starts with, or null.
+        /// </summary>
+        private ServerConnection TopicOwner(string topicString)
+        {
+            lock (d_lock)
+            {
+                foreach (KeyValuePair<string, ServerConnection> service in d_serviceOwners)
+                {
+                    if (topicString.StartsWith(service.Key + "/", StringComparison.Ordinal))
+                    {
+                        return service.Value;
+                    }
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Subscriptions come with service code 0 and go to the provider of the first topic's
+        /// service. Each topic gets a handle (also its stream id) at once and goes to the provider in a
         /// SubscriptionRequest of its own.
         /// </summary>
         private void HandleSubscribe(ServerConnection connection, MessageProlog prolog, byte[] payload)
         {
-            ServerConnection provider = Owner(prolog.ServiceCode);
+            SubscriptionRequest request = Decode(new SubscriptionRequest(), payload);
+            ServerConnection provider = request.topicStringList().Count > 0 ? TopicOwner(request.topicStringList()[0]) : null;
             if (provider == null)
             {
                 d_subscribeFallback(connection, prolog, payload);
                 return;
             }
-            SubscriptionRequest request = Decode(new SubscriptionRequest(), payload);
             SubscriptionResponse response = new SubscriptionResponse();
             List<Tuple<long, string>> forwards = new List<Tuple<long, string>>();
             lock (d_lock)
@@ -191,7 +215,7 @@ namespace Talrotrolp.Bravelor.Stubs
                 {
                     Subscriber subscriber = new Subscriber { Consumer = connection, Provider = provider, Handle = d_next++ };
                     d_subscribers[subscriber.Handle] = subscriber;
-                    long contextId = d_next++;
+                    long contextId = d_nextContextId++;
                     d_pending[contextId] = new Pending { Consumer = connection, Provider = provider, Subscriber = subscriber };
                     forwards.Add(Tuple.Create(contextId, topicString));
                     SubscriptionResult result = new SubscriptionResult();
@@ -329,7 +353,7 @@ namespace Talrotrolp.Bravelor.Stubs
             long contextId;
             lock (d_lock)
             {
-                contextId = d_next++;
+                contextId = d_nextContextId++;
                 d_pending[contextId] = new Pending { Consumer = connection, Provider = provider, Request = prolog };
             }
             MessageProlog forwarded = new MessageProlog(MessageType.REQUEST, prolog.ServiceCode);

@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
 
+using Talrotrolp.Bravelor.Internal;
+using Talrotrolp.Bravelor.Internal.Events;
+using Talrotrolp.Bravelor.Internal.Test;
+using Talrotrolp.Bravelor.Test;
+
 using Xunit;
 
 namespace Talrotrolp.Bravelor.Tests
@@ -17,6 +22,7 @@ namespace Talrotrolp.Bravelor.Tests
         private static readonly Name ServiceDeregistered = Name.GetName("ServiceDeregistered");
         private static readonly Name TopicCreated = Name.GetName("TopicCreated");
         private static readonly Name TopicDeleted = Name.GetName("TopicDeleted");
+        private static readonly Name TopicSubscribed = Name.GetName("TopicSubscribed");
 
         [Fact]
         public void RegisterAndDeregisterService()
@@ -93,6 +99,49 @@ namespace Talrotrolp.Bravelor.Tests
                 }
                 finally
                 {
+                    provider.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void PublishReachesTheSubscribedConsumer()
+        {
+            using (PlatformServerFixture fixture = new PlatformServerFixture())
+            {
+                ProviderSession provider = StartProvider(fixture);
+                Session consumer = new Session(Options(fixture));
+                try
+                {
+                    Assert.True(provider.RegisterService(ServiceName, null));
+                    Assert.True(consumer.Start());
+                    CorrelationID cid = new CorrelationID(31);
+                    consumer.Subscribe(new List<Subscription> { new Subscription(ServiceName + "/IBM", cid) });
+
+                    Assert.NotNull(WaitFor(consumer, Name.GetName("SubscriptionStarted"), cid));
+                    Message subscribed = WaitFor(provider, TopicSubscribed);
+                    Assert.NotNull(subscribed);
+                    TopicList topicList = new TopicList();
+                    topicList.Add(subscribed);
+                    provider.CreateTopics(topicList);
+                    Topic topic = provider.GetTopic(topicList.MessageAt(0));
+
+                    Service service = provider.GetService(ServiceName);
+                    WritableEvent publishEvent = (WritableEvent)service.CreatePublishEvent();
+                    IMessageFormatter formatter =
+                        new MessageFormatter(publishEvent.AppendMessage((TopicImpl)topic, Name.GetName("QuoteEvents")));
+                    formatter.SetElement(Name.GetName("topic"), "IBM");
+                    formatter.SetElement(Name.GetName("price"), 101.25);
+                    provider.Publish(publishEvent);
+
+                    Message quote = WaitFor(consumer, Name.GetName("QuoteEvents"), cid);
+                    Assert.NotNull(quote);
+                    Assert.Equal("IBM", quote.GetElementAsString(Name.GetName("topic")));
+                    Assert.Equal(101.25, quote.GetElementAsFloat64(Name.GetName("price")));
+                }
+                finally
+                {
+                    consumer.Stop();
                     provider.Stop();
                 }
             }
