@@ -147,6 +147,45 @@ namespace Talrotrolp.Bravelor.Tests
             }
         }
 
+        [Fact]
+        public void RequestIsAnsweredByTheProvider()
+        {
+            using (PlatformServerFixture fixture = new PlatformServerFixture())
+            {
+                ProviderSession provider = StartProvider(fixture);
+                Session consumer = new Session(Options(fixture));
+                try
+                {
+                    Assert.True(provider.RegisterService(ServiceName, null));
+                    Assert.True(consumer.Start());
+                    Assert.True(consumer.OpenService(ServiceName));
+                    Request request = consumer.GetService(ServiceName).CreateRequest("QuoteRequest");
+                    request.Set(Name.GetName("security"), "IBM");
+                    CorrelationID cid = consumer.SendRequest(request, new CorrelationID(41));
+
+                    Message asked = WaitFor(provider, Name.GetName("QuoteRequest"));
+                    Assert.NotNull(asked);
+                    Assert.Equal("IBM", asked.GetElementAsString(Name.GetName("security")));
+                    Service service = provider.GetService(ServiceName);
+                    WritableEvent response = (WritableEvent)service.CreateResponseEvent(asked.CorrelationID);
+                    IMessageFormatter formatter = new MessageFormatter(response.SetResponseMessage(Name.GetName("QuoteRequest")));
+                    formatter.SetElement(Name.GetName("security"), "IBM");
+                    formatter.SetElement(Name.GetName("price"), 99.5);
+                    provider.SendResponse(response);
+
+                    Message answer = WaitFor(consumer, Name.GetName("QuoteResponse"), cid);
+                    Assert.NotNull(answer);
+                    Assert.Equal("IBM", answer.GetElementAsString(Name.GetName("security")));
+                    Assert.Equal(99.5, answer.GetElementAsFloat64(Name.GetName("price")));
+                }
+                finally
+                {
+                    consumer.Stop();
+                    provider.Stop();
+                }
+            }
+        }
+
         private static SessionOptions Options(PlatformServerFixture fixture)
         {
             SessionOptions options = new SessionOptions();

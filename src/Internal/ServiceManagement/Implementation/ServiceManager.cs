@@ -2137,7 +2137,7 @@ namespace Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation
                 // This must pick the queue the same way SubmitJob does, or the job will not be
                 // found. If the job is at the head of its queue, it is the running one and stays
                 // queued until its completion callback calls DeleteAndRunNext.
-                var queueId = serviceName.GetHashCode() % queues.Length;
+                var queueId = (serviceName.GetHashCode() & int.MaxValue) % queues.Length;
                 var queue = queues[queueId];
 
                 lock (mutex)
@@ -2175,7 +2175,7 @@ namespace Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation
 
             public void CancelRegistrationJob(List<ServiceManagerJob> jobs, ServiceName serviceName)
             {
-                var queueId = serviceName.GetHashCode() % queues.Length;
+                var queueId = (serviceName.GetHashCode() & int.MaxValue) % queues.Length;
 
                 var queue = queues[queueId];
 
