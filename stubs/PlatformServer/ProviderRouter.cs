@@ -16,7 +16,8 @@ namespace Talrotrolp.Bravelor.Stubs
     /// SUBSCRIPTION_REQUEST for topics of a registered service is answered with a handle of the
     /// router's and passed on to the provider, one topic per request; the stream id of the
     /// provider's SUBSCRIPTION_RESPONSE ties its SUBSCRIPTION_DATA ticks to the consumers, each tick
-    /// sent on with the consumer's own stream id. A consumer's REQUEST to a registered operation
+    /// sent on with the consumer's own stream id; the last consumer's unsubscription goes on to the
+    /// provider. A consumer's REQUEST to a registered operation
     /// code goes to the provider under a context id of the router's, and the provider's RESPONSEs
     /// go back under the consumer's. Subscriptions to other codes go to the fallback handlers.
     /// </summary>
@@ -58,6 +59,7 @@ namespace Talrotrolp.Bravelor.Stubs
             server.SetHandler(MessageType.SUBSCRIPTION_REQUEST, HandleSubscribe);
             server.SetHandler(MessageType.UNSUBSCRIPTION_REQUEST, HandleUnsubscribe);
             server.SetHandler(MessageType.SUBSCRIPTION_RESPONSE, HandleProviderSubscriptionResponse);
+            server.SetHandler(MessageType.UNSUBSCRIPTION_RESPONSE, (connection, prolog, payload) => { });
             server.SetHandler(MessageType.SUBSCRIPTION_DATA, HandleProviderData);
             server.SetHandler(MessageType.RESPONSE, HandleProviderResponse);
         }
@@ -250,10 +252,29 @@ namespace Talrotrolp.Bravelor.Stubs
             UnsubscriptionResponse response = new UnsubscriptionResponse();
             foreach (long handle in request.subscriptionHandle())
             {
+                Subscriber subscriber;
                 bool removed;
+                bool last = false;
                 lock (d_lock)
                 {
-                    removed = d_subscribers.Remove(handle);
+                    removed = d_subscribers.TryGetValue(handle, out subscriber) && d_subscribers.Remove(handle);
+                    if (removed)
+                    {
+                        last = true;
+                        foreach (Subscriber other in d_subscribers.Values)
+                        {
+                            last &= other.Provider != subscriber.Provider || other.ProviderStreamId != subscriber.ProviderStreamId;
+                        }
+                    }
+                }
+                if (last && subscriber.ProviderStreamId >= 0)
+                {
+                    // The provider's stream ends with its last consumer.
+                    UnsubscriptionRequest forward = new UnsubscriptionRequest();
+                    forward.subscriptionHandle().Add(subscriber.ProviderStreamId);
+                    MessageProlog forwarded = new MessageProlog(MessageType.UNSUBSCRIPTION_REQUEST, prolog.ServiceCode);
+                    forwarded.PayloadEncoding = Encoding.BER;
+                    subscriber.Provider.Send(forwarded, Encode(forward));
                 }
                 UnsubscriptionResult result = new UnsubscriptionResult();
                 result.setSubscriptionHandle(handle);

@@ -11,8 +11,9 @@ using Xunit;
 namespace Talrotrolp.Bravelor.Tests
 {
     /// <summary>
-    /// The provider jobs, each with a provider and a consumer session on one stand-in server that
-    /// routes between them; the provider's service is //stub/provider (Services/stub.provider.xml).
+    /// The provider jobs, each with its provider (and consumer or second provider) sessions on one
+    /// stand-in server that routes between them; the provider's service is //stub/provider
+    /// (Services/stub.provider.xml).
     /// </summary>
     public class ProviderJobTests
     {
@@ -40,6 +41,8 @@ namespace Talrotrolp.Bravelor.Tests
                     Assert.True(provider.RegisterService(ServiceName, null, options));
                     Assert.NotNull(WaitFor(provider, ServiceRegistered));
                     Assert.NotNull(provider.GetService(ServiceName));
+                    provider.ActivateSubServiceCodeRange(ServiceName, 20, 30, 2);
+                    provider.DeactivateSubServiceCodeRange(ServiceName, 0, 10);
 
                     CorrelationID cid = other.RegisterServiceAsync(ServiceName, null, new ServiceRegistrationOptions());
                     Message failure = WaitFor(other, ServiceRegisterFailure);
