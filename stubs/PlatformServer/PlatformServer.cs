@@ -73,6 +73,7 @@ namespace Talrotrolp.Bravelor.Stubs
             SetHandler(MessageType.RECAP_REQUEST, SubscriptionManagement.HandleRecap);
             SetRequestHandler(ServiceCatalog.SchemaDownloadServiceCode, Catalog.HandleRequest);
             SetRequestHandler(Catalog.ServiceCode(RefDataService.ServiceName), RefData.HandleRequest);
+            Providers = new ProviderRouter(this, Subscriptions.HandleSubscribe, Subscriptions.HandleUnsubscribe);
         }
 
         /// <summary>
@@ -85,6 +86,8 @@ namespace Talrotrolp.Bravelor.Stubs
         public SubscriptionService Subscriptions { get; }
 
         public SubscriptionManagementService SubscriptionManagement { get; }
+
+        public ProviderRouter Providers { get; }
 
         public int Port { get; private set; }
 
@@ -202,6 +205,7 @@ namespace Talrotrolp.Bravelor.Stubs
                 d_connections.Remove(connection);
             }
             Subscriptions.Remove(connection);
+            Providers.Remove(connection);
         }
 
         /// <summary>
