@@ -21,13 +21,15 @@ namespace Talrotrolp.Bravelor.Internal
     /// subscription needs that service's schema, which this library does not carry, so the
     /// handler makes no subscription: the messages it sees are never its own and the configured
     /// endpoints stay as they are. A connection that advertises cluster info is logged, since its
-    /// session start waits for cluster info that does not come.
+    /// session start waits for cluster info that does not come. Each connection that comes up is
+    /// a routing domain of its own, at the priority of its platform, so requests can be routed.
     /// </summary>
     internal class ClusterServiceHandler : IClusterServiceHandler
     {
         private const string ClusterInfoSupportedFeature = "CLUSTER_INFO_SUPPORTED";
 
         private readonly PlatformProxy platformProxy;
+        private readonly IRoutingDomainManager routingDomainManager;
         private readonly Logger logger;
         private volatile bool isStopped;
 
@@ -47,6 +49,7 @@ namespace Talrotrolp.Bravelor.Internal
                                      IAsyncSequentialDispatcher asyncSequentialDispatcher)
         {
             this.platformProxy = platformProxy;
+            this.routingDomainManager = routingDomainManager;
             this.logger = loggerCreator.Create(nameof(ClusterServiceHandler));
         }
 
@@ -68,6 +71,7 @@ namespace Talrotrolp.Bravelor.Internal
         public void OnConnectionDown(ConnectionContext ctx)
         {
             logger.Verbose("Connection down: {0}", ctx);
+            routingDomainManager.ConnectionDown(platformProxy.GetConnectionPopId(ctx));
         }
 
         public void OnConnectionUp(ConnectionContext ctx)
@@ -76,6 +80,7 @@ namespace Talrotrolp.Bravelor.Internal
             {
                 return;
             }
+            routingDomainManager.ConnectionUp(new DomainEndpoint(platformProxy.GetConnectionPopId(ctx), ctx), ctx.PlatformId.Id, out _);
             var sessionInfo = platformProxy.GetConnectionSessionInfo(ctx);
             if (sessionInfo?.getFeatures(ClusterInfoSupportedFeature) != null)
             {

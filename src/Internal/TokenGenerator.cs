@@ -505,9 +505,10 @@ namespace Talrotrolp.Bravelor.Internal
 
         internal static void WindowsIdentityGetDomainUsername(out string domain, out string username)
         {
-            var name = WindowsIdentity.GetCurrent().Name.Split(new char[] { '\\' });
-            domain = name[0];
-            username = name[1];
+            // The logon's DOMAIN\\user as Windows gives it; Environment gives the same parts on
+            // every platform, where WindowsIdentity throws PlatformNotSupportedException.
+            domain = Environment.UserDomainName;
+            username = Environment.UserName;
         }
 
         /// <summary>

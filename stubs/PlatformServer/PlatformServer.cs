@@ -62,6 +62,8 @@ namespace Talrotrolp.Bravelor.Stubs
             SetHandler(MessageType.RESUBSCRIPTION_REQUEST, Subscriptions.HandleResubscribe);
             SetRequestHandler(ServiceCatalog.SchemaDownloadServiceCode, Catalog.HandleRequest);
             SetRequestHandler(Catalog.ServiceCode(RefDataService.ServiceName), RefData.HandleRequest);
+            SignIn = new SignInService();
+            SetRequestHandler(SignInService.TokenServiceCode, SignIn.HandleTokenRequest);
         }
 
         /// <summary>
@@ -72,6 +74,11 @@ namespace Talrotrolp.Bravelor.Stubs
         public RefDataService RefData { get; }
 
         public SubscriptionService Subscriptions { get; }
+
+        /// <summary>
+        /// Tokens, authorization and the application identity key (SignInService.cs).
+        /// </summary>
+        public SignInService SignIn { get; }
 
         public int Port { get; private set; }
 

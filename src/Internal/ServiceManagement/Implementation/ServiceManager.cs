@@ -2051,9 +2051,8 @@ namespace Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation
                 ServiceOperationCallback resultCallback)
             {
                 // The queue is picked by hashing the service name, so all jobs for one service
-                // share a queue and run one at a time in submission order. A negative hash code
-                // gives a negative remainder here, because C# % keeps the sign of the dividend.
-                int queueId = serviceName.GetHashCode() % queues.Length;
+                // share a queue and run one at a time in submission order.
+                int queueId = (serviceName.GetHashCode() & int.MaxValue) % queues.Length;
                 logger.Verbose("Adding job {0} for service {1} to queue: {2}", jobType, serviceName, queueId);
 
                 JobContinuationCallback jobCompletionCallback = () => DeleteAndRunNext(queueId);

@@ -1,0 +1,74 @@
+using System;
+using Talrotrolp.Bravelor;
+using Xunit;
+
+namespace Talrotrolp.Bravelor.Tests
+{
+    /// <summary>
+    /// Tokens, authorization and identities against the stand-in server's sign-in service.
+    /// </summary>
+    public class AuthorizationJobTests
+    {
+        private static Session StartSession(PlatformServerFixture server, SessionOptions options)
+        {
+            options.ServerHost = "127.0.0.1";
+            options.ServerPort = server.Port;
+            Session session = new Session(options);
+            Assert.True(session.Start());
+            Assert.NotNull(WaitFor(session, "SessionStarted"));
+            return session;
+        }
+
+        /// <summary>
+        /// The first message of the given type within 10 seconds, or null.
+        /// </summary>
+        private static Message WaitFor(Session session, string messageType)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            while (DateTime.UtcNow < end)
+            {
+                Event ev = session.NextEvent(1000);
+                foreach (Message message in ev)
+                {
+                    if (message.MessageType.ToString() == messageType)
+                    {
+                        return message;
+                    }
+                }
+            }
+            return null;
+        }
+
+        private static string GenerateToken(Session session)
+        {
+            CorrelationID cid = session.GenerateToken();
+            Message message = WaitFor(session, "TokenGenerationSuccess");
+            Assert.NotNull(message);
+            Assert.Equal(cid, message.CorrelationID);
+            return message.GetElementAsString(Name.GetName("token"));
+        }
+
+        [Fact]
+        public void GenerateTokenForLogonAndManualUser()
+        {
+            using (PlatformServerFixture server = new PlatformServerFixture())
+            {
+                SessionOptions logonOptions = new SessionOptions();
+                logonOptions.AuthenticationOptions = "AuthenticationType=OS_LOGON";
+                Session logon = StartSession(server, logonOptions);
+                string logonToken = GenerateToken(logon);
+                Assert.StartsWith("user:", server.Server.SignIn.IdentityOf(logonToken));
+
+                SessionOptions manualOptions = new SessionOptions();
+                manualOptions.AuthenticationOptions = "AuthenticationType=MANUAL;AuthenticationMode=USER_AND_APPLICATION;ApplicationName=example:app";
+                Session manual = StartSession(server, manualOptions);
+                CorrelationID cid = manual.GenerateToken("jdoe", "10.0.0.7", new CorrelationID(), null);
+                Message message = WaitFor(manual, "TokenGenerationSuccess");
+                Assert.Equal(cid, message.CorrelationID);
+                Assert.Equal("user:jdoe+app:example:app", server.Server.SignIn.IdentityOf(message.GetElementAsString(Name.GetName("token"))));
+                logon.Stop();
+                manual.Stop();
+            }
+        }
+    }
+}
