@@ -62,8 +62,9 @@ namespace Talrotrolp.Bravelor.Stubs
             SetHandler(MessageType.RESUBSCRIPTION_REQUEST, Subscriptions.HandleResubscribe);
             SetRequestHandler(ServiceCatalog.SchemaDownloadServiceCode, Catalog.HandleRequest);
             SetRequestHandler(Catalog.ServiceCode(RefDataService.ServiceName), RefData.HandleRequest);
-            SignIn = new SignInService();
+            SignIn = new SignInService(Catalog);
             SetRequestHandler(SignInService.TokenServiceCode, SignIn.HandleTokenRequest);
+            SetHandler(MessageType.AUTHORIZATION_REQUEST, SignIn.HandleAuthorizationRequest);
         }
 
         /// <summary>

@@ -93,6 +93,8 @@ namespace Talrotrolp.Bravelor.Stubs
                     return visitor.visitAttribute(strings, info);
                 case List<SecurityData> securities:
                     return visitor.visitAttribute(securities, info);
+                case IEncodable nested:
+                    return visitor.visitAttribute(nested, info);
                 default:
                     throw new ArgumentException("Unsupported attribute " + info.name());
             }
@@ -120,6 +122,9 @@ namespace Talrotrolp.Bravelor.Stubs
                     break;
                 case List<SecurityData> securities:
                     manipulator.manipulateAttribute(securities, info);
+                    break;
+                case IEncodable nested:
+                    manipulator.manipulateAttribute(nested, info);
                     break;
                 default:
                     throw new ArgumentException("Unsupported attribute " + info.name());

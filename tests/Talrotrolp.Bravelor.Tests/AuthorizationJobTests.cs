@@ -70,5 +70,43 @@ namespace Talrotrolp.Bravelor.Tests
                 manual.Stop();
             }
         }
+    
+        [Fact]
+        public void SendAuthorizationRequestWithToken()
+        {
+            using (PlatformServerFixture server = new PlatformServerFixture())
+            {
+                SessionOptions options = new SessionOptions();
+                options.AuthenticationOptions = "AuthenticationType=OS_LOGON";
+                Session session = StartSession(server, options);
+                string token = GenerateToken(session);
+                Assert.True(session.OpenService("//jaltetra/apiauth"));
+                Assert.True(session.OpenService("//stub/refdata"));
+                Service authService = session.GetService("//jaltetra/apiauth");
+                Service refData = session.GetService("//stub/refdata");
+
+                Request request = authService.CreateAuthorizationRequest();
+                request.Set(Name.GetName("token"), token);
+                Identity identity = session.CreateIdentity();
+                Assert.False(identity.IsAuthorized(refData));
+                CorrelationID cid = session.SendAuthorizationRequest(request, identity, new CorrelationID());
+                Message success = WaitFor(session, "AuthorizationSuccess");
+                Assert.NotNull(success);
+                Assert.Equal(cid, success.CorrelationID);
+                Assert.True(identity.IsAuthorized(refData));
+                Assert.True(identity.HasEntitlements(new[] { 1001, 1003 }, refData));
+                Assert.False(identity.HasEntitlements(new[] { 1001, 4242 }, refData));
+
+                Request madeUp = authService.CreateAuthorizationRequest();
+                madeUp.Set(Name.GetName("token"), "made-up-token");
+                Identity stranger = session.CreateIdentity();
+                cid = session.SendAuthorizationRequest(madeUp, stranger, new CorrelationID());
+                Message failure = WaitFor(session, "AuthorizationFailure");
+                Assert.NotNull(failure);
+                Assert.Equal(cid, failure.CorrelationID);
+                Assert.False(stranger.IsAuthorized(refData));
+                session.Stop();
+            }
+        }
     }
 }
