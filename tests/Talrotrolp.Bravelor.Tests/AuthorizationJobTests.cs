@@ -108,5 +108,33 @@ namespace Talrotrolp.Bravelor.Tests
                 session.Stop();
             }
         }
+    
+        [Fact]
+        public void AuthorizedIdentityInOneStepAndSessionIdentity()
+        {
+            using (PlatformServerFixture server = new PlatformServerFixture())
+            {
+                Session session = StartSession(server, new SessionOptions());
+                Assert.True(session.OpenService("//stub/refdata"));
+                Service refData = session.GetService("//stub/refdata");
+                CorrelationID cid = session.GenerateAuthorizedIdentity(
+                    new AuthOptions(AuthUser.CreateWithLogonName()), new CorrelationID());
+                Message success = WaitFor(session, "AuthorizationSuccess");
+                Assert.NotNull(success);
+                Assert.Equal(cid, success.CorrelationID);
+                Identity identity = session.GetAuthorizedIdentity(cid);
+                Assert.True(identity.IsAuthorized(refData));
+                Assert.True(identity.HasEntitlements(new[] { 1002 }, refData));
+                session.Stop();
+
+                SessionOptions options = new SessionOptions();
+                options.SetSessionIdentityOptions(new AuthOptions(AuthUser.CreateWithLogonName()));
+                Session withIdentity = StartSession(server, options);
+                Assert.True(withIdentity.OpenService("//stub/refdata"));
+                Identity sessionIdentity = withIdentity.GetAuthorizedIdentity();
+                Assert.True(sessionIdentity.IsAuthorized(withIdentity.GetService("//stub/refdata")));
+                withIdentity.Stop();
+            }
+        }
     }
 }
