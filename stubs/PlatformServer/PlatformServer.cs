@@ -65,6 +65,7 @@ namespace Talrotrolp.Bravelor.Stubs
             SignIn = new SignInService(Catalog);
             SetRequestHandler(SignInService.TokenServiceCode, SignIn.HandleTokenRequest);
             SetHandler(MessageType.AUTHORIZATION_REQUEST, SignIn.HandleAuthorizationRequest);
+            SetRequestHandler(SignInService.RdpAuthServiceCode, SignIn.HandleRdpAuthRequest);
         }
 
         /// <summary>

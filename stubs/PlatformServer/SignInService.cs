@@ -9,6 +9,10 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Requests.Implementation;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apirdpauth;
+using RdpRequest = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apirdpauth.Request;
+using RdpResponse = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apirdpauth.Response;
+using AuthorizationStatus = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apirdpauth.AuthorizationStatus;
 using TokenRequest = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.ApiTokens.Request;
 using TokenResponse = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.ApiTokens.Response;
 using TokenErrorInfo = Talrotrolp.Bravelor.Internal.Infrastructure.Messages.ApiTokens.ErrorInfo;
@@ -61,7 +65,61 @@ namespace Talrotrolp.Bravelor.Stubs
                     d_entitlements.Add(int.Parse(fields[i]));
                 }
             }
+            foreach (string line in File.ReadAllLines(System.IO.Path.Combine(AppContext.BaseDirectory, "ApplicationKeys.txt")))
+            {
+                if (line.Trim().Length > 0 && !line.StartsWith("#"))
+                {
+                    ApplicationKeys.Add(line.Trim());
+                }
+            }
         }
+
+        /// <summary>
+        /// The application identity key exchange (REQUEST to service code 197083, apirdpauth): an
+        /// authorizeRequest whose aik claim is a key the server accepts is answered SUCCESS with
+        /// the entitlements of the entitlements file, any other REJECTED; a deauthorizeRequest is
+        /// acknowledged.
+        /// </summary>
+        public void HandleRdpAuthRequest(ServerConnection connection, MessageProlog prolog, byte[] payload)
+        {
+            RdpRequest request = d_codec.DecodeRequest<RdpRequest>(ByteBuffer.Wrap(payload));
+            RdpResponse response = new RdpResponse();
+            if (request.IsAuthorizeRequest())
+            {
+                string key = null;
+                foreach (UserClaim claim in request.authorizeRequest.claims)
+                {
+                    if (claim.key == Talrotrolp.Bravelor.Internal.Aik.ClaimKeys.Aik)
+                    {
+                        key = claim.value;
+                    }
+                }
+                AuthorizeResponse authorize = response.MakeAuthorizeResponse();
+                authorize.privileges = new Privileges();
+                if (key != null && ApplicationKeys.Contains(key))
+                {
+                    authorize.authorizationId = "aik-" + UserNumber("aik:" + key);
+                    authorize.status = AuthorizationStatus.SUCCESS;
+                    authorize.privileges.consumeEids.AddRange(d_entitlements);
+                }
+                else
+                {
+                    authorize.status = AuthorizationStatus.REJECTED;
+                    authorize.reason = "Application identity key not known to this server";
+                }
+            }
+            else
+            {
+                response.MakeDeauthorizeResponse();
+            }
+            connection.Send(PlatformServer.CreateResponse(prolog), PlatformServer.ToArray(d_codec.EncodeResponse(response)));
+        }
+
+        /// <summary>
+        /// The application identity keys the server accepts (ApplicationKeys.txt beside the
+        /// program: one key a line).
+        /// </summary>
+        public HashSet<string> ApplicationKeys { get; } = new HashSet<string>();
 
         /// <summary>
         /// The entitlement ids granted on every service of the entitlements file.

@@ -1,5 +1,6 @@
 using System;
 using Talrotrolp.Bravelor;
+using Talrotrolp.Bravelor.Stubs;
 using Xunit;
 
 namespace Talrotrolp.Bravelor.Tests
@@ -134,6 +135,26 @@ namespace Talrotrolp.Bravelor.Tests
                 Identity sessionIdentity = withIdentity.GetAuthorizedIdentity();
                 Assert.True(sessionIdentity.IsAuthorized(withIdentity.GetService("//stub/refdata")));
                 withIdentity.Stop();
+            }
+        }
+    
+        [Fact]
+        public void ApplicationIdentityKeyCheckedAtStart()
+        {
+            using (PlatformServerFixture server = new PlatformServerFixture())
+            {
+                server.Server.Features = PlatformServer.DefaultFeatures + "AIK_ENABLED:1\r\nAIK_REQUIRED_LEVEL:2\r\n";
+                SessionOptions options = new SessionOptions();
+                options.ApplicationIdentityKey = "stub-application-key-1";
+                Session session = StartSession(server, options);
+                session.Stop();
+
+                SessionOptions unknown = new SessionOptions();
+                unknown.ServerHost = "127.0.0.1";
+                unknown.ServerPort = server.Port;
+                unknown.ApplicationIdentityKey = "made-up-key";
+                Session refused = new Session(unknown);
+                Assert.False(refused.Start());
             }
         }
     }
