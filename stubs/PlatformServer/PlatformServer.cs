@@ -66,6 +66,8 @@ namespace Talrotrolp.Bravelor.Stubs
             SetRequestHandler(SignInService.TokenServiceCode, SignIn.HandleTokenRequest);
             SetHandler(MessageType.AUTHORIZATION_REQUEST, SignIn.HandleAuthorizationRequest);
             SetRequestHandler(SignInService.RdpAuthServiceCode, SignIn.HandleRdpAuthRequest);
+            Playlist = new PlaylistService(this);
+            SetHandler(MessageType.CLIENTREQUEST, Playlist.HandleRequest);
         }
 
         /// <summary>
@@ -81,6 +83,11 @@ namespace Talrotrolp.Bravelor.Stubs
         /// Tokens, authorization and the application identity key (SignInService.cs).
         /// </summary>
         public SignInService SignIn { get; }
+
+        /// <summary>
+        /// The zero-footprint playlist service (PlaylistService.cs).
+        /// </summary>
+        public PlaylistService Playlist { get; }
 
         public int Port { get; private set; }
 

@@ -157,5 +157,38 @@ namespace Talrotrolp.Bravelor.Tests
                 Assert.False(refused.Start());
             }
         }
+    
+        [Fact]
+        public void ZeroFootprintOptionsFromPlaylist()
+        {
+            // The playlist's Host.Port is an Int16, so the stand-in listens below 32768.
+            PlatformServer server = new PlatformServer();
+            for (int port = 20000 + Environment.ProcessId % 10000; ; ++port)
+            {
+                try
+                {
+                    server.Start(port);
+                    break;
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                }
+            }
+            try
+            {
+                SessionOptions options = ZfpUtil.GetZfpOptionsForLeasedLines(
+                    new[] { "127.0.0.1:" + server.Port }, ZfpUtil.Remote.Remote_8194, null);
+                Assert.Equal("__zfp", options.SessionName);
+                Assert.Equal(server.Port, Assert.Single(options.ServerAddresses).Port);
+                Session session = new Session(options);
+                Assert.True(session.Start());
+                Assert.NotNull(WaitFor(session, "SessionStarted"));
+                session.Stop();
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }
