@@ -22,9 +22,11 @@ namespace Talrotrolp.Bravelor.Stubs
     /// <summary>
     /// A plain stand-in for a sign-in service. A generateTokenRequest (REQUEST to service code 113)
     /// names a user (OS logon, directory property or a name the caller gave) and/or an
-    /// application; the server issues a new token for that identity and remembers it. A request
-    /// naming nobody gets an errorInfo. Other parts (authorization, application identity key)
-    /// look tokens up here.
+    /// application; the server issues a new token for that identity and remembers it (a request
+    /// naming nobody gets an errorInfo), and clones tokens on request. An AUTHORIZATION_REQUEST to
+    /// //jaltetra/apiauth (Services/jaltetra.apiauth.xml) with a token it issued is granted the
+    /// entitlements of Entitlements.txt; any other token is refused. The application identity
+    /// key exchange accepts the keys of ApplicationKeys.txt.
     /// </summary>
     internal class SignInService
     {
