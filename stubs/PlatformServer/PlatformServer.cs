@@ -74,6 +74,12 @@ namespace Talrotrolp.Bravelor.Stubs
             SetRequestHandler(ServiceCatalog.SchemaDownloadServiceCode, Catalog.HandleRequest);
             SetRequestHandler(Catalog.ServiceCode(RefDataService.ServiceName), RefData.HandleRequest);
             Providers = new ProviderRouter(this, Subscriptions.HandleSubscribe, Subscriptions.HandleUnsubscribe);
+            SignIn = new SignInService(Catalog);
+            SetRequestHandler(SignInService.TokenServiceCode, SignIn.HandleTokenRequest);
+            SetHandler(MessageType.AUTHORIZATION_REQUEST, SignIn.HandleAuthorizationRequest);
+            SetRequestHandler(SignInService.RdpAuthServiceCode, SignIn.HandleRdpAuthRequest);
+            Playlist = new PlaylistService(this);
+            SetHandler(MessageType.CLIENTREQUEST, Playlist.HandleRequest);
         }
 
         /// <summary>
@@ -88,6 +94,16 @@ namespace Talrotrolp.Bravelor.Stubs
         public SubscriptionManagementService SubscriptionManagement { get; }
 
         public ProviderRouter Providers { get; }
+
+        /// <summary>
+        /// Tokens, authorization and the application identity key (SignInService.cs).
+        /// </summary>
+        public SignInService SignIn { get; }
+
+        /// <summary>
+        /// The zero-footprint playlist service (PlaylistService.cs).
+        /// </summary>
+        public PlaylistService Playlist { get; }
 
         public int Port { get; private set; }
 
