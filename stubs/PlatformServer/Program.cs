@@ -5,8 +5,11 @@
 // Services/*.xml: //stub/refdata (request/response, RefDataService.cs) and //stub/mktdata
 // (subscriptions, SubscriptionService.cs; with a ROUTER_ID in its features, snapshot request
 // templates through SubscriptionManagementService.cs), and //stub/provider, which a provider
-// session registers and serves through the server (ProviderRouter.cs); requests to other service
-// codes are echoed.
+// session registers and serves through the server (ProviderRouter.cs). As a plain stand-in for a
+// sign-in service it issues tokens, authorizes identities against //jaltetra/apiauth with the
+// entitlements in Entitlements.txt, and checks application identity keys (SignInService.cs); it
+// also serves the zero-footprint playlist (PlaylistService.cs). Requests to other service codes
+// are echoed.
 //
 //     dotnet run --project stubs/PlatformServer -- --port N [--tls --cert server.pfx --password pw]
 //
