@@ -84,6 +84,11 @@ namespace Talrotrolp.Bravelor.Stubs
             Reply(connection, prolog, MessageType.SUBSCRIPTION_RESPONSE, response);
         }
 
+        /// <summary>
+        /// How many subscriptions an UNSUBSCRIPTION_REQUEST has ended.
+        /// </summary>
+        public int Unsubscribed { get; private set; }
+
         public void HandleUnsubscribe(ServerConnection connection, MessageProlog prolog, byte[] payload)
         {
             UnsubscriptionRequest request = d_codec.DecodeRequest<UnsubscriptionRequest>(ByteBuffer.Wrap(payload));
@@ -94,6 +99,10 @@ namespace Talrotrolp.Bravelor.Stubs
                 lock (d_topics)
                 {
                     removed = d_topics.Remove(handle);
+                    if (removed)
+                    {
+                        ++Unsubscribed;
+                    }
                 }
                 UnsubscriptionResult result = new UnsubscriptionResult();
                 result.setSubscriptionHandle(handle);

@@ -192,6 +192,10 @@ namespace Talrotrolp.Bravelor.Tests
                 session.Unsubscribe(new List<Subscription> { new Subscription(MktData + "/VOD", vod) });
                 WaitFor(session, "SubscriptionTerminated", vod);
                 Assert.Single(session.GetSubscriptions());
+                // The stand-in saw the unsubscription: it reads in order, so a later round trip is
+                // answered after it.
+                Assert.True(session.OpenService(RefData));
+                Assert.Equal(1, server.Server.Subscriptions.Unsubscribed);
 
                 IList<SubscriptionPreprocessError> errors = session.Subscribe(
                     new List<Subscription> { new Subscription("", new CorrelationID(33)) },
