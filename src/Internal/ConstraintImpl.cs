@@ -38,7 +38,9 @@ namespace Talrotrolp.Bravelor.Internal
 
         public override void Print(Stream output)
         {
-            Print(new StreamWriter(output));
+            var streamWriter = new StreamWriter(output);
+            Print(streamWriter);
+            streamWriter.Flush();
         }
 
         public override void Print(TextWriter writer)

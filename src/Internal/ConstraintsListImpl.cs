@@ -130,7 +130,9 @@ namespace Talrotrolp.Bravelor.Internal
 
         public void Print(Stream output)
         {
-            Print(new StreamWriter(output));
+            var streamWriter = new StreamWriter(output);
+            Print(streamWriter);
+            streamWriter.Flush();
         }
 
         public void Print(TextWriter writer)

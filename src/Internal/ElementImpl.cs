@@ -1043,7 +1043,9 @@ namespace Talrotrolp.Bravelor.Internal
         /// </summary>
         public sealed override void Print(Stream output)
         {
-            Print(new StreamWriter(output));
+            var streamWriter = new StreamWriter(output);
+            Print(streamWriter);
+            streamWriter.Flush();
         }
 
         public sealed override void Print(TextWriter writer)

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text;
 using Talrotrolp.Bravelor.Test;
 using Xunit;
 
@@ -93,6 +94,13 @@ namespace Talrotrolp.Bravelor.Tests
                 .GetElementAsInt64(Name.GetName("size")));
             Assert.Equal("XYZ", messages[1].GetElementAsString(Name.GetName("ticker")));
             Assert.Equal(7.5, messages[1].GetElementAsFloat64(Name.GetName("price")));
+
+            // Printed to a stream, a message gives the text its Print(TextWriter) gives.
+            MemoryStream stream = new MemoryStream();
+            StringWriter text = new StringWriter();
+            messages[0].Print(stream);
+            messages[0].Print(text);
+            Assert.Equal(text.ToString(), Encoding.UTF8.GetString(stream.ToArray()));
         }
 
         [Fact]
