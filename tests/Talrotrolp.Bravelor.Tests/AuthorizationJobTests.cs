@@ -161,29 +161,25 @@ namespace Talrotrolp.Bravelor.Tests
         [Fact]
         public void ZeroFootprintOptionsFromPlaylist()
         {
-            // The playlist's Host.Port is an Int16, so the stand-in listens below 32768.
+            // Every playlist host is asked on the port of the remote's task: 8196 for Remote_8196.
             PlatformServer server = new PlatformServer();
-            for (int port = 20000 + Environment.ProcessId % 10000; ; ++port)
-            {
-                try
-                {
-                    server.Start(port);
-                    break;
-                }
-                catch (System.Net.Sockets.SocketException)
-                {
-                }
-            }
+            server.Start(8196);
             try
             {
                 SessionOptions options = ZfpUtil.GetZfpOptionsForLeasedLines(
-                    new[] { "127.0.0.1:" + server.Port }, ZfpUtil.Remote.Remote_8194, null);
+                    new[] { "127.0.0.1" }, ZfpUtil.Remote.Remote_8196, null);
                 Assert.Equal("__zfp", options.SessionName);
-                Assert.Equal(server.Port, Assert.Single(options.ServerAddresses).Port);
+                SessionOptions.ServerAddress address = Assert.Single(options.ServerAddresses);
+                Assert.Equal("127.0.0.1:8196", address.Host + ":" + address.Port);
                 Session session = new Session(options);
                 Assert.True(session.Start());
                 Assert.NotNull(WaitFor(session, "SessionStarted"));
                 session.Stop();
+
+                // Nothing listens on 127.0.0.2; the next playlist host answers.
+                options = ZfpUtil.GetZfpOptionsForLeasedLines(
+                    new[] { "127.0.0.2", "127.0.0.1" }, ZfpUtil.Remote.Remote_8196, null);
+                Assert.Equal(8196, Assert.Single(options.ServerAddresses).Port);
             }
             finally
             {

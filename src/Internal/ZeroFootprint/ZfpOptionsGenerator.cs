@@ -42,9 +42,8 @@ namespace Talrotrolp.Bravelor.Internal.ZeroFootprint
       //  Other production code is using the ZFP service running in prod.
       //  We need to appropriately choose the endpoints to use to get the services.
       var zfpTask = GetZfpTask(remote);
-      // Every playlist host gets the port of the task chosen by the remote, unless it is given as
-      // host:port.
-      var addresses = playlistHosts.Select(x => PlaylistAddress(x, zfpTask.Port)).ToArray();
+      // Every playlist host gets the port of the task chosen by the remote.
+      var addresses = playlistHosts.Select(x => new SessionOptions.ServerAddress(x, zfpTask.Port)).ToArray();
 
       // The joined address string is only built when verbose logging is enabled.
       if (Logger.IsLoggable(TraceLevel.Verbose))
@@ -114,17 +113,6 @@ namespace Talrotrolp.Bravelor.Internal.ZeroFootprint
           Logger.Verbose("Failed to stop transient session in {0}", nameof(ZfpOptionsGenerator), e);
         }
       }
-    }
-
-    private static SessionOptions.ServerAddress PlaylistAddress(string host, int taskPort)
-    {
-      int colon = host.LastIndexOf(':');
-      int port;
-      if (colon > 0 && colon == host.IndexOf(':') && int.TryParse(host.Substring(colon + 1), out port))
-      {
-        return new SessionOptions.ServerAddress(host.Substring(0, colon), port);
-      }
-      return new SessionOptions.ServerAddress(host, taskPort);
     }
 
     private static ZfpTask GetZfpTask(ZfpUtil.Remote remote)
