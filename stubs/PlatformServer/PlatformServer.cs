@@ -29,9 +29,10 @@ namespace Talrotrolp.Bravelor.Stubs
         /// <summary>
         /// The features the server grants in CONNECTGRANT: none of ROUTER_ID, CLUSTER_INFO_SUPPORTED,
         /// ALIVE_REQUEST_SUPPORTED, KEEPALIVE_SEND_INTERVAL or RDPAUTH_SUPPORTED, so the client takes
-        /// its legacy start path and legacy subscriptions.
+        /// its legacy start path and legacy subscriptions; AIK_ENABLED at the required level 2 the
+        /// library supports, so a session's application identity key is checked at start.
         /// </summary>
-        public const string DefaultFeatures = "APIPLUS_SUPPORTED:1\r\n";
+        public const string DefaultFeatures = "APIPLUS_SUPPORTED:1\r\nAIK_ENABLED:1\r\nAIK_REQUIRED_LEVEL:2\r\n";
 
         /// <summary>
         /// The point of presence the subscription management routes name; a server whose Features

@@ -12,8 +12,11 @@
 // are echoed.
 //
 //     dotnet run --project stubs/PlatformServer -- --port N [--tls --cert server.pfx --password pw]
+//         [--router-id ID] [--items-per-response N] [--response-delay MS]
 //
-// Port 0 takes a free port; the port listened on is printed.
+// Port 0 takes a free port; the port listened on is printed. --router-id adds ROUTER_ID:ID to the
+// features (snapshot request templates); --items-per-response and --response-delay set how
+// //stub/refdata splits and delays its responses.
 
 using System;
 using System.Security.Cryptography.X509Certificates;
@@ -29,6 +32,9 @@ namespace Talrotrolp.Bravelor.Stubs
             bool tls = false;
             string certPath = null;
             string password = null;
+            string routerId = null;
+            int itemsPerResponse = int.MaxValue;
+            int responseDelay = 0;
             for (int i = 0; i < args.Length; ++i)
             {
                 switch (args[i])
@@ -45,8 +51,18 @@ namespace Talrotrolp.Bravelor.Stubs
                     case "--password":
                         password = args[++i];
                         break;
+                    case "--router-id":
+                        routerId = args[++i];
+                        break;
+                    case "--items-per-response":
+                        itemsPerResponse = int.Parse(args[++i]);
+                        break;
+                    case "--response-delay":
+                        responseDelay = int.Parse(args[++i]);
+                        break;
                     default:
-                        Console.Error.WriteLine("usage: PlatformServer --port N [--tls --cert file.pfx [--password pw]]");
+                        Console.Error.WriteLine("usage: PlatformServer --port N [--tls --cert file.pfx [--password pw]]"
+                                                + " [--router-id ID] [--items-per-response N] [--response-delay MS]");
                         return 2;
                 }
             }
@@ -60,6 +76,13 @@ namespace Talrotrolp.Bravelor.Stubs
                 tls ? X509CertificateLoader.LoadPkcs12FromFile(certPath, password) : null;
             PlatformServer server = new PlatformServer(certificate);
             server.Log = Console.Out;
+            if (routerId != null)
+            {
+                server.Features += "ROUTER_ID:" + routerId + "\r\n";
+                server.SubscriptionManagement.RouterId = routerId;
+            }
+            server.RefData.ItemsPerResponse = itemsPerResponse;
+            server.RefData.ResponseDelay = responseDelay;
             server.Start(port);
             Console.WriteLine("PlatformServer listening on 127.0.0.1:{0}{1}", server.Port, tls ? " (TLS)" : "");
 

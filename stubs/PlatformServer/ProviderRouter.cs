@@ -267,11 +267,11 @@ namespace Talrotrolp.Bravelor.Stubs
                         }
                     }
                 }
-                if (last && subscriber.ProviderStreamId >= 0)
+                if (last && subscriber.ProviderStreamId != null)
                 {
                     // The provider's stream ends with its last consumer.
                     UnsubscriptionRequest forward = new UnsubscriptionRequest();
-                    forward.subscriptionHandle().Add(subscriber.ProviderStreamId);
+                    forward.subscriptionHandle().Add(subscriber.ProviderStreamId.Value);
                     MessageProlog forwarded = new MessageProlog(MessageType.UNSUBSCRIPTION_REQUEST, prolog.ServiceCode);
                     forwarded.PayloadEncoding = Encoding.BER;
                     subscriber.Provider.Send(forwarded, Encode(forward));
@@ -462,7 +462,8 @@ namespace Talrotrolp.Bravelor.Stubs
             public ServerConnection Consumer;
             public ServerConnection Provider;
             public long Handle;
-            public long ProviderStreamId = -1;
+            // Null until the provider answers; its stream ids are its topic ids, -2, -3, ...
+            public long? ProviderStreamId;
         }
 
         private class Pending

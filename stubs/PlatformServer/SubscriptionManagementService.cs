@@ -38,7 +38,7 @@ namespace Talrotrolp.Bravelor.Stubs
         /// <summary>
         /// The point of presence the routes name: the ROUTER_ID the server advertises.
         /// </summary>
-        public string RouterId { get; }
+        public string RouterId { get; set; }
 
         public void HandleResolveAndRoute(ServerConnection connection, MessageProlog prolog, byte[] payload)
         {

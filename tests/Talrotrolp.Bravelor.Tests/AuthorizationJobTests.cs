@@ -143,7 +143,7 @@ namespace Talrotrolp.Bravelor.Tests
         {
             using (PlatformServerFixture server = new PlatformServerFixture())
             {
-                server.Server.Features = PlatformServer.DefaultFeatures + "AIK_ENABLED:1\r\nAIK_REQUIRED_LEVEL:2\r\n";
+                // The stand-in's default features ask for the key.
                 SessionOptions options = new SessionOptions();
                 options.ApplicationIdentityKey = "stub-application-key-1";
                 Session session = StartSession(server, options);
@@ -155,6 +155,7 @@ namespace Talrotrolp.Bravelor.Tests
                 unknown.ApplicationIdentityKey = "made-up-key";
                 Session refused = new Session(unknown);
                 Assert.False(refused.Start());
+                Assert.NotNull(WaitFor(refused, "SessionStartupFailure"));
             }
         }
     
