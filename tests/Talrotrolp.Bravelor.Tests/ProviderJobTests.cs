@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Talrotrolp.Bravelor.Internal;
-using Talrotrolp.Bravelor.Internal.Events;
-using Talrotrolp.Bravelor.Internal.Test;
 using Talrotrolp.Bravelor.Test;
 
 using Xunit;
@@ -24,6 +21,10 @@ namespace Talrotrolp.Bravelor.Tests
         private static readonly Name TopicCreated = Name.GetName("TopicCreated");
         private static readonly Name TopicDeleted = Name.GetName("TopicDeleted");
         private static readonly Name TopicSubscribed = Name.GetName("TopicSubscribed");
+        private static readonly Name QuoteEvents = Name.GetName("QuoteEvents");
+        private static readonly Name TopicElement = Name.GetName("topic");
+        private static readonly Name Security = Name.GetName("security");
+        private static readonly Name Price = Name.GetName("price");
 
         [Fact]
         public void RegisterAndDeregisterService()
@@ -107,6 +108,10 @@ namespace Talrotrolp.Bravelor.Tests
             }
         }
 
+        /// <summary>
+        /// Jobs 1, 2 and 4: values computed per topic, then a recap, reach the consumer under its
+        /// own correlation ids; an event no service made takes no message.
+        /// </summary>
         [Fact]
         public void PublishReachesTheSubscribedConsumer()
         {
@@ -118,29 +123,49 @@ namespace Talrotrolp.Bravelor.Tests
                 {
                     Assert.True(provider.RegisterService(ServiceName, null));
                     Assert.True(consumer.Start());
-                    CorrelationID cid = new CorrelationID(31);
-                    consumer.Subscribe(new List<Subscription> { new Subscription(ServiceName + "/IBM", cid) });
+                    string[] topics = { ServiceName + "/IBM", ServiceName + "/MSFT" };
+                    consumer.Subscribe(new List<Subscription>
+                    {
+                        new Subscription(topics[0], new CorrelationID(31)), new Subscription(topics[1], new CorrelationID(32))
+                    });
 
-                    Assert.NotNull(WaitFor(consumer, Name.GetName("SubscriptionStarted"), cid));
-                    Message subscribed = WaitFor(provider, TopicSubscribed);
-                    Assert.NotNull(subscribed);
                     TopicList topicList = new TopicList();
-                    topicList.Add(subscribed);
+                    foreach (Message subscribed in WaitFor(provider, TopicSubscribed, 2))
+                    {
+                        topicList.Add(subscribed);
+                    }
                     provider.CreateTopics(topicList);
-                    Topic topic = provider.GetTopic(topicList.MessageAt(0));
-
                     Service service = provider.GetService(ServiceName);
-                    WritableEvent publishEvent = (WritableEvent)service.CreatePublishEvent();
-                    IMessageFormatter formatter =
-                        new MessageFormatter(publishEvent.AppendMessage((TopicImpl)topic, Name.GetName("QuoteEvents")));
-                    formatter.SetElement(Name.GetName("topic"), "IBM");
-                    formatter.SetElement(Name.GetName("price"), 101.25);
+                    Event publishEvent = service.CreatePublishEvent();
+                    EventFormatter eventFormatter = new EventFormatter(publishEvent);
+                    for (int i = 0; i < 2; ++i)
+                    {
+                        string topicString = topicList.MessageAt(i).GetElementAsString(TopicElement);
+                        IMessageFormatter formatter =
+                            eventFormatter.AppendMessage(QuoteEvents, provider.GetTopic(topicList.MessageAt(i)), null);
+                        formatter.SetElement(TopicElement, topicString);
+                        formatter.SetElement(Price, 10.0 * topicString.Length);
+                    }
                     provider.Publish(publishEvent);
 
-                    Message quote = WaitFor(consumer, Name.GetName("QuoteEvents"), cid);
-                    Assert.NotNull(quote);
-                    Assert.Equal("IBM", quote.GetElementAsString(Name.GetName("topic")));
-                    Assert.Equal(101.25, quote.GetElementAsFloat64(Name.GetName("price")));
+                    List<Message> quotes = WaitFor(consumer, QuoteEvents, 2);
+                    for (int i = 0; i < 2; ++i)
+                    {
+                        Message quote = quotes.Find(q => q.CorrelationID.Equals(new CorrelationID(31 + i)));
+                        Assert.Equal(topics[i], quote.GetElementAsString(TopicElement));
+                        Assert.Equal(10.0 * topics[i].Length, quote.GetElementAsFloat64(Price));
+                    }
+
+                    Event recapEvent = service.CreatePublishEvent();
+                    new EventFormatter(recapEvent).AppendRecapMessage(provider.GetTopic(topicList.MessageAt(0)), null, null)
+                        .SetElement(Price, 1.5);
+                    provider.Publish(recapEvent);
+                    Message recap = WaitFor(consumer, Name.GetName("QuoteRecap"), new CorrelationID(31));
+                    Assert.Equal(1.5, recap.GetElementAsFloat64(Price));
+
+                    EventFormatter notAServiceEvent = new EventFormatter(TestUtil.CreateEvent(Event.EventType.SUBSCRIPTION_DATA));
+                    Assert.Equal("AppendMessage is not supported for test events.", Assert.Throws<NotSupportedException>(
+                        () => notAServiceEvent.AppendMessage(QuoteEvents, provider.GetTopic(topicList.MessageAt(0)), null)).Message);
                 }
                 finally
                 {
@@ -163,23 +188,20 @@ namespace Talrotrolp.Bravelor.Tests
                     Assert.True(consumer.Start());
                     Assert.True(consumer.OpenService(ServiceName));
                     Request request = consumer.GetService(ServiceName).CreateRequest("QuoteRequest");
-                    request.Set(Name.GetName("security"), "IBM");
+                    request.Set(Security, "IBM");
                     CorrelationID cid = consumer.SendRequest(request, new CorrelationID(41));
 
                     Message asked = WaitFor(provider, Name.GetName("QuoteRequest"));
-                    Assert.NotNull(asked);
-                    Assert.Equal("IBM", asked.GetElementAsString(Name.GetName("security")));
-                    Service service = provider.GetService(ServiceName);
-                    WritableEvent response = (WritableEvent)service.CreateResponseEvent(asked.CorrelationID);
-                    IMessageFormatter formatter = new MessageFormatter(response.SetResponseMessage(Name.GetName("QuoteRequest")));
-                    formatter.SetElement(Name.GetName("security"), "IBM");
-                    formatter.SetElement(Name.GetName("price"), 99.5);
+                    string security = asked.GetElementAsString(Security);
+                    Event response = provider.GetService(ServiceName).CreateResponseEvent(asked.CorrelationID);
+                    IMessageFormatter formatter = new EventFormatter(response).AppendResponse(Name.GetName("QuoteRequest"));
+                    formatter.SetElement(Security, security);
+                    formatter.SetElement(Price, 10.0 * security.Length);
                     provider.SendResponse(response);
 
                     Message answer = WaitFor(consumer, Name.GetName("QuoteResponse"), cid);
-                    Assert.NotNull(answer);
-                    Assert.Equal("IBM", answer.GetElementAsString(Name.GetName("security")));
-                    Assert.Equal(99.5, answer.GetElementAsFloat64(Name.GetName("price")));
+                    Assert.Equal("IBM", answer.GetElementAsString(Security));
+                    Assert.Equal(30.0, answer.GetElementAsFloat64(Price));
                 }
                 finally
                 {
@@ -204,14 +226,22 @@ namespace Talrotrolp.Bravelor.Tests
             return session;
         }
 
-        /// <summary>
-        /// The first message of the given type (and correlation id, if given) among the session's
-        /// events, or null after 10 seconds without one.
-        /// </summary>
         private static Message WaitFor(AbstractSession session, Name messageType, CorrelationID correlationId = null)
         {
+            List<Message> found = WaitFor(session, messageType, 1, correlationId);
+            return found.Count == 0 ? null : found[0];
+        }
+
+        /// <summary>
+        /// The first count messages of the given type (and correlation id, if given) among the
+        /// session's events, or fewer after 10 seconds.
+        /// </summary>
+        private static List<Message> WaitFor(
+            AbstractSession session, Name messageType, int count, CorrelationID correlationId = null)
+        {
+            List<Message> found = new List<Message>();
             DateTime end = DateTime.UtcNow.AddSeconds(10);
-            while (DateTime.UtcNow < end)
+            while (found.Count < count && DateTime.UtcNow < end)
             {
                 Event ev = session.NextEvent(500);
                 foreach (Message message in ev)
@@ -219,11 +249,11 @@ namespace Talrotrolp.Bravelor.Tests
                     if (message.MessageType == messageType
                         && (correlationId == null || correlationId.Equals(message.CorrelationID)))
                     {
-                        return message;
+                        found.Add(message);
                     }
                 }
             }
-            return null;
+            return found;
         }
     }
 }
