@@ -163,6 +163,10 @@ namespace Talrotrolp.Bravelor.Tests
                     Message recap = WaitFor(consumer, Name.GetName("QuoteRecap"), new CorrelationID(31));
                     Assert.Equal(1.5, recap.GetElementAsFloat64(Price));
 
+                    // The topic's last consumer leaves: the provider hears of it.
+                    consumer.Unsubscribe(new List<Subscription> { new Subscription(topics[0], new CorrelationID(31)) });
+                    Assert.Equal(topics[0], WaitFor(provider, Name.GetName("TopicUnsubscribed")).GetElementAsString(TopicElement));
+
                     EventFormatter notAServiceEvent = new EventFormatter(TestUtil.CreateEvent(Event.EventType.SUBSCRIPTION_DATA));
                     Assert.Equal("AppendMessage is not supported for test events.", Assert.Throws<NotSupportedException>(
                         () => notAServiceEvent.AppendMessage(QuoteEvents, provider.GetTopic(topicList.MessageAt(0)), null)).Message);
