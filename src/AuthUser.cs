@@ -91,7 +91,7 @@ namespace Talrotrolp.Bravelor
             {
                 throw new ArgumentException($"{nameof(userId)} must not be null or empty.");
             }
-            if (!IPAddress.TryParse(ipAddress, out IPAddress address) || IPAddress.IsLoopback(address))
+            if (!IPAddress.TryParse(ipAddress, out IPAddress address))
             {
                 throw new ArgumentException($"{nameof(ipAddress)} must be a valid IP address.");
             }
