@@ -22,10 +22,9 @@ namespace Talrotrolp.Bravelor {namespace Internal {namespace Infrastructure {nam
 
 		public static int Select( byte[] ba, AttributeInfo ainfo)
 		{
-			// The full formatting mode is switched on here without TypeMask. A mode with any flag
-			// set therefore falls to Utf8String, whereas the string overload masks the flags
-			// first.
-			switch(ainfo.formattingMode())
+			// Flags are masked off with TypeMask before the switch, as in the string overload, so
+			// only the base mode decides.
+			switch(ainfo.formattingMode() & BerConstants.TypeMask)
 			{
 				case BerConstants.Default:
 				case BerConstants.Base64:
