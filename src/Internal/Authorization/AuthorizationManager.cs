@@ -210,9 +210,9 @@ namespace Talrotrolp.Bravelor.Internal.Authorization
                 else
                 {
                     bool sendNextRequest = false;
-                    // This dereferences ActiveRequestCid without a null check, so it assumes a
-                    // request that has not succeeded always has an active cid.
-                    if (authRequests.ActiveRequestCid.Equals(cid))
+                    // A request that has not succeeded may have no active cid, for example after
+                    // a failure has cleared the active request.
+                    if (authRequests.ActiveRequestCid != null && authRequests.ActiveRequestCid.Equals(cid))
                     {
                         CancelAuthorizationRequestAfterUserChecks(toCancel);
                         authRequests.ClearActiveRequest();
