@@ -44,7 +44,7 @@ namespace Talrotrolp.Bravelor.Internal
             {
                 int start = this.d_trail;
                 // expire elements from the buffer according to the expiration policy
-                while (this.d_trail - this.d_lead < 2)
+                while (this.d_trail - this.d_lead < 1)
                 {
                     TimedData data = this.getTimedData(this.d_trail);
                     if (timestamp - data.getTimestamp() < this.d_expirationInterval)
@@ -238,6 +238,21 @@ namespace Talrotrolp.Bravelor.Internal
                         this.d_buffer[size + i] = this.d_buffer[i];
                         this.d_buffer[i] = new TimedData();
                     }
+                }
+            }
+            else if (this.size() > 0)
+            {
+                // The live range did not wrap, but its slots may differ under the new size, so each
+                // entry is moved to the slot index() now gives it.
+                List<TimedData> moved = new List<TimedData>(this.size());
+                for (int s = this.d_trail; (s - this.d_lead) <= 0; ++s)
+                {
+                    moved.Add(this.d_buffer[index(s, size)]);
+                    this.d_buffer[index(s, size)] = new TimedData();
+                }
+                for (int i = 0; i < moved.Count; ++i)
+                {
+                    this.d_buffer[this.index(this.d_trail + i)] = moved[i];
                 }
             }
             Trace.Assert(this.d_buffer.Count == newSize);
