@@ -28,7 +28,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Ber
 
     // Encode constants.
     private const byte RealSignMask = 0x40;  // 0100,0000
-    private const byte RealBaseMask = 0x20;  // 0010,0000
+    private const byte RealBaseMask = 0x30;  // 0011,0000
     private const byte RealBaseShift = 4;
     private const byte BerReservedBase = 0x03;
     private const byte RealScaleFactorMask = 0x0C; // 0000,1100
@@ -157,10 +157,10 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Ber
         {
             bits *= 8 == specificBaseValue ? 3 : 4;
         }
-        bits -= scaleFactor;
+        bits += scaleFactor;
 
-        // The mantissa takes what is left of the content after the info octet and the exponent.
-        int mantissaLength = length - exponentLength - 1;
+        // The mantissa takes what is left of the content after the info octet, any exponent-length octet and the exponent.
+        int mantissaLength = length - exponentLength - 1 - ((firstOctet & RealExponentLengthMask) == RealExponentLengthMask ? 1 : 0);
         long mantissa = GetIntegerGivenLength(bbis, mantissaLength);
         counter.BytesConsumed += mantissaLength;
 
