@@ -984,6 +984,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
                         ainfo.formattingMode(),
                         ainfo.isUnsigned(),
                         bytesConsumed);
+                return;
             }
 
             ConstructedObjectIterator constructedObjIter =
@@ -1022,7 +1023,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
                 throw new ArgumentException(
                         "Decoding null array");
             }
-            if (constituent is sbyte)
+            if (constituent is sbyte || constituent is byte)
             {
                 DecodeByteArray(
                         bbis,
@@ -1031,6 +1032,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
                         ainfo.formattingMode(),
                         ainfo.isUnsigned(),
                         bytesConsumed);
+                return;
             }
 
             ConstructedObjectIterator constructedObjIter =
@@ -1092,6 +1094,10 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
                 }
                 else
                 {
+                    if (length == -1)
+                    {
+                        BerUtil.GetEndOfContentOctets(bbis, counter);
+                    }
                     return (-1);
                 }
             }
