@@ -609,10 +609,10 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             if (array == null)
                 return -1;
             ArrayList ar = array.getArrayList();
-            // Here the byte shortcut keys on the first element being sbyte and ignores the
+            // Here the byte shortcut keys on the first element being sbyte or byte and ignores the
             // formatting mode. Every other element kind goes through the visitor inside one
             // constructed, indefinite-length element.
-            if (ar.Count > 0 && ar[0] is sbyte) {
+            if (ar.Count > 0 && (ar[0] is sbyte || ar[0] is byte)) {
                 return EncodeByteArray(bbos, ar, tagClass, tagNumber, ainfo.formattingMode());
             }
             BerUtil.PutIdentifierOctets(bbos, tagClass, BerConstants.FORM_CONSTRUCTED, tagNumber);
@@ -727,9 +727,10 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             BerUtil.PutIdentifierOctets(bbos, tagClass, BerConstants.FORM_PRIMITIVE, tagNumber);
             BerUtil.PutLength(bbos, byteArray.Count);
             for (int i = 0; i < byteArray.Count; ++i) {
-                // Each element is unboxed as byte. An element of any other boxed type throws
-                // InvalidCastException partway through, after the header and length are written.
-                bbos.WriteByte((byte)byteArray[i]);
+                // Each element is unboxed as byte, or as sbyte and reinterpreted. An element of
+                // any other boxed type throws InvalidCastException partway through, after the
+                // header and length are written.
+                bbos.WriteByte(byteArray[i] is sbyte ? unchecked((byte)(sbyte)byteArray[i]) : (byte)byteArray[i]);
             }
             return 0;
         }
