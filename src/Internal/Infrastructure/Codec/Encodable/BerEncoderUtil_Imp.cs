@@ -818,7 +818,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
             ArrayList objArray = array.getArrayList();
 
             // if Byte Array
-            if ((objArray.Count > 0) && (objArray[0] is sbyte)) 
+            if ((objArray.Count > 0) && (objArray[0] is sbyte || objArray[0] is byte)) 
             {
                 return encodeByteArray(bbos, objArray, tagClass, tagNumber, 
                     ainfo.formattingMode());
@@ -963,9 +963,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable
 
             for (int i = 0; i < byteArray.Count; i++) 
             {
-                // Unboxing cast; an element that is not a boxed byte throws InvalidCastException
-                // here.
-                bbos.WriteByte((byte) byteArray[i]);
+                // Unboxing cast, a boxed sbyte reinterpreted; an element of any other type throws
+                // InvalidCastException here.
+                bbos.WriteByte(byteArray[i] is sbyte ? unchecked((byte)(sbyte) byteArray[i]) : (byte) byteArray[i]);
             }
     
             return 0;
