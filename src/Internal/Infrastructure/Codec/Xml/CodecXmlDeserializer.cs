@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -127,13 +128,13 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml {
 				return Parse<Int64>(Int64.TryParse);
 			}
 
-			// These TryParse overloads read with the current culture.
+			// These TryParse overloads read with the invariant culture.
 			if (expectedTypeData.Type == typeof(Single) || expectedTypeData.Type == typeof(Single?)) {
-				return Parse<Single>(Single.TryParse);
+				return Parse<Single>((String s, out Single r) => Single.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r));
 			}
 
 			if (expectedTypeData.Type == typeof(Double) || expectedTypeData.Type == typeof(Double?)) {
-				return Parse<Double>(Double.TryParse);
+				return Parse<Double>((String s, out Double r) => Double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r));
 			}
 
 			if (expectedTypeData.Type == typeof(Byte) || expectedTypeData.Type == typeof(Byte?)) {
