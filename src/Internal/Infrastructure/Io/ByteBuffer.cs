@@ -130,8 +130,8 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Io
 
         public int Size()
         {
-            // Subtracts the array offset from the position.
-            return Position - offset;
+            // The position is already relative to the array offset.
+            return Position;
         }
         #endregion
 
@@ -576,7 +576,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Io
             // end.
             while (end >= p)
             {
-                if (this.hb[end] != that.hb[i])
+                if (this.hb[this.Ix(end)] != that.hb[that.Ix(i)])
                     return false;
                 --end;
                 --i;
