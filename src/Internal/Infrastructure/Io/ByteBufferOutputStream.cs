@@ -664,7 +664,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Io
             // 10000 gives 10000 and a request for 100 gives 4096.
             int validatedSize = size > bufferSize ? size : bufferSize;
             currentBuffer = ByteBuffer.Allocate(validatedSize);
-            byteBufferArray.Add(currentBuffer);
+            byteBufferArray.Insert(currentBufferIndex + 1, currentBuffer);
             currentBufferIndex++;
         }
     }
