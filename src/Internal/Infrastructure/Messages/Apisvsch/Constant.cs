@@ -120,9 +120,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch
                     Name = manipulator.manipulateAttribute(Name, AttributeInfoArray[AttributeIdName]);
                     break;
                 case AttributeIdStatus:
-                    // The seed 0 is replaced by the decoded value. Null clears Status, and an int
-                    // is cast to the enum without a range check.
-                    var s = new int?(0);
+                    // The current Status seeds the value and is replaced by the decoded value. Null
+                    // clears Status, and an int is cast to the enum without a range check.
+                    var s = (int?)Status;
                     s = manipulator.manipulateAttribute(s, AttributeInfoArray[AttributeIdStatus]);
                     Status = (s == null) ? new Status?() : (Status)s;
                     break;
@@ -146,7 +146,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch
         int IEncodableSequence.ManipulateAttributes(AttributeManipulator manipulator)
         {
             Name = manipulator.manipulateAttribute(Name, AttributeInfoArray[AttributeIdName]);
-            var s = new int?(0);
+            var s = (int?)Status;
             s = manipulator.manipulateAttribute(s, AttributeInfoArray[AttributeIdStatus]);
             Status = (s == null) ? new Status?() : (Status)s;
             Description = manipulator.manipulateAttribute(Description, AttributeInfoArray[AttributeIdDescription]);
