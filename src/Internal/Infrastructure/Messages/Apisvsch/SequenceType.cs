@@ -182,9 +182,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch
                     Name = manipulator.manipulateAttribute(Name, AttributeInfoArray[0]);
                     break;
                 case AttributeIdStatus:
-                    // The incoming status value is ignored; the manipulator is always handed 0 as
-                    // a placeholder and its return, cast back to the enum, becomes the new Status.
-                    Status = (Status?)manipulator.manipulateAttribute((int?)0, AttributeInfoArray[1]);
+                    // The current status is handed to the manipulator as int?, null when absent,
+                    // and its return, cast back to the enum, becomes the new Status.
+                    Status = (Status?)manipulator.manipulateAttribute((int?)(Status == null ? (Status?)null : Status.Value), AttributeInfoArray[1]);
                     break;
                 case AttributeIdDescription:
                     Description = manipulator.manipulateAttribute(Description, AttributeInfoArray[2]);
@@ -212,7 +212,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch
         int IEncodableSequence.ManipulateAttributes(AttributeManipulator manipulator)
         {
             Name = manipulator.manipulateAttribute(Name, AttributeInfoArray[0]);
-            Status = (Status?)manipulator.manipulateAttribute((int?)0, AttributeInfoArray[1]);
+            Status = (Status?)manipulator.manipulateAttribute((int?)(Status == null ? (Status?)null : Status.Value), AttributeInfoArray[1]);
             Description = manipulator.manipulateAttribute(Description, AttributeInfoArray[2]);
             // Property and Element are filled in place and their return values are ignored, so
             // these lists must be non-null; Init guarantees that for fresh or reset instances.
