@@ -70,7 +70,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Xml;
               new AttributeInfo(AttributeIdPublisherSupportsRecap, 1, "publisherSupportsRecap"),
               new AttributeInfo(AttributeIdAuthoritativeSourceSupportsRecap, 1, "authoritativeSourceSupportsRecap"),
               new AttributeInfo(AttributeIdSubscriberResolutionServiceId, 1, "subscriberResolutionServiceId"),
-              new AttributeInfo(AttributeIdPublisherSubType, 1, "publisherSubType"),
+              new AttributeInfo(AttributeIdPublisherSubType, 4, "publisherSubType"),
               new AttributeInfo(AttributeIdPublisherResolutionServiceId, 1, "publisherResolutionServiceId"),
               new AttributeInfo(AttributeIdIsInfrastructureService, 1, "isInfrastructureService"),
               new AttributeInfo(AttributeIdIsMetered, 1, "isMetered"),
