@@ -22,7 +22,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
         /// encodable rather than a scalar.
         /// </summary>
         public static readonly AttributeInfo[] ATTRIBUTE_INFO_ARRAY = new AttributeInfo[] {
-            new AttributeInfo(ATTRIBUTE_ID_EVENTID,       1, "errorCode", false),
+            new AttributeInfo(ATTRIBUTE_ID_EVENTID,       1, "eventId", false),
             new AttributeInfo(ATTRIBUTE_ID_AUTH_UPDATE_INFO,  0, "authUpdateInfo"),
         };
 
