@@ -79,8 +79,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
         public int ManipulateAttributes(AttributeManipulator manip)
         {
             d_bpuid = manip.manipulateAttribute(d_bpuid,ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_BPUID]);
-            // The result is discarded and d_startTime is passed as it stands; after init this is
-            // null.
+            // A fresh Datetime is built before handing it to the manipulator, so null is never
+            // passed.
+            d_startTime = new Datetime();
             manip.manipulateAttribute(d_startTime,ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_STARTTIME]);
             d_duration = manip.manipulateAttribute(d_duration,ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_DURATION]);
             manip.manipulateAttribute(d_permissioningCounts,ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_PERMISSIONING_COUNTS]);            
@@ -91,7 +92,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
         {
             switch(attributeId) {
             case ATTRIBUTE_ID_BPUID: d_bpuid = manip.manipulateAttribute(d_bpuid,ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_BPUID]);break;
-            // Unlike ManipulateAttributes, this path builds a fresh Datetime before handing it to
+            // As in ManipulateAttributes, this path builds a fresh Datetime before handing it to
             // the manipulator, so it never passes null.
             case ATTRIBUTE_ID_STARTTIME: d_startTime = new Datetime(); manip.manipulateAttribute(d_startTime,ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_STARTTIME]);break;
             case ATTRIBUTE_ID_DURATION: d_duration = manip.manipulateAttribute(d_duration,ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_DURATION]);break;
