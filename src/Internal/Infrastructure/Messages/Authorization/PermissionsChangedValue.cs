@@ -428,7 +428,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
 
         #region Private Methods
         /// <summary>
-        /// Sets every list to a new empty instance and bpuid to null.
+        /// Sets every list to a new empty instance and bpuid and source to null.
         /// </summary>
         private void init()
         {
@@ -439,6 +439,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Authorization
             d_consumeSvcs = new List<UInt32>();
             d_produceSvcs = new List<UInt32>();
             d_bpuid = new long?();
+            d_source = new int?();
         }
 
         #endregion
