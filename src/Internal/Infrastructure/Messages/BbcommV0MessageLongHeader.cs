@@ -46,9 +46,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         public virtual void streamIn(ByteBufferInputStream bbis)
         {
             cPacketType = (MessageType)(uint)bbis.ReadInt();
-            cPacketLen = bbis.ReadInt();
-            cPacketId = bbis.ReadInt();
-            cPacketServiceFlags = bbis.ReadInt();
+            cPacketLen = (uint)bbis.ReadInt();
+            cPacketId = (uint)bbis.ReadInt();
+            cPacketServiceFlags = (uint)bbis.ReadInt();
 
             // A set SHORT_HEADER bit means the stream holds a short header, so reading stops
             // before the remaining long-header fields.
@@ -57,18 +57,18 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
                 throw new System.IO.IOException("Long Header expected");
             }
 
-            cPacketToAddr = bbis.ReadInt();
-            cPacketToPort = bbis.ReadInt();
-            cPacketSpare = bbis.ReadInt();
-            cPacketFromAddr = bbis.ReadInt();
-            cPacketFromPort = bbis.ReadInt();
+            cPacketToAddr = (uint)bbis.ReadInt();
+            cPacketToPort = (uint)bbis.ReadInt();
+            cPacketSpare = (uint)bbis.ReadInt();
+            cPacketFromAddr = (uint)bbis.ReadInt();
+            cPacketFromPort = (uint)bbis.ReadInt();
 
             for (int i = 0; i < cPacketUserID.Length; ++i)
             {
                 cPacketUserID[i] = bbis.ReadInt();
             }
 
-            cPacketServiceCode = bbis.ReadInt();
+            cPacketServiceCode = (uint)bbis.ReadInt();
 
             // Reads exactly as many bytes as the service key array holds, 32 after construction.
             bbis.Read(cPacketServiceKey);
