@@ -143,11 +143,11 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         public void streamOut(ByteBufferOutputStream bbos)
         {
             bbos.WriteInt((int)System.Convert.ToUInt32(cPacketType, CultureInfo.InvariantCulture));
-            bbos.WriteInt((int)System.Convert.ToUInt32(cPacketLen));
-            bbos.WriteInt((int)System.Convert.ToUInt32(cPacketId));
-            bbos.WriteInt((int)System.Convert.ToUInt32(cPacketServiceFlags));
-            bbos.WriteInt((int)System.Convert.ToUInt32(cPacketMisc));
-            bbos.WriteInt((int)System.Convert.ToUInt32(cPacketServiceCode));
+            bbos.WriteInt(unchecked((int)cPacketLen));
+            bbos.WriteInt(unchecked((int)cPacketId));
+            bbos.WriteInt(unchecked((int)cPacketServiceFlags));
+            bbos.WriteInt(unchecked((int)cPacketMisc));
+            bbos.WriteInt(unchecked((int)cPacketServiceCode));
         }
     }
 }
