@@ -90,6 +90,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
             d_resultCode = new ResultCode();
             d_requestIndex = 0;
             d_activated = false;
+            d_lastTickSequence = null;
         }
 
         public long topicId()
