@@ -424,9 +424,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
             RawOption rawOption = option as RawOption;
             if (rawOption != null)
             {
-                // Convert.ToInt32 on the raw data depends on the type data() returns; it throws if
-                // that value cannot be converted.
-                return Convert.ToInt32(rawOption.data(), CultureInfo.InvariantCulture);
+                // The raw data holds the timeout as a big-endian 32-bit value in its first four
+                // bytes.
+                return ByteBuffer.Wrap(rawOption.data()).GetInt();
             }
 
             var toption = option as MessageOptionTimeout;
