@@ -58,8 +58,8 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options
         }
 
         /// <summary>
-        /// Returns the most recently pushed entry, or null when the stack is empty. Popping does
-        /// not shrink the option data length.
+        /// Returns the most recently pushed entry, or null when the stack is empty. Popping
+        /// shrinks the option data length by the entry's total words.
         /// </summary>
         public Address pop()
         {
@@ -68,6 +68,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options
             {
                 address = d_addressStack[d_addressStack.Count - 1];
                 d_addressStack.RemoveAt(d_addressStack.Count - 1);
+                setOptionDataNumWords(optionDataNumWords() - address.addressTotalLengthNumWords());
             }
 
             return address;
