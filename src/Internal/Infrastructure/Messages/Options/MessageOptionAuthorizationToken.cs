@@ -15,7 +15,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options
         private readonly byte[] d_tokenData;
 
         public MessageOptionAuthorizationToken(int tokenType, byte[] tokenData)
-            : base(4, FIXED_SIZE_IN_WORDS + (tokenData?.Length/4 ?? 0))
+            : base(4, FIXED_SIZE_IN_WORDS + ((tokenData?.Length + 3)/4 ?? 0))
         {
             d_tokenType = tokenType;
             d_tokenData = tokenData;
@@ -29,6 +29,11 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options
             if (d_tokenData != null)
             {
                 bbos.WriteBytes(d_tokenData);
+                int padding = (4 - d_tokenData.Length % 4) % 4;
+                if (padding > 0)
+                {
+                    bbos.WriteBytes(new byte[padding]);
+                }
             }
         }
     }
