@@ -77,7 +77,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options.ServiceId
         public override void streamIn(ByteBufferInputStream bbis)
         {
             base.streamIn(bbis);
-            var buf = new byte[optionLengthNumWords() * 4];
+            var buf = new byte[optionDataNumWords() * 4];
             bbis.Read(buf);
             Decode(buf);
         }
