@@ -30,7 +30,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
                 new AttributeInfo(
                         ATTRIBUTE_ID_SOURCEID,
                         4,
-                        "resolveRequired",
+                        "sourceId",
                         false),
                 new AttributeInfo(
                         ATTRIBUTE_ID_RESULTCODE,
@@ -165,10 +165,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
             {
             case ATTRIBUTE_ID_RESULT:
             {
-                // Unlike ManipulateAttributes, this starts from 0 rather than the current id. A
-                // manipulator that only reads the value therefore sees 0, and d_result is still
+                // Like ManipulateAttributes, this starts from the current id, and d_result is
                 // replaced by whatever int comes back.
-                int i = 0;
+                int i = d_result.toInt();
                 i = manip.manipulateAttribute(
                         i,
                         ATTRIBUTE_INFO_ARRAY[0]);
