@@ -23,8 +23,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SchemaDownload
         public const int ATTRIBUTE_ID_ACCEPTPATCHES = 3;
 
         /// <summary>
-        /// AcceptPatches is declared with the same datatype as the string attributes while its
-        /// field is a bool?.
+        /// AcceptPatches is declared with the boolean datatype to match its bool? field.
         /// </summary>
         public static readonly Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable.AttributeInfo[] ATTRIBUTE_INFO_ARRAY =
             new Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable.AttributeInfo[]{
@@ -39,7 +38,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SchemaDownload
                         Schema.Datatype.STRING, "TargetVersion" ),
                     new Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable.AttributeInfo(
                         ATTRIBUTE_ID_ACCEPTPATCHES,
-                        Schema.Datatype.STRING, "AcceptPatches" )
+                        Schema.Datatype.BOOL, "AcceptPatches" )
         };
 
         /// <summary>
