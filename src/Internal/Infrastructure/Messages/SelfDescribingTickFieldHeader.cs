@@ -287,6 +287,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
                 // For extended headers the data length excludes the 8 header bytes and the
                 // padding; a corrupt length can make it negative, which is rejected below.
                 d_dataLength = d_length - d_paddingLength - EXTENDED_HEADER_LENGTH;
+                d_isNullData = false;
                 if (0 != (lo1 & NULLDATA_BIT))
                 {
                     d_isNullData = true;
