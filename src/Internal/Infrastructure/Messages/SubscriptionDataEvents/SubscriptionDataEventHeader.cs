@@ -85,6 +85,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionDataE
                 
             // The extended2 block is counted only when valid; an invalid one is neither counted
             // nor written, and StreamOut checks the same condition.
+            this.extended2 = null;
             if (extended2 != null && extended2.IsValid())
             {
                 this.extended2 = extended2;
