@@ -194,6 +194,7 @@ internal class SubscriptionDataMsgIterator {
 
             // The first tick is read here. The starting tick header length is presumably 0, so the
             // skip inside advance() does not move past data.
+            d_currTickStartPosition = d_bbis.Position;
             d_isValid = advance();
         }
     }
@@ -312,10 +313,10 @@ internal class SubscriptionDataMsgIterator {
     }
 
     private void initSelfDescribingFields() {
-        // The end position is computed after any price and size have been read. For format 2 the
-        // field region is therefore bounded by the data length counted from after those 8 bytes.
+        // The end position is the end of the current tick, the same place advance() skips to,
+        // whether or not price and size have been read first.
         int endPosition =
-            d_bbis.Position + d_currTickHeader.dataLength();
+            d_currTickStartPosition + d_currTickHeader.length();
 
         // One field iterator is created lazily and then rebound, to avoid allocating one per tick.
         if (null == d_selfDescribingFieldsIterator) {
