@@ -208,9 +208,17 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.SubscriptionManag
             // and list are passed by reference and filled in place, so they must be non-null
             // objects before this call.
             d_uts = manip.manipulateAttribute(d_uts, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_UTS]);
-            // After init or Reset this is null, so the manipulator receives null for the event
-            // filter unless one was set.
+            // After init or Reset this is null, so a new event filter is created unless one was
+            // set.
+            if (d_eventFilter == null)
+            {
+                d_eventFilter = new EventFilter();
+            }
             manip.manipulateAttribute(d_eventFilter, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_EVENTFILTER]);
+            if (d_contentTransform == null)
+            {
+                d_contentTransform = new ContentTransform();
+            }
             manip.manipulateAttribute(d_contentTransform, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_CONTENTTRANSFORM]);
             // The list is filled in place, so it must exist; init always creates it, and
             // setPermissionsList with null would remove that guarantee.
