@@ -68,7 +68,8 @@ internal sealed class UpdateResolution : Codec.Encodable.IEncodableSequence
     public int ManipulateAttributes(Codec.Encodable.AttributeManipulator manip)
     {
        manip.manipulateAttribute(d_streamHandleList, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_STREAMHANDLELIST]);
-        // Passes the current reference, which may be null, without creating a TopicRouting.
+        // Replaces any existing resolution with an empty one before the manipulator fills it.
+        d_newResolution = new TopicRouting();
         manip.manipulateAttribute(d_newResolution, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_NEWRESOLUTION]);
         return 0;
     }
