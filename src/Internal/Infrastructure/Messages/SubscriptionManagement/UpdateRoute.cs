@@ -66,8 +66,8 @@ internal sealed class UpdateRoute : Codec.Encodable.IEncodableSequence
     public int ManipulateAttributes(Codec.Encodable.AttributeManipulator manip)
     {
        manip.manipulateAttribute(d_streamIdList, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_STREAMIDLIST]);
-        // The route is passed as is and may be null, unlike ManipulateAttribute which creates one
-        // first.
+        // A new RouteSuccess is created first, as in ManipulateAttribute.
+        d_newRoute = new RouteSuccess();
         manip.manipulateAttribute(d_newRoute, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_NEWROUTE]);
         return 0;
     }
