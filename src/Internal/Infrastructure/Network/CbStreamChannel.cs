@@ -137,6 +137,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
         {
             logger.Verbose("Read was invoked, numBytes: {0}", numBytes);
             var readAsync = false;
+            var deliverNow = false;
             lock (key)
             {
                 if (!isConnected)
@@ -145,19 +146,30 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
                 }
                 var readRequest = new ReadRequest(numBytes, readCb);
                 readRequestQueue.Enqueue(readRequest);
-                // Only the first queued request starts a network read; later ones wait until
-                // DeliverReadData reaches them.
+                // Only the first queued request starts a network read, unless buffered data
+                // already satisfies it; later ones wait until DeliverReadData reaches them.
                 if (readRequestQueue.Count == 1)
                 {
-                    // This is the first read request.
-                    // we need to ask for read event from the eventManager
-                    SetupDataBuffer(readRequest);
-                    readAsync = true;
+                    if (pendingDataBuffer != null && pendingDataBuffer.Remaining() >= numBytes)
+                    {
+                        deliverNow = true;
+                    }
+                    else
+                    {
+                        // This is the first read request.
+                        // we need to ask for read event from the eventManager
+                        SetupDataBuffer(readRequest);
+                        readAsync = true;
+                    }
                 }
                 else if (numBytes <= 0 && readRequestQueue.Count <= 1)
                 {
                     DeliverReadData(0);
                 }
+            }
+            if (deliverNow)
+            {
+                DeliverReadData(0);
             }
             return readAsync ? ReadAsync() : ReadStatus.Success;
         }
@@ -172,6 +184,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
                 return ReadStatus.Timeout;
             }
             var readAsync = false;
+            var deliverNow = false;
             lock (key)
             {
                 if (!isConnected)
@@ -186,15 +199,26 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
                 readRequestQueue.Enqueue(readRequest);
                 if (readRequestQueue.Count == 1)
                 {
-                    // This is the first read request.
-                    // we need to ask for read event from the eventManager
-                    SetupDataBuffer(readRequest);
-                    readAsync = true;
+                    if (pendingDataBuffer != null && pendingDataBuffer.Remaining() >= numBytes)
+                    {
+                        deliverNow = true;
+                    }
+                    else
+                    {
+                        // This is the first read request.
+                        // we need to ask for read event from the eventManager
+                        SetupDataBuffer(readRequest);
+                        readAsync = true;
+                    }
                 }
                 else if (numBytes <= 0 && readRequestQueue.Count <= 1)
                 {
                     DeliverReadData(0);
                 }
+            }
+            if (deliverNow)
+            {
+                DeliverReadData(0);
             }
             return readAsync ? ReadAsync() : ReadStatus.Success;
         }
@@ -642,7 +666,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Network
                 // Get the remaining data from previous read
                 numBytesRemaining = pendingDataBuffer.Remaining();
                 // Allocate new buffer
-                var newBuffer = ByteBuffer.Allocate(roundedUp);
+                var newBuffer = ByteBuffer.Allocate(Math.Max(roundedUp, numBytesRemaining));
                 // Copy the remaining data to the new buffer
                 newBuffer.Put(pendingDataBuffer);
                 pendingDataBuffer = newBuffer;
