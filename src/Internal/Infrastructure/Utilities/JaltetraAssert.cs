@@ -121,6 +121,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
         private static void OnFailed(string message, int skipFrames)
         {
             LogError(message, skipFrames + 1);
+            DebugTerminate();
         }
 
         [Conditional("DEBUG")]
