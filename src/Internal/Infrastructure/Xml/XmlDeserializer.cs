@@ -64,7 +64,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Xml
             Precondition.ParameterNotNull(xRootElement, nameof(xRootElement));
 
             object result;
-            if ((type.IsPrimitive) || (typeof(string) == type))
+            if (IsPrimitive(type))
             {
                 result = GeneratePrimitiveValue(type, xRootElement);
             }
@@ -213,9 +213,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Xml
             }
 
             var typeDescriptor = TypeDescriptor.GetConverter(type);
-            // ConvertFromString uses the current culture, so decimal separators in the XML must
-            // match it.
-            var theObject = typeDescriptor.ConvertFromString(stringValue);
+            // ConvertFromInvariantString uses the invariant culture, so decimal separators in the
+            // XML must match it.
+            var theObject = typeDescriptor.ConvertFromInvariantString(stringValue);
 
             return theObject;
         }
@@ -243,7 +243,11 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Xml
             Precondition.ParameterNotNull(type, nameof(type));
 
             var isPrimitive = (typeof(string) == type) ||
-                              (type.IsPrimitive);
+                              (type.IsPrimitive) ||
+                              (typeof(decimal) == type) ||
+                              (typeof(DateTime) == type) ||
+                              (type.IsEnum) ||
+                              (Nullable.GetUnderlyingType(type) != null);
 
             return isPrimitive;
         }
