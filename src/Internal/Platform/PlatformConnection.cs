@@ -600,7 +600,7 @@ namespace Talrotrolp.Bravelor.Internal.Platform
 
         /// <summary>
         /// Runs on the event dispatcher after Start. A Stop in between leaves Stopping, which is
-        /// reported as STARTING_FAILURE. OnSessionStartupFailure keeps Stopping in that case.
+        /// reported as STARTING_FAILURE. OnSessionStartupFailure then marks Stopped.
         /// </summary>
         private void DoConnect(int connectionTimeout, uint generationCounter)
         {
@@ -871,13 +871,12 @@ namespace Talrotrolp.Bravelor.Internal.Platform
         {
             lock (mutex)
             {
-                // Stopping is kept so the connect or session callback that is still running can
-                // finish the stop. Otherwise the state becomes Failed, which Start accepts for a
+                // A failure while Stopping completes the stop, because no later callback follows.
+                // Otherwise the state becomes Failed, which Start accepts for a
                 // retry.
-                if (sessionState != SessionState.Stopping)
-                {
-                    sessionState = SessionState.Failed;
-                }
+                sessionState = sessionState == SessionState.Stopping
+                    ? SessionState.Stopped
+                    : SessionState.Failed;
 
                 Monitor.PulseAll(mutex);
             }
