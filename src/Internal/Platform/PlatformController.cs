@@ -714,7 +714,13 @@ namespace Talrotrolp.Bravelor.Internal.Platform
 
         private void StartAllPlatform()
         {
-            foreach (Platform platform in platformList)
+            List<Platform> platforms;
+            lock (mutex)
+            {
+                platforms = new List<Platform>(platformList);
+            }
+
+            foreach (Platform platform in platforms)
             {
                 StartPlatform(platform, false);
             }
@@ -1213,7 +1219,10 @@ namespace Talrotrolp.Bravelor.Internal.Platform
 
         private void RemoveEndPoint(Platform platform)
         {
-            platformList.Remove(platform);
+            lock (mutex)
+            {
+                platformList.Remove(platform);
+            }
         }
 
         private void ForceRestartPlatform(ConnectionContext ctx,
@@ -1223,9 +1232,22 @@ namespace Talrotrolp.Bravelor.Internal.Platform
             Precondition.ParameterNotNull(ctx, "ctx");
             PlatformIdentifier platformId = ctx.PlatformId;
             logger.Debug("Force restarting {0}, mode: {1}", ctx, forceRestartMode);
-            // This indexes platformList by the identifier's Id, so it relies on list position
-            // matching Id. Removing an endpoint from the list breaks that match for later entries.
-            Platform platform = platformList[platformId.Id];
+            // This looks up the platform in platformList by its identifier, so removed endpoints
+            // do not affect the lookup of later entries.
+            Platform platform = null;
+            foreach (Platform p in platformList)
+            {
+                if (p.PlatformId.Equals(platformId))
+                {
+                    platform = p;
+                    break;
+                }
+            }
+
+            if (platform == null)
+            {
+                return;
+            }
 
             if (forceRestartMode == ForceRestartMode.SessionStartedStrategyReset)
             {
