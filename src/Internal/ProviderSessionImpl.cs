@@ -471,9 +471,9 @@ namespace Talrotrolp.Bravelor.Internal
             int numTopic = resolutionList.Size();
 
             // The maximum count equals the number of topics, so each per-topic callback can
-            // release once; an empty list creates a zero-maximum semaphore and the wait loop is
-            // skipped.
-            using (Semaphore semaphore = new Semaphore(0, numTopic))
+            // release once; an empty list creates a semaphore with a maximum of one and the wait
+            // loop is skipped.
+            using (Semaphore semaphore = new Semaphore(0, Math.Max(1, numTopic)))
             {
                 ResolveAsync(
                     resolutionList, resolveMode, createTopics, providerIdentity, (index) =>
