@@ -110,8 +110,12 @@ namespace Talrotrolp.Bravelor.Internal.RdpAuthorization.Implementation
                 {
                     var identity = kvpPending.Key;
 
-                    if (kvpPending.Value.Remove(connection))
+                    if (kvpPending.Value.TryGetValue(connection, out var pendingAuthorizer) &&
+                        kvpPending.Value.Remove(connection))
                     {
+                        pendingAuthorizer.Instance.Cancel();
+                        pendingAuthorizer.Dispose();
+
                         if (releaseableIdentities.TryGetValue(identity, out var releasableIdentity))
                         {
                             releasableIdentity.RemoveConnectionAndTryRelease(connection, null);
@@ -134,7 +138,7 @@ namespace Talrotrolp.Bravelor.Internal.RdpAuthorization.Implementation
             logger.Debug("Connection up {0}", connection, null);
             lock (mutex)
             {
-                var identities = releaseableIdentities.Keys;
+                var identities = releaseableIdentities.Keys.ToList();
 
                 var releasableConnection =
                     new ReleasableConnection(connection, identities, new ConnectionUpCompleteCallback(() =>
