@@ -101,6 +101,13 @@ namespace Talrotrolp.Bravelor.Internal
                         serviceCode)) {
                     // True means no request was pending and the service was already marked good,
                     // so the probe is over.
+                    if (d_serviceDownGenerated.Contains(serviceCode)) {
+                        state.ToNotify.Add(new NotificationContext(
+                            NotificationStates.SERVICE_UP,
+                            serviceCode,
+                            d_serviceConnectionView.GetConnection(serviceCode)));
+                        d_serviceDownGenerated.Remove(serviceCode);
+                    }
                     d_probeMap.Remove(serviceCode);
                 }
                 return;
@@ -438,6 +445,13 @@ namespace Talrotrolp.Bravelor.Internal
             }
 
             foreach (var key in toRemove) {
+                if (d_serviceDownGenerated.Contains(key)) {
+                    state.ToNotify.Add(new NotificationContext(
+                        NotificationStates.SERVICE_UP,
+                        key,
+                        d_serviceConnectionView.GetConnection(key)));
+                    d_serviceDownGenerated.Remove(key);
+                }
                 d_probeMap.Remove(key);
             }
 
@@ -481,6 +495,13 @@ namespace Talrotrolp.Bravelor.Internal
                         }
                     } else { // !MarkServiceDown
                         d_probeMap.Remove(serviceCode);
+                        if (d_serviceDownGenerated.Contains(serviceCode)) {
+                            state.ToNotify.Add(new NotificationContext(
+                                NotificationStates.SERVICE_UP,
+                                serviceCode,
+                                activeCtx));
+                            d_serviceDownGenerated.Remove(serviceCode);
+                        }
                     }
                 } else if (!d_probeMap.ContainsKey(serviceCode)) {
                     ProbeContext tmp = AddToProbeMap(activeConnectionList,
