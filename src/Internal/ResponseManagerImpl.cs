@@ -642,11 +642,11 @@ namespace Talrotrolp.Bravelor.Internal
                         {
                             var sscode = topicAndPermission.GetElementAsInt32(AdminEventNames.SubServiceCode);
 
-                            // A negative subservice code rejects the response. The rollback only
-                            // covers results already added, and this topic's count has been
-                            // decremented but its result not yet added.
+                            // A negative subservice code rejects the response. This topic's result
+                            // is added first so the rollback also restores its decremented count.
                             if (sscode < 0)
                             {
+                                response.resolveResult().Add(resolveResult);
                                 RollbackPreviouslyRemovedTopics(response, subscribedTopics);
                                 throw new ArgumentException(
                                         $"Invalid subservice code {sscode} specified " +
