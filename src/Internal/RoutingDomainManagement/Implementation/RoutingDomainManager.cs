@@ -610,10 +610,10 @@ namespace Talrotrolp.Bravelor.Internal.RoutingDomainManagement.Implementation
                         // them
                         instancesRemovedMap[popId] = CreateRoutingDomain(
                             GenerateClusterName(),
-                            new DomainEndpoint(popId, clusterWithRemovedInstances.Members[popId]));
+                            new DomainEndpoint(popId, cluster.Members[popId]));
 
                         // remove from cluster member map
-                        clusterWithRemovedInstances.Members.Remove(popId);
+                        cluster.Members.Remove(popId);
                         memberMap.Remove(popId);
 
                         if (popId.Equals(cluster.Representative))
