@@ -70,6 +70,8 @@ namespace Talrotrolp.Bravelor.Internal
             d_isNullable = other.d_isNullable;
             d_realMaxValues = other.d_realMaxValues;
             d_isNillable = other.d_isNillable;
+            d_isSparse = other.d_isSparse;
+            d_properties = new Dictionary<Name, string>(other.d_properties);
         }
 
         public SchemaElementDefinitionImpl(SchemaTypeDefinitionImpl fieldType)
