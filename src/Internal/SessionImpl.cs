@@ -1715,8 +1715,8 @@ namespace Talrotrolp.Bravelor.Internal
         /// <summary>
         /// On any failure other than AuthServiceOpenFailure or AuthFailure, an authorization-status
         /// event is published here. Those two are skipped, which implies the authorizer reports
-        /// them itself. A session-identity failure also fails startup, and then
-        /// HandleAuthorizationFailure stops the session.
+        /// them itself. A session-identity failure also fails startup, and then the session is
+        /// stopped.
         /// </summary>
         private void HandleSingleStepAuthorization(SingleStepAuthStatus status,
                                                    CorrelationID correlationId,
@@ -1752,7 +1752,12 @@ namespace Talrotrolp.Bravelor.Internal
             if (correlationId.Equals(sessionOptions.SessionIdentityCorrelationId))
             {
                 errorInfo.setMessage(errorInfo.message() + " (Session Identity)");
+                var wasInProgress = Status() == SessionStatus.SessionInProgress;
                 FailToStart(new SessionFailureInfo(guid, errorInfo));
+                if (wasInProgress && Status() == SessionStatus.SessionStopped)
+                {
+                    Stop(AbstractSession.StopOption.ASYNC);
+                }
             }
 
             HandleAuthorizationFailure(correlationId, identity, guid);
