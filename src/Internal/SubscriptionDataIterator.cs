@@ -34,6 +34,9 @@ namespace Talrotrolp.Bravelor.Internal
         private DateTime d_timeReceived;
         private bool d_isAdminData;
         private ConnectionContext d_ctx;
+        private RequestGuid d_currRequestGuid;
+        private Message.Fragment d_currFragment;
+        private Message.Recap d_currRecap;
 
         public bool IsValid { get; private set; }
 
@@ -253,6 +256,9 @@ namespace Talrotrolp.Bravelor.Internal
                 // numeric values.
                 d_currMessageImpl.SetFragment((Message.Fragment)tickHeader.RecapSubType);
                 d_currMessageImpl.RecapImpl = guidType;
+                d_currRequestGuid = requestGuid;
+                d_currFragment = (Message.Fragment)tickHeader.RecapSubType;
+                d_currRecap = guidType;
                 return true;
             }
             return false;
@@ -314,10 +320,12 @@ namespace Talrotrolp.Bravelor.Internal
                 return false;
             }
 
-            // Later messages for the same tick are built with a null request GUID. They also do
-            // not copy the fragment or recap kind set on the first message.
+            // Later messages for the same tick carry the request GUID, fragment and recap kind
+            // of the first message.
             MessageImpl msg = new MessageImpl(d_currMessageImpl.rootElement(), entry.CorrelationID, d_timeReceived,
-                 null, entry.TopicString, entry.Service);
+                 d_currRequestGuid != null ? d_currRequestGuid.ToString() : null, entry.TopicString, entry.Service);
+            msg.SetFragment(d_currFragment);
+            msg.RecapImpl = d_currRecap;
             d_currMessageImpl = msg;
             return true;
         }
