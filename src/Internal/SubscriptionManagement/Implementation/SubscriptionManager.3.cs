@@ -575,7 +575,7 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
 
         /// <summary>
         /// Routes subscriptions on an open service. When subscription-management endpoints are
-        /// available, pre-resolved topics go through ResolveAndRoute and the rest go through the
+        /// available, unresolved topics go through ResolveAndRoute and pre-resolved ones go through the
         /// legacy path. Otherwise everything goes through the legacy path. An empty list does
         /// nothing.
         /// </summary>
@@ -599,17 +599,17 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
             if (SubscriptionManagementEndpointsAvailable())
             {
                 SeparatePreresolved(subscriptionList,
-                                    out var nonResolved,
-                                    out var resolved);
-
-                if (resolved.Count > 0)
-                {
-                    ResolveAndRoute(resolved, identity, userOptionsList, OpType.Subscribe, connection);
-                }
+                                    out var resolved,
+                                    out var nonResolved);
 
                 if (nonResolved.Count > 0)
                 {
-                    LegacySubscribe(service, nonResolved, identity, userOptionsList);
+                    ResolveAndRoute(nonResolved, identity, userOptionsList, OpType.Subscribe, connection);
+                }
+
+                if (resolved.Count > 0)
+                {
+                    LegacySubscribe(service, resolved, identity, userOptionsList);
                 }
             }
             else
