@@ -146,10 +146,12 @@ namespace Talrotrolp.Bravelor.Internal
                         removeByStreamId(streamId, oldTickDeliveryInfo);
                     }
                 }
-                d_handleToIdMap.Remove(oldTickDeliveryInfo);
-                // Runs even when the old subscription was not registered, so the secure-log count
-                // can drop without a matching increase.
-                decreaseSubCountWithSecureLogIfNecessary(oldTickDeliveryInfo);
+                // Runs only when the old subscription was registered, so each decrease matches an
+                // earlier increase.
+                if (d_handleToIdMap.Remove(oldTickDeliveryInfo))
+                {
+                    decreaseSubCountWithSecureLogIfNecessary(oldTickDeliveryInfo);
+                }
                 // Stores the caller's list itself; later changes to that list by the caller reach
                 // the registry.
                 d_handleToIdMap[newTickDeliveryInfo] = newStreamIds;
