@@ -48,7 +48,8 @@ namespace Talrotrolp.Bravelor.Internal
                 return temp;
             }
 
-            temp = this.Ctx.CompareTo(other.Ctx);
+            temp = this.Ctx == null ? (other.Ctx == null ? 0 : -1)
+                : (other.Ctx == null ? 1 : this.Ctx.CompareTo(other.Ctx));
             return temp;
         }
 
