@@ -426,7 +426,7 @@ namespace Talrotrolp.Bravelor.Internal
                 // This skips slots that hold an entry from a later sequence number than the one
                 // being visited.
                 if (topicPayloadInfo != null &&
-                    !NumberUtils.SequenceNumbersAreOrdered(topicPayloadInfo.getTopicSeqNo(), seqNo))
+                    !NumberUtils.SequenceNumbersAreOrdered(seqNo, topicPayloadInfo.getTopicSeqNo()))
                 {
                     PayloadInfo payloadInfo = d_payloadBuffer.get(topicPayloadInfo.getPayloadSeqNo());
                     if (payloadInfo != null && payloadInfo.getSeqNo() == topicPayloadInfo.getPayloadSeqNo())
