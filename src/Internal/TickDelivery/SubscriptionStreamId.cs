@@ -52,8 +52,12 @@ namespace Talrotrolp.Bravelor.Internal.TickDelivery
             {
                 return cmp;
             }
-            // This throws when Ctx is null, unlike Equals and GetHashCode.
-            cmp = Ctx.CompareTo(other.Ctx);
+            // A null context sorts before any non-null context.
+            if (Ctx == null)
+            {
+                return other.Ctx == null ? 0 : -1;
+            }
+            cmp = other.Ctx == null ? 1 : Ctx.CompareTo(other.Ctx);
             return cmp;
         }
 
