@@ -363,10 +363,10 @@ namespace Talrotrolp.Bravelor.Internal
                         {
                             if (HPTIME_WITHOUT_FRACSECOND_LENGTH == fieldHeader.dataLength())
                             {
-                                // Whole seconds are scaled by 10^9 here and sent to the same
+                                // Whole seconds are scaled by 10^12 here and sent to the same
                                 // handler that receives the picosecond value from the other
                                 // branch.
-                                long timeNanoSeconds = (long)(fieldsIter.FieldValueAsInt()) * 1000L * 1000L * 1000L;
+                                long timeNanoSeconds = (long)(fieldsIter.FieldValueAsInt()) * 1000L * 1000L * 1000L * 1000L;
                                 handleHPTimeField(timeNanoSeconds, element, tickId, fieldHeader.fieldId());
                             }
                             else
