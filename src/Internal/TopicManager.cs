@@ -907,10 +907,11 @@ namespace Talrotrolp.Bravelor.Internal
             resolutionInfo.PendingLists.Remove(topicsToResolve);
             var statusList = new List<MessageImpl>();
             var adminStatusMessages = new List<MessageImpl>();
-            // Every topic is failed here, including ones a partial response already completed.
-            // Callers rely on the pending-map check to avoid counting twice.
+            // Topics that a partial response already completed are skipped, so each topic is
+            // counted once.
             foreach (var topicInfo in topicsToResolve)
             {
+                if (resolutionInfo.TopicDoneList.Contains(topicInfo)) continue;
                 topicInfo.Status = ToResolutionStatus(result);
                 topicInfo.FailureReported = true;
                 var msg = AdminEventsUtil.CreateResolutionFailureMessage(
@@ -1334,6 +1335,8 @@ namespace Talrotrolp.Bravelor.Internal
                 var topicList = entry.Value;
                 System.Diagnostics.Trace.Assert(topicList != null &&
                             topicList.Count != 0);
+                pendingResolutionListsMap.Add(topicList, resolutionInfo);
+                resolutionInfo.PendingLists.Add(topicList);
                 // The name was checked to be non-null when it was queued in Resolve. It is looked
                 // up again here, still under the same lock.
                 RequestObjectIdResolve(serviceManager.GetService(resolutionServiceName),
