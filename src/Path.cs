@@ -62,9 +62,9 @@ namespace Talrotrolp.Bravelor
         /// </summary>
         public Path(Path from)
         {
-            // Shares the source's list rather than copying it, so a later Add on either Path shows
-            // up in both.
-            d_path = from.d_path;
+            // Copies the source's list, so a later Add on either Path does not show up in the
+            // other.
+            d_path = new System.Collections.ArrayList(from.d_path);
         }
 
         /// <summary>
