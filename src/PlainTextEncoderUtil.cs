@@ -484,6 +484,12 @@ namespace Talrotrolp.Bravelor {namespace Internal {namespace Infrastructure {nam
 
             d_outputStream.Write(ainfo.name() + " = ");
 
+            if (buffer == null)
+            {
+                d_outputStream.Write("nil");
+                return 0;
+            }
+
             // The duplicate is read from so that the caller's buffer position is not advanced by
             // printing.
             Io.ByteBuffer shadowBuffer = buffer.Duplicate();
