@@ -156,15 +156,15 @@ Messages.Apisvsch
                     Name = manipulator.manipulateAttribute(Name, AttributeInfoArray[AttributeIdName]);
                     break;
                 case AttributeIdStatus:
-                    // Unlike the string fields, the current value is not passed in; the
-                    // manipulator receives 0 and its result is cast back to the enum. For example,
+                    // As with the string fields, the current value is passed in as int?, and the
+                    // manipulator's result is cast back to the enum. For example,
                     // if it returns 3, Status becomes (Status)3, even if no member has that value.
-                    this.Status = (Status?)manipulator.manipulateAttribute((int?)0, AttributeInfoArray[AttributeIdStatus]);
+                    this.Status = (Status?)manipulator.manipulateAttribute((int?)Status, AttributeInfoArray[AttributeIdStatus]);
                     break;
                 case AttributeIdType:
-                    // Same pattern as Status: seeded with 0, and the result replaces the Init
-                    // default of DataType.Boolean.
-                    this.Type = (DataType?)manipulator.manipulateAttribute((int?)0, AttributeInfoArray[AttributeIdType]);
+                    // Same pattern as Status: seeded with the current value, which starts as the
+                    // Init default of DataType.Boolean.
+                    this.Type = (DataType?)manipulator.manipulateAttribute((int?)Type, AttributeInfoArray[AttributeIdType]);
                     break;
                 case AttributeIdDescription:
                     Description = manipulator.manipulateAttribute(Description, AttributeInfoArray[AttributeIdDescription]);
@@ -192,9 +192,9 @@ Messages.Apisvsch
         IEncodableSequence.ManipulateAttributes(AttributeManipulator manipulator)
         {
             Name = manipulator.manipulateAttribute(Name, AttributeInfoArray[AttributeIdName]);
-            // Status and Type are seeded with 0 here as well, not with their current values.
-            this.Status = (Status?)manipulator.manipulateAttribute((int?)0, AttributeInfoArray[AttributeIdStatus]);
-            this.Type = (DataType?)manipulator.manipulateAttribute((int?)0, AttributeInfoArray[AttributeIdType]);
+            // Status and Type are seeded with their current values here as well.
+            this.Status = (Status?)manipulator.manipulateAttribute((int?)Status, AttributeInfoArray[AttributeIdStatus]);
+            this.Type = (DataType?)manipulator.manipulateAttribute((int?)Type, AttributeInfoArray[AttributeIdType]);
             Description = manipulator.manipulateAttribute(Description, AttributeInfoArray[AttributeIdDescription]);
             manipulator.manipulateAttribute(Property, AttributeInfoArray[AttributeIdProperty]);
             // Constraint must be created before the manipulator fills it, as in
