@@ -43,7 +43,7 @@ internal class CircularBuffer<E>
         {
             int oldTrail = d_trail;
 
-            while (d_trail - d_lead < 2)
+            while (d_trail - d_lead < 1)
             {
                 TimedData td = getTimedData(d_trail);
                 if (timestamp - td.getTimestamp() < d_expirationInterval)
@@ -194,6 +194,7 @@ internal class CircularBuffer<E>
             for (int i = 0; i < oldSize - index(d_trail); i++)
             {
                 d_buffer[newSize - 1 - i] = d_buffer[oldSize - 1 - i];
+                d_buffer[oldSize - 1 - i] = new TimedData();
             }
         }
         Trace.Assert(d_buffer.Count == newSize);
