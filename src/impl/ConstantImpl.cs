@@ -239,9 +239,8 @@ namespace Talrotrolp.Bravelor.impl
         }
 
         public override int GetHashCode() {
-            // Uses reference hashing even though Equals compares names, so equal constants can
-            // hash differently.
-            return base.GetHashCode();
+            // Hashes the name, matching Equals, which compares names.
+            return d_name == null ? 0 : d_name.GetHashCode();
         }
 
         public override System.String ToString() {
