@@ -283,7 +283,9 @@ namespace Talrotrolp.Bravelor.impl
         // Print the description of this object to the specified output
         // 'stream', indenting nested levels by 4 spaces.
         public void Print(Stream output) {
-            Print(new StreamWriter(output));
+            StreamWriter writer = new StreamWriter(output);
+            Print(writer);
+            writer.Flush();
         }
         public void Print(TextWriter writer) {
             printProxy(new ProxyWriter(writer, 4));
