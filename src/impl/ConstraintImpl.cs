@@ -42,9 +42,10 @@ internal sealed class ConstraintImpl : Constraint
     }
     public override void Print (Stream output)
     {
-        // The StreamWriter is neither flushed nor disposed here, so buffered text may not reach
-        // the stream.
-        Print (new StreamWriter (output));
+        // The StreamWriter is flushed but not disposed here, so the caller's stream stays open.
+        StreamWriter streamWriter = new StreamWriter (output);
+        Print (streamWriter);
+        streamWriter.Flush ();
     }
 
     public override void Print (TextWriter writer)
