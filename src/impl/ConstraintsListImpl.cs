@@ -164,9 +164,11 @@ namespace Talrotrolp.Bravelor.impl
 
         public void Print(System.IO.Stream output)
         {
-            // The StreamWriter is neither flushed nor disposed here, so its buffered text may
-            // never reach the stream.
-            this.Print(new System.IO.StreamWriter(output));
+            // The StreamWriter is flushed but not disposed here, so the caller's stream stays
+            // open.
+            System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(output);
+            this.Print(streamWriter);
+            streamWriter.Flush();
         }
 
         public void Print(System.IO.TextWriter writer)
