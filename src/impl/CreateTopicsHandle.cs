@@ -182,11 +182,20 @@ namespace Talrotrolp.Bravelor.impl
 			{
 				onResponseReceived(prolog, payload);
 
-				// A cancel first processes the payload, then completes the request again, so
-				// onCreateTopicsComplete can run twice.
+				// A cancel first processes the payload, then completes the request only if the
+				// payload did not already complete it.
 				if (result == PlatformProxy.RequestResult.REQUEST_CANCELED)
 				{
-					onFinalResponseReceived();
+					Boolean isComplete;
+					lock (d_lock)
+					{
+						isComplete = d_isComplete;
+					}
+
+					if (!isComplete)
+					{
+						onFinalResponseReceived();
+					}
 				}
 
 			}
