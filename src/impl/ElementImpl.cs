@@ -942,9 +942,11 @@ namespace Talrotrolp.Bravelor.impl
 
         public override sealed void Print(Stream output)
         {
-            // The StreamWriter is not flushed or disposed here, so buffered output may not reach
-            // the stream.
-            Print(new StreamWriter(output));
+            // The StreamWriter is flushed but not disposed here, so the caller's stream stays
+            // open.
+            StreamWriter streamWriter = new StreamWriter(output);
+            Print(streamWriter);
+            streamWriter.Flush();
         }
 
         public override sealed void Print(TextWriter writer)
