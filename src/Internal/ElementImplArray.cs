@@ -606,9 +606,9 @@ namespace Talrotrolp.Bravelor.Internal
                 d_encodeWindowStartIdx = 0;
             }
             // For a start beyond the end, the start is pulled back to the last index. With 5
-            // values and a start of 9, the start becomes 4. With 0 values it becomes -1.
+            // values and a start of 9, the start becomes 4. With 0 values it becomes 0.
             if (d_encodeWindowStartIdx >= numVals) {
-                d_encodeWindowStartIdx = numVals - 1;
+                d_encodeWindowStartIdx = Math.Max(numVals - 1, 0);
             }
             if (d_encodeWindowEndIdx < 0) {
                 d_encodeWindowEndIdx = 0;
