@@ -210,9 +210,8 @@ namespace Talrotrolp.Bravelor.Internal
             // for this name. A field built for another definition with the same name is rejected.
             if (definition == field.definitionImpl())
             {
-                // Unlike setPrivateValue, this leaves d_isNull unchanged, so a null choice stays
-                // null after a field is stored here.
-                d_value = field;
+                // Storing a field here clears the null flag, as setPrivateValue does.
+                setPrivateValue(field);
             }
             else
             {
@@ -234,7 +233,7 @@ namespace Talrotrolp.Bravelor.Internal
                     .findDefinitionByName(name);
             if (definition == field.definitionImpl())
             {
-                d_value = field;
+                setPrivateValue(field);
             }
             else
             {
