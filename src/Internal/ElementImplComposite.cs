@@ -84,16 +84,22 @@ namespace Talrotrolp.Bravelor.Internal
 					if (d_isSparse) {
 						if (d_idToValueMap == null) {
 							d_idToValueMap = new Dictionary<int, ElementImpl>();
+						} else {
+							d_idToValueMap.Clear();
 						}
 					} else {
 						if (d_value == null) {
 							// Dense storage has one slot per schema field, indexed by definition
 							// position.
 							d_value = new ElementImpl[d_definition.d_type.d_numFields];
+						} else {
+							Array.Clear(d_value, 0, d_value.Length);
 						}
 					}
 					if (d_presentFields == null) {
 						d_presentFields = new List<ElementImpl>();
+					} else {
+						d_presentFields.Clear();
 					}
 					createAttributes();
 				}
@@ -197,9 +203,12 @@ namespace Talrotrolp.Bravelor.Internal
 				}
 			}
 			
-			// Only this side's entries are checked, so the other side having extra sparse fields
-			// still counts as equal.
+			// Both sides must hold the same number of sparse fields, and each of this side's
+			// entries must match.
 			if (d_isSparse) {
+				if (d_idToValueMap.Count != temp.d_idToValueMap.Count) {
+					return false;
+				}
 				 foreach(KeyValuePair<int, ElementImpl> tuple in d_idToValueMap) {
 					ElementImpl value = null;
 					if ((temp.d_idToValueMap.TryGetValue(tuple.Key, out value) == false) || (tuple.Value.Equals(value) == false)) {
