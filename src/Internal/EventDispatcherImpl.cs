@@ -365,7 +365,6 @@ namespace Talrotrolp.Bravelor.Internal
                 d_numActiveThreads.incrementAndGet();
             }
 
-            d_numActiveThreads.incrementAndGet();
             dispatcherThreadImpl();
         }
 
