@@ -18,7 +18,7 @@ namespace Talrotrolp.Bravelor.impl
 			d_currentTime = DateTime.Now;
 			// Period -1 fires once; each callback schedules the next timer, which gives a
 			// repeating refresh.
-			Timer t = new Timer(new TimerCallback(invokeCB), this, DEFAULT_GRANURALITY_FOR_TIMER_UPDATE, -1);
+			d_timer = new Timer(new TimerCallback(invokeCB), this, DEFAULT_GRANURALITY_FOR_TIMER_UPDATE, -1);
 		}
 
 		private void invokeCB(Object state)
@@ -28,7 +28,7 @@ namespace Talrotrolp.Bravelor.impl
 			{
 				d_currentTime = DateTime.Now;
 			}
-			Timer t = new Timer(new TimerCallback(invokeCB), this, DEFAULT_GRANURALITY_FOR_TIMER_UPDATE, -1);
+			d_timer = new Timer(new TimerCallback(invokeCB), this, DEFAULT_GRANURALITY_FOR_TIMER_UPDATE, -1);
 		}
 
 		public long currentTimeMillis()
@@ -59,5 +59,7 @@ namespace Talrotrolp.Bravelor.impl
 		}
 
 		private DateTime d_currentTime;
+
+		private Timer d_timer;
 	}
 }
