@@ -375,7 +375,9 @@ internal class PlatformConnection: IPlatformConnection {
                 "channel connection callback after stop() called");
             // When stop() ran during connect, the new channel is closed without raising any event.
             // stop() has already returned without raising one, because the state was not STARTED.
-            channel.close();
+            if (null != channel) {
+                channel.close();
+            }
         } else if (CbChannelConnector.Status.TIMEOUT == status) {
             onSessionStartupFailure(PlatformProxy.ConnFailureReason.CONNECTION_TIMEOUT);
         } else if (CbChannelConnector.Status.SUCCESS != status) {
@@ -503,12 +505,17 @@ internal class PlatformConnection: IPlatformConnection {
             {
                 session.stop();
 
-                Dictionary<RequestProvider.RequestId, PendingRequestQueue.RequestInfo> requestRegistry =
-                    new Dictionary<RequestProvider.RequestId, PendingRequestQueue.RequestInfo>(d_requestRegistry);
+                Dictionary<RequestProvider.RequestId, PendingRequestQueue.RequestInfo> requestRegistry;
+                lock (d_requestRegistry)
+                {
+                    requestRegistry =
+                        new Dictionary<RequestProvider.RequestId, PendingRequestQueue.RequestInfo>(d_requestRegistry);
+                }
                 foreach(RequestProvider.RequestId requestId in requestRegistry.Keys) {
                     handleRequestFailure(requestId,
                                          PlatformProxy.RequestResult.IO_ERROR);
                 }
+                d_numOutstandingRequests.set(0);
                 d_eventFilter(ConnectionEventType.EVENT_TERMINATED,
                               PlatformProxy.ConnFailureReason.SESSION_IO_ERROR);
             }
