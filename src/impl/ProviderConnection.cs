@@ -572,15 +572,21 @@ namespace Talrotrolp.Bravelor.impl
 			}
 			RegistrationRequestHandle requestHandle = new RegistrationRequestHandle(serviceName, continuation);
 
+			bool alreadyRegistered;
 			lock (this)
 			{
-				// A name already registered is not sent again, and then continuation is never
-				// invoked.
-				if (!d_serviceSet.ContainsKey(serviceName))
+				// A name already registered is not sent again; its continuation reports success
+				// at once.
+				alreadyRegistered = d_serviceSet.ContainsKey(serviceName);
+				if (!alreadyRegistered)
 				{
 					service.setIsPublisher(true);
 					sendRegistrationRequest(requestHandle, service, providerIdentity);
 				}
+			}
+			if (alreadyRegistered)
+			{
+				requestHandle.onResponseReceived(null);
 			}
 		}
 
