@@ -489,10 +489,10 @@ internal class ProviderSessionImpl : SessionImpl {
                                        TopicImpl   topic,
                                        int?         sequenceNumber){
             if (Logger.isLoggable(System.Diagnostics.TraceLevel.Verbose)) {
-                // This log line dereferences topic before the null check below.
+                // This log line runs before the null check below and tolerates a null topic.
                 Enclosing_Instance.getLogger().verbose(
                         "In TopicManagerFailoverSink.onCreateCompletion" +
-                        "  topic=" + topic.resolvedUts() +
+                        "  topic=" + (topic != null ? topic.resolvedUts() : null) +
                         " result=" + result +
                         " seqNo=" + sequenceNumber);
             }
@@ -693,11 +693,11 @@ internal class ProviderSessionImpl : SessionImpl {
 
     {
         // The cache gets 20% of available memory, capped at 16 MiB. Example: with 40 MB free this
-        // gives 8 MB; with 200 MB free it gives 40 MB, capped to 16 MiB. The cast to int happens
-        // before the cap.
+        // gives 8 MB; with 200 MB free it gives 40 MB, capped to 16 MiB. The cap is applied
+        // before the cast to int.
         PerformanceCounter ramCounter = new PerformanceCounter("Memory", "Available Bytes");
         long memAvailable = Convert.ToInt64(ramCounter.NextValue());
-        int tickBufferSize =  (int)(memAvailable*RATIO_TICK_BUFFER_TO_MAX_MEMORY);
+        int tickBufferSize =  (int)Math.Min((long)(memAvailable*RATIO_TICK_BUFFER_TO_MAX_MEMORY), MAX_TOTAL_PAYLOAD_SIZE);
         if(tickBufferSize > MAX_TOTAL_PAYLOAD_SIZE) {
             tickBufferSize = MAX_TOTAL_PAYLOAD_SIZE;
         }
@@ -1202,6 +1202,7 @@ internal class ProviderSessionImpl : SessionImpl {
                 if (tm.eventId() == 9999 &&
                         tm.correlationID() != null) {
                     TopicImpl regTopic = null;
+                    lock (d_pendingRecapRequests) {
                     if (d_pendingRecapRequests.ContainsKey(tm.correlationID())) {
                         regTopic = d_pendingRecapRequests[tm.correlationID()];
                     }
@@ -1213,6 +1214,7 @@ internal class ProviderSessionImpl : SessionImpl {
                     else {
                         getLogger().error("Invalid CorrelationId specified");
                         continue;
+                    }
                     }
                 }
 
@@ -1724,7 +1726,9 @@ internal class ProviderSessionImpl : SessionImpl {
             CorrelationID solicitedId = new CorrelationID();
             // Every recap request gets a fresh correlation id, which the recap publish must echo
             // back to be accepted.
-            d_pendingRecapRequests[solicitedId] = topic;
+            lock (d_pendingRecapRequests) {
+                d_pendingRecapRequests[solicitedId] = topic;
+            }
             MessageImpl msg =
                 null;
             msg = AdminEventsUtil.createTopicStatusMessage(
