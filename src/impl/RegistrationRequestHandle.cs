@@ -126,9 +126,9 @@ namespace Talrotrolp.Bravelor.impl {
             result = new DetailedResult(response.resultCode());
 
             if (!result.isFailure()) {
-                // The lock is on this handle, not on the shared dictionary. The service name is
+                // The lock is on the shared dictionary, not on this handle. The service name is
                 // used as both key and value.
-                lock (this) {
+                lock (d_registeredServiceSet) {
                     // put the data in the registered service set
                     d_registeredServiceSet[serviceName()] = serviceName();
                 }
@@ -150,12 +150,6 @@ namespace Talrotrolp.Bravelor.impl {
             }
 
             onResponseReceived(prolog, payload);
-            if (result == PlatformProxy.RequestResult.REQUEST_COMPLETE) {
-                // After onResponseReceived has already completed the request and run the
-                // continuation, this runs both a second time, now with a failure result built from
-                // the enum value.
-                onFinalResponseReceived(DetailedResult.Fail((int) result));
-            }
         }
         #endregion
 
