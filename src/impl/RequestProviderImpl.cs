@@ -285,6 +285,10 @@ namespace Talrotrolp.Bravelor.impl
                     // Each window is [start, end) over the pivot array. For example, 25 values
                     // with a limit of 10 give parts [0,10), [10,20) and [20,25), with
                     // requestOrigin 0, 1 and 2.
+                    // d_lock is held across all parts, so no response is processed before every
+                    // part is registered.
+                    lock (d_lock)
+                    {
                     while (start < windowSize)
                     {
                         int end = start + maxPivotElementsPerRequest;
@@ -311,6 +315,7 @@ namespace Talrotrolp.Bravelor.impl
                                               needFailover);
                         start += maxPivotElementsPerRequest;
                         ++requestOrigin;
+                    }
                     }
                 } else {
                     sendRequestSinglePart(responseHandler,
