@@ -22,7 +22,7 @@ namespace Talrotrolp.Bravelor.impl
 
         /// <summary>
         /// Shallow copy; arrays, the constraints list, the type and the cached attribute info are
-        /// shared with the source, and the properties dictionary and sparse flag are not copied.
+        /// shared with the source; the properties dictionary is copied and the sparse flag kept.
         /// </summary>
         public SchemaElementDefinitionImpl(SchemaElementDefinitionImpl other)
         {
@@ -43,6 +43,8 @@ namespace Talrotrolp.Bravelor.impl
             d_isNullable = other.d_isNullable;
             d_realMaxValues = other.d_realMaxValues;
             d_isNillable = other.d_isNillable;
+            d_isSparse = other.d_isSparse;
+            d_properties = new Dictionary<Name, String>(other.d_properties);
         }
 
         public SchemaElementDefinitionImpl(SchemaTypeDefinitionImpl fieldType)
@@ -343,9 +345,9 @@ namespace Talrotrolp.Bravelor.impl
             } // end switch
             if (d_isNillable)
             {
-                // A bitwise AND with 0x80000 leaves every mode above as 0, since none of 4, 1 or 2
-                // shares that bit.
-                fm &= 0x80000;
+                // A bitwise OR with 0x80000 adds the nillable bit and keeps the mode above, since
+                // none of 4, 1 or 2 shares that bit.
+                fm |= 0x80000;
             }
             return fm;
         }
