@@ -1648,10 +1648,9 @@ namespace Talrotrolp.Bravelor.impl {
                                           ServiceManagerImpl.JobCancellationCallback cancelFunction,
                                           ServiceManager_Types.CompletionCallback callback) {
                 // The queue index is the service name's hash modulo the queue count, so every job
-                // for one service lands in the same queue and runs in submission order. A negative
-                // hash gives a negative index here; for example, a hash of -7 with 4 queues yields
-                // -3.
-                int queueId = serviceName.GetHashCode() % d_queues.Length;
+                // for one service lands in the same queue and runs in submission order. The hash's
+                // sign bit is cleared first, so a negative hash still gives a valid index.
+                int queueId = (serviceName.GetHashCode() & 0x7fffffff) % d_queues.Length;
                 d_logger.verbose(string.Format("Adding job {0} for service {1} to queue: {2}",
                                                 jobType,
                                                 serviceName,
@@ -1771,7 +1770,7 @@ namespace Talrotrolp.Bravelor.impl {
             public void cancelJob(int jobId, ServiceName serviceName) {
                 // This uses the same hash-to-queue mapping as submitJob, so the job can only be
                 // found in the queue it was submitted to.
-                int queueId = serviceName.GetHashCode() % d_queues.Length;
+                int queueId = (serviceName.GetHashCode() & 0x7fffffff) % d_queues.Length;
                 LinkedList<ServiceManagerImpl.ServiceManagerJob> queue = d_queues[queueId];
                 lock (d_mutex) {
                     foreach (ServiceManagerImpl.ServiceManagerJob job in queue) {
