@@ -167,6 +167,8 @@ namespace Talrotrolp.Bravelor.impl {
                     int queueRc = d_pendingRequestQueue.pushBack(requestId,
                             requestHandle, prolog, payload, forceBuffering);
                     if (queueRc != 0) {
+                        d_requestRegistry.removeRequest(requestId);
+                        requestHandle.removePendingServerRequest(requestId);
                         return ERR_REQUEST_QUEUE_OVERFLOW;
                     }
                     return queueRc;
@@ -266,7 +268,7 @@ namespace Talrotrolp.Bravelor.impl {
                 d_currentServerIndex = (d_currentServerIndex + 1) %
                                         d_sessionOptions.serverAddresses().Length;
                 if (d_currentServerIndex == d_startTryServerIndex)
-                    System.Threading.Thread.Sleep(d_sessionOptions.reconnectionInterval());
+                    System.Threading.Monitor.Wait(d_eventHandler, d_sessionOptions.reconnectionInterval());
 
                 d_isInTransition = true;
                 // Only start attempts count toward the limit; reconnects after a drop are
