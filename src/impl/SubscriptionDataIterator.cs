@@ -789,6 +789,7 @@ namespace Talrotrolp.Bravelor.impl
                         getSubscriptionHandle(entry).topicString(),
                         d_currMessageImpl.serviceImpl());
 
+            message.setEventSubType(d_tickIterator.tickHeader().eventSubType());
             // now reset the message to this one
             d_currMessageImpl = message;
             return true;
