@@ -874,6 +874,7 @@ namespace Talrotrolp.Bravelor.impl
             var fullResubList = new List<ResubscriptionInfo>();
             foreach (var kvp in defaultAuthTokenResubInfoList)
             {
+                fullResubList.Clear();
                 immediateResubscribe(kvp.Value, kvp.Key, null, fullResubList, userOptionsList);
                 fullResubscribe(fullResubList, null, userOptionsList);
             }
@@ -965,7 +966,7 @@ namespace Talrotrolp.Bravelor.impl
                     // Distribute the ResubscriptionInfo into buckets.
                     if (null != currentEntry.userHandle()) {
                         var values = getPerAuthTokenResubInfoList(
-                            perAuthTokenResubListMap, currentEntry.userHandle(), currentEntry.serviceImpl());
+                            perAuthTokenResubListMap, currentEntry.userHandle(), serviceImpl);
                         values.Add(resubInfo);
                     }
                     else {
