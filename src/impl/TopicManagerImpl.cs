@@ -975,7 +975,7 @@ namespace Talrotrolp.Bravelor.impl
                             d_eventPublisher.publishEvent(
                                         EventFactory.createSimpleEvent(
                                         Event.EventType.TOPIC_STATUS,
-                                        elements));
+                                        new List<MessageImpl> { activationMessage }));
                         }
                     }
 
@@ -1082,13 +1082,15 @@ namespace Talrotrolp.Bravelor.impl
                     getLogger().info("Sending CreateTopic in failover. createTopicRequest = " + PlainTextEncoderUtil.encodeToString(createTopicRequest));
                 }
 
-                // This callback passes request indices through without the mapping, so the indices
-                // reported back are positions in topicList. They match createTopicsList positions
-                // only when every topic was allocated.
+                // Indices reported back are positions in topicList. The mapped callback converts
+                // them to createTopicsList positions before passing them on.
+                TopicCreateCompletionCallback mappedCallback =
+                    new MappedTopicCreateCompletionCallback(topicCreatedCallback,
+                                                            entriesToTopicInfoListMapping);
                 CreateTopicRequestCallbacks cb = new AnonymousCreateTopicRequestCallbacksFailover(this,
                         // for the callback
                         topicList,
-                        topicCreatedCallback);
+                        mappedCallback);
 
                 CreateTopicsHandle createHandle = new CreateTopicsHandle(cb);
 
@@ -1121,7 +1123,7 @@ namespace Talrotrolp.Bravelor.impl
                                     topicInfo.cid(),
                                     topicInfo.uts(),
                                     result);
-                        topicCreatedCallback.onCreateCompletion(i,
+                        mappedCallback.onCreateCompletion(i,
                                                     result,
                                                     errorMessage,
                                                     null,
@@ -1334,6 +1336,29 @@ namespace Talrotrolp.Bravelor.impl
                                            d_topicList,
                                            d_topicCreatedCallback);
                 }
+            }
+        }
+        private class MappedTopicCreateCompletionCallback : TopicCreateCompletionCallback
+        {
+            private readonly TopicCreateCompletionCallback d_callback;
+            private readonly List<int> d_mapping;
+            public MappedTopicCreateCompletionCallback(TopicCreateCompletionCallback callback,
+                                                       List<int> mapping)
+            {
+                d_callback = callback;
+                d_mapping = mapping;
+            }
+            public void onCreateCompletion(int index,
+                                           DetailedResult result,
+                                           MessageImpl creationMessage,
+                                           TopicImpl topic,
+                                           int? sequenceNumber)
+            {
+                d_callback.onCreateCompletion(d_mapping[index],
+                                              result,
+                                              creationMessage,
+                                              topic,
+                                              sequenceNumber);
             }
         }
         private static readonly Name OBJECTID_RESOLVE_REQUEST = Name.GetName("ObjectIdResolveRequest");
