@@ -95,10 +95,10 @@ namespace Talrotrolp.Bravelor.impl {
                 // The last argument, 2, is the length in words, matching the 8 bpuid bytes at 4
                 // bytes per word.
                 MessageOption seatTypeOption = new RawOption(SEAT_TYPE_OPTION, bpuidBytes, 2);
-                // The seat-type option is included only when the token is non-null and is then
+                // The seat-type option is always included and, when the token is non-null, is
                 // placed ahead of the token, so the bpuid precedes the token in the prolog.
                 d_authorizationMessageOptions = token.authorizationToken() == null ? new MessageOption[] {
-                    new MessageOptionAuthorizationToken(token.authorizationToken())
+                    seatTypeOption
                 } : new MessageOption[] {
                     seatTypeOption,
                     new MessageOptionAuthorizationToken(token.authorizationToken())
