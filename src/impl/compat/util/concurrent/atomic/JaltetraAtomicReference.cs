@@ -22,9 +22,12 @@ namespace Talrotrolp.Bravelor.impl.compat.util.concurrent.atomic {
 
         public void set(Object newValue)
         {
-            // Plain set and get rely on the volatile field only; they do not take the lock, so
-            // they are not ordered against compareAndSet or getAndSet.
-            d_value = newValue;
+            // Plain get relies on the volatile field only; set takes the lock so that it is
+            // ordered against compareAndSet and getAndSet.
+            lock (this)
+            {
+                d_value = newValue;
+            }
         }
 
         public bool compareAndSet(Object expect, Object update)
