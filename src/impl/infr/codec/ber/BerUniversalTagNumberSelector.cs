@@ -36,7 +36,7 @@ namespace Talrotrolp.Bravelor.impl.infr.codec.ber {
         /// through to UTF8_STRING.
         /// </summary>
         public static int select(byte[] ba, AttributeInfo ainfo) {
-            switch (ainfo.formattingMode()) {
+            switch (ainfo.formattingMode() & SchemaElementDefinition.FORMAT_MASK) {
                 case SchemaElementDefinition.FORMAT_GENERAL:
                     return OCTET_STRING;
                 case SchemaElementDefinition.FORMAT_BASE64:
