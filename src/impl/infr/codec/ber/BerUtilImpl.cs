@@ -35,7 +35,7 @@ namespace Talrotrolp.Bravelor.impl.infr.codec.ber
 		
 		// binary encoding
 		const byte REAL_SIGN_MASK           = 0x40;
-		const byte REAL_BASE_MASK           = 0x20;
+		const byte REAL_BASE_MASK           = 0x30;
 		const byte REAL_BASE_SHIFT          = 4;
 		const byte BER_RESERVED_BASE        = 3;
 		
@@ -150,6 +150,7 @@ namespace Talrotrolp.Bravelor.impl.infr.codec.ber
 			if (numExpBytes == REAL_MULTIPLE_EXPONENT_OCTETS) {
 				numExpBytes = bbis.readByte();
 				++counter.d_bytesConsumed;
+				--numExpMantBytes;
 				if (numExpBytes > 8) {
 					throw new IOException("Exponent too long.");
 				}
@@ -164,7 +165,7 @@ namespace Talrotrolp.Bravelor.impl.infr.codec.ber
 				exponent *= (realBase == 8) ? 3 : 4;
 			}
 			
-			exponent -= scalingFactor;
+			exponent += scalingFactor;
 			
 			// Mantissa is remaining octets, not necessarily normalized
 			int numMantBytes = numExpMantBytes - numExpBytes - 1;
