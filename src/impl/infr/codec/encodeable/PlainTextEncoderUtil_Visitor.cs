@@ -349,6 +349,11 @@ namespace Talrotrolp.Bravelor.impl.infr.codec.encodeable
             }
             d_outputStream.Write(ainfo.name() + " = ");
 
+            if (buffer == null)
+            {
+                d_outputStream.Write("nil");
+                return 0;
+            }
             //remember that get has side-effect on duplicateBuffer
             duplicateBuffer = buffer.duplicate();
             numBytes = duplicateBuffer.remaining();
