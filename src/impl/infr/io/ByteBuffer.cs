@@ -79,12 +79,12 @@ namespace Talrotrolp.Bravelor.impl.infr.io
         }
 
         /// <summary>
-        /// Counts bytes from the backing offset up to the position. On a fresh slice or allocated
+        /// Counts bytes from index 0 up to the position. On a fresh slice or allocated
         /// buffer this equals the bytes written.
         /// </summary>
         public int size()
         {
-            return Position - offset;
+            return Position;
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace Talrotrolp.Bravelor.impl.infr.io
 
             while (lim >= p)
             {
-                if (this.hb[lim] != that.hb[j])
+                if (this.hb[this.ix(lim)] != that.hb[that.ix(j)])
                     return false;
                 lim--;
                 j--;
@@ -336,13 +336,13 @@ namespace Talrotrolp.Bravelor.impl.infr.io
             int p = Position;
             int e = 0;
             for (int i = p; i < Limit; i++) {
-                int j = i % 4;
+                int j = (i - p) % 4;
                 if (j == 0)
                 {
                     h = h * 17 + e;
                     e = 0;
                 }
-                e |= this.hb[i] << (8 * j);
+                e |= this.hb[ix(i)] << (8 * j);
             }
             return h;
         }
