@@ -293,7 +293,7 @@ namespace Talrotrolp.Bravelor.impl.infr.io {
 		var bufSize = size > d_bufSize ? size : d_bufSize;
 		d_currentBuffer = ByteBuffer.allocate(bufSize);
 		d_bbArray.Add(d_currentBuffer);
-		++d_currentBufferIndex;
+		d_currentBufferIndex = d_bbArray.Count - 1;
 	    }
 	}
 
