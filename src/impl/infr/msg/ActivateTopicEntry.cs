@@ -21,9 +21,9 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
 
 		private void init()
 		{
-			// Only the topic id is cleared; a last tick sequence set earlier survives reset and is
-			// visited again.
+			// Both the topic id and any last tick sequence set earlier are cleared.
 			d_topicId = 0;
+			d_lastTickSequence = null;
 		}
 
 		// ACCESSORS
