@@ -36,26 +36,26 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
         // ByteBufferStreamable OVERRIDE
         public virtual void streamIn( ByteBufferInputStream bbis ) 
         {
-            this.cPacketType  = bbis.readInt();
-            this.cPacketLen   = bbis.readInt();
-            this.cPacketId    = bbis.readInt();
-            this.cPacketServiceFlags = bbis.readInt();
+            this.cPacketType  = (uint) bbis.readInt();
+            this.cPacketLen   = (uint) bbis.readInt();
+            this.cPacketId    = (uint) bbis.readInt();
+            this.cPacketServiceFlags = (uint) bbis.readInt();
             
             // A set SHORT_HEADER bit means a short-form packet, which this class cannot parse.
             if (0 != (this.cPacketServiceFlags & SHORT_HEADER)) {
                 throw new System.IO.IOException("Long Header expected");
             }
             
-            this.cPacketToAddr = bbis.readInt();
-            this.cPacketToPort = bbis.readInt();
-            this.cPacketSpare  = bbis.readInt();
+            this.cPacketToAddr = (uint) bbis.readInt();
+            this.cPacketToPort = (uint) bbis.readInt();
+            this.cPacketSpare  = (uint) bbis.readInt();
 
-            this.cPacketFromAddr = bbis.readInt();
-            this.cPacketFromPort = bbis.readInt();
+            this.cPacketFromAddr = (uint) bbis.readInt();
+            this.cPacketFromPort = (uint) bbis.readInt();
             for (int i = 0;i < this.cPacketUserID.Length;++i) {
                 this.cPacketUserID[i] = bbis.readInt();
             }
-            this.cPacketServiceCode = bbis.readInt();
+            this.cPacketServiceCode = (uint) bbis.readInt();
             // Reads the 32-byte key into the existing array; the constructor sized it.
             bbis.read(this.cPacketServiceKey);
         }
