@@ -78,15 +78,15 @@ namespace Talrotrolp.Bravelor.impl.infr.msg {
 	/// so a header that is not short fails part way through.
 	/// </summary>
 	public void streamIn(ByteBufferInputStream bbis) {
-	    cPacketType = bbis.readInt();
-	    cPacketLen = bbis.readInt();
-	    cPacketId = bbis.readInt();
-	    cPacketServiceFlags = bbis.readInt();
+	    cPacketType = (uint)bbis.readInt();
+	    cPacketLen = (uint)bbis.readInt();
+	    cPacketId = (uint)bbis.readInt();
+	    cPacketServiceFlags = (uint)bbis.readInt();
 	    if (0 == (cPacketServiceFlags & SHORT_HEADER)) {
 		throw new System.IO.IOException("Short Header expected");
 	    }
-	    cPacketMisc = bbis.readInt();
-	    cPacketServiceCode = bbis.readInt();
+	    cPacketMisc = (uint)bbis.readInt();
+	    cPacketServiceCode = (uint)bbis.readInt();
 	}
   
 	public void streamOut(ByteBufferOutputStream bbos) {
