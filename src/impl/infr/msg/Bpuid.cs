@@ -440,12 +440,15 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
                     sbuf.Append(",");
                 }
 
-                // A is always written, so a missing customer id appears as "A=" with an empty
-                // value.
-                sbuf.Append("A=");
-                sbuf.Append(d_guid);
+                // A is written only when a customer id is present.
+                if (d_guid.HasValue)
+                {
+                    sbuf.Append("A=");
+                    sbuf.Append(d_guid);
+                    sbuf.Append(",");
+                }
 
-                sbuf.Append(",P=");
+                sbuf.Append("P=");
                 sbuf.Append((int)d_seatType);
 
                 if (d_userName != null)
