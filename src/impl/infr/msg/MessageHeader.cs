@@ -212,7 +212,7 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
             d_contextIdLength    = (byte)(ctxpadding & CONTEXT_LENGTH_MASK);
 
             d_headerLength       = bbis.readByte();
-            d_serviceCode        = bbis.readInt();
+            d_serviceCode        = bbis.readInt() & 0xFFFFFFFFL;
             byte compenc         = bbis.readByte();
 
             // The encoding is in the low nibble and the compression in the high nibble of one
