@@ -138,7 +138,7 @@ internal class RegistrationResponse : EncodeableSequence, ICloneable {
     /// <summary>
     /// There are five attribute records and five index constants, ranging from 0 to 4.
     /// </summary>
-    public const int NUM_ATTRIBUTES = 3;
+    public const int NUM_ATTRIBUTES = 5;
     public const int ATTRIBUTE_INDEX_STATUS = 0;
     public const int ATTRIBUTE_INDEX_STATUS_TEXT = 1;
     public const int ATTRIBUTE_INDEX_SERVICE_IDENTIFIER = 2;
