@@ -103,7 +103,7 @@ public static Talrotrolp.Bravelor.impl.infr.codec.encodeable.AttributeInfo[] ATT
     , new Talrotrolp.Bravelor.impl.infr.codec.encodeable.AttributeInfo(
         ATTRIBUTE_ID_RESULTTEXT, 4, "resultText", false)
     , new Talrotrolp.Bravelor.impl.infr.codec.encodeable.AttributeInfo(
-        ATTRIBUTE_ID_SOURCEID, 4, "resolveRequired", false)
+        ATTRIBUTE_ID_SOURCEID, 4, "sourceId", false)
     , new Talrotrolp.Bravelor.impl.infr.codec.encodeable.AttributeInfo(
         ATTRIBUTE_ID_RESULTCODE, 1, "resultCode", false)
     , new Talrotrolp.Bravelor.impl.infr.codec.encodeable.AttributeInfo(
@@ -198,10 +198,10 @@ public virtual Talrotrolp.Bravelor.impl.infr.codec.encodeable.AttributeInfo
         switch (attributeId)
         {
         case ATTRIBUTE_ID_RESULT:
-            // Unlike ManipulateAttributes, this passes 0 instead of the current result.
+            // Like ManipulateAttributes, this passes the current result.
             d_result = (Result) Result.fromInt(
                 manip.manipulateAttribute(
-                    0,
+                    d_result.toInt(),
                     ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_RESULT]));
             break;
         case ATTRIBUTE_ID_RESULTTEXT:
