@@ -64,9 +64,9 @@ internal sealed class SelfDescribingTickFieldHeader
         d_dataLength = dataLength;
         d_isNullData = false;
 
-        // Tests only the data length against 511, so a data length of 508 to 511 gives a total of
-        // 512 to 515 with a basic header, and streamOut then writes the extension word anyway.
-        if ((d_dataLength & ~LENGTH_MASK) == 0)
+        // Tests the total length with a basic header against 511, so a data length of 508 to 511
+        // takes the extended header, matching the extension word that streamOut writes.
+        if (((d_dataLength + BASIC_HEADER_LENGTH) & ~LENGTH_MASK) == 0)
         {
             // we can encode the length in short field
             d_headerLength = BASIC_HEADER_LENGTH;
