@@ -196,19 +196,20 @@ internal class SubscriptionDataEvent // class is not thread safe
             int length = BASIC_EVENT_SIZE + dataLength + padding;
             int numWords = length / 4;
 
+            // An invalid or null extended2 adds no words and is not streamed.
+            this.d_extended2 = null;
+            if (null != extended2 && extended2.isValid()) {
+                this.d_extended2 = extended2;
+                int extNumWord = extended2.numWords();
+                numWords += extNumWord;
+            }
+
             // An event id wider than 16 bits, or more than 255 words, needs the extension word.
             // That word holds the high parts of both values.
             if ((eventId & ~EVENTID_MASK) > 0 ||
                 (numWords & ~LENGTH_MASK) > 0) {
                 isExtended = true;
                 ++numWords;
-            }
-
-            // An invalid or null extended2 adds no words and is not streamed.
-            if (null != extended2 && extended2.isValid()) {
-                this.d_extended2 = extended2;
-                int extNumWord = extended2.numWords();
-                numWords += extNumWord;
             }
             this.d_isExtended = isExtended;
             // Fill out header
