@@ -32,9 +32,8 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
 		}
 		d_currTickNum = 0;
 
-		// Zero ticks still counts as valid here, so advance runs once; it then reports failure
-		// unless the buffer happens to hold a tick header.
-		d_isValid = (d_currTickNum <= d_numTicks ? true : false);
+		// Zero ticks leaves the iterator invalid, so advance does not run.
+		d_isValid = (d_currTickNum < d_numTicks ? true : false);
 		  
 
 		if (d_isValid) {
@@ -149,9 +148,9 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
 	
 	private void initSelfDescribingFields () {
 	
-	    // The stream sits just after the header, so subtracting the header length gives the tick
-	    // start; adding the full length gives its end.
-	    int tickEndPosition = d_bbis.position() - d_currTickHeader.headerLength()
+	    // The tick start was recorded before the header was read; adding the full length gives
+	    // its end.
+	    int tickEndPosition = d_currTickStartPosition
 							+ d_currTickHeader.length();
 	    // One field iterator is reused for all ticks.
 	    if (d_selfDescribingFieldsIterator == null) {
