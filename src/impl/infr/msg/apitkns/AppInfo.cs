@@ -183,7 +183,7 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.apitkns
                               Encodeable.Types.Sequence,
                               "appNameAndKey"),
             new AttributeInfo( SELECTION_INDEX_DIGITAL_SIGNATURE,
-                              Encodeable.Types.Sequence,
+                              Encodeable.Types.String,
                               "digitalSignature")
         };
         public AppInfo() : base()
