@@ -100,11 +100,11 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.authorization
         public int ManipulateAttributes(AttributeManipulator manip)
         {
             // Value fields are assigned from the manipulator's return value, but the start time
-            // and the counts are passed by reference and their fields are not reassigned.
+            // and the counts are passed by reference and filled in place.
             d_bpuid = (long)manip.manipulateAttribute(
                 d_bpuid, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_BPUID]);
-            // d_startTime is null after init, and setStartTime is the only place here that assigns
-            // it.
+            // d_startTime is null after init, so an empty one is built for the manipulator to fill.
+            if (d_startTime == null) d_startTime = new Datetime();
             manip.manipulateAttribute(
                 d_startTime, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_STARTTIME]);
             d_duration = (Int32)manip.manipulateAttribute(
@@ -128,6 +128,7 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.authorization
 
                 case ATTRIBUTE_ID_STARTTIME:
                     {
+                        if (d_startTime == null) d_startTime = new Datetime();
                         manip.manipulateAttribute(
                             d_startTime, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_STARTTIME]);
                     }
