@@ -42,8 +42,8 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
         private int d_requestIndex;
         private ResultCode d_resultCode;
         /// <summary>
-        /// Nullable, so an absent sequence can be told apart from zero; init leaves it untouched,
-        /// so after reset it keeps its previous value.
+        /// Nullable, so an absent sequence can be told apart from zero; init sets it to null,
+        /// so after reset it reads as absent.
         /// </summary>
         private int? d_lastTickSequence;
         private bool d_activated;
@@ -66,6 +66,7 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
             d_resultCode = new ResultCode();
             d_requestIndex = 0;
             d_activated = false;
+            d_lastTickSequence = null;
         }
 
         public long topicId()
