@@ -67,8 +67,8 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.options
 		}
 
 		/// <summary>
-		/// Returns null when the stack is empty. The option length is not reduced here, so it still
-		/// counts the removed address.
+		/// Returns null when the stack is empty. The option length is reduced by the removed
+		/// address.
 		/// </summary>
 		public Address pop()
 		{
@@ -77,6 +77,7 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.options
 			{
 				rv = this.d_addressStack[this.d_addressStack.Count - 1];
 				this.d_addressStack.RemoveAt(this.d_addressStack.Count - 1);
+				this.setOptionDataNumWords(this.optionDataNumWords() - rv.addressTotalLengthNumWords());
 			}
 			return rv;
 		}
