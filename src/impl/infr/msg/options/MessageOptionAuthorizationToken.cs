@@ -4,7 +4,7 @@ using Talrotrolp.Bravelor.impl.infr.io;
 namespace Talrotrolp.Bravelor.impl.infr.msg.options {
     /// <summary>
     /// Authorization token option. Its size in words is one word for the token type plus the token
-    /// bytes divided by 4.
+    /// bytes divided by 4, rounded up; the token is zero-padded to a whole word.
     /// </summary>
     internal class MessageOptionAuthorizationToken : MessageOption {
         private const int FIXED_SIZE_IN_WORDS = 1;
@@ -16,7 +16,7 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.options {
                 int tokenType,
                 byte[] tokenData)
             : base (optionType,
-                    FIXED_SIZE_IN_WORDS + (tokenData != null ? tokenData.Length / 4 : 0)) {
+                    FIXED_SIZE_IN_WORDS + (tokenData != null ? (tokenData.Length + 3) / 4 : 0)) {
             d_tokenType = tokenType;
             d_tokenData = tokenData;
         }
@@ -48,6 +48,10 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.options {
             lock(this) {
                 if (d_tokenData != null) {
                     bbos.writeBytes(d_tokenData);
+                    int padding = (4 - d_tokenData.Length % 4) % 4;
+                    if (padding > 0) {
+                        bbos.writeBytes(new byte[padding]);
+                    }
                 }
             }
         }
