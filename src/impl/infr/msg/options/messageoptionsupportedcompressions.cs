@@ -17,9 +17,9 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.options
                 numCompressions = MAX_SUPPORTED_COMPRESSIONS;
             }
 
-            // Four 16-bit codes per 32-bit word plus one, e.g. 5 codes need 5/4+1 = 2 words.
-            int optionDataNumWords = numCompressions/4 + 1;
-            d_supportedCompressions = new int[optionDataNumWords];
+            // Two 16-bit codes per 32-bit word plus one, e.g. 5 codes need 5/2+1 = 3 words.
+            int optionDataNumWords = numCompressions/2 + 1;
+            d_supportedCompressions = new int[numCompressions];
             Array.Copy(supportedCompressions, 0, d_supportedCompressions,
                     0, numCompressions);
             // The extra word is counted on top of the code words.
