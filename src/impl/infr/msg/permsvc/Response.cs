@@ -239,6 +239,7 @@ internal class Response : EncodeableChoice, Encodeable
         this.d_permissionResponse = null;
         this.d_userListResponse = null;
         this.d_errorInfo = null;
+        this.d_selectionId = SELECTION_ID_UNDEFINED;
     }
 }
 }
