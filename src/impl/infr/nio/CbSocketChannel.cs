@@ -240,7 +240,7 @@ namespace Talrotrolp.Bravelor.impl.infr.nio
 
                 tempQueue = new Queue();
                 ReadRequest head = null;
-                // The request whose callback is running goes to the back of the rebuilt queue and
+                // The request whose callback is running stays at the front of the rebuilt queue and
                 // is flagged cancelled. This keeps a dequeue in deliverReadData from removing some
                 // other request.
                 if (d_isCallbackInProgress) {
@@ -258,10 +258,6 @@ namespace Talrotrolp.Bravelor.impl.infr.nio
 
                 d_readRequestQueue = tempQueue;
 
-                if (null != head) {
-                    d_readRequestQueue.Enqueue(head);
-                }
-
                 timedReq.d_readRequest.d_readCb.handleReadCb(
                             CbChannel.ReadStatus.TIMEOUT,
                             new ReadCallback.ReadCompletionStatus(),
@@ -271,8 +267,8 @@ namespace Talrotrolp.Bravelor.impl.infr.nio
     
         /// <summary>
         /// Queues a request for numBytes. The first read ever allocates the buffer and starts
-        /// receiving; later reads are served at once when enough data is already buffered and no
-        /// other request is queued.
+        /// receiving; a later read with no other request queued and no receive outstanding is served
+        /// at once from the buffer, or starts a receive when too little is buffered.
         /// </summary>
         public override ReadStatus read(int numBytes, ReadCallback readCb)
         {
@@ -293,7 +289,7 @@ namespace Talrotrolp.Bravelor.impl.infr.nio
                     setupDataBuffer(rr);
                     beginReadFlag = true;
                 }
-                else if (d_numBytesNeededForRead <= 0 && d_readRequestQueue.Count <= 1) {
+                else if (d_numBytesNeededForRead - numBytes <= 0 && d_readRequestQueue.Count <= 1) {
                     deliverReadData(0);
                 }
             }
@@ -336,7 +332,7 @@ namespace Talrotrolp.Bravelor.impl.infr.nio
                     setupDataBuffer(rr);
                     beginReadFlag = true;
                 }
-                else if (d_numBytesNeededForRead <= 0 && d_readRequestQueue.Count <= 1) {
+                else if (d_numBytesNeededForRead - numBytes <= 0 && d_readRequestQueue.Count <= 1) {
                     deliverReadData(0);
                 }
             }
@@ -385,7 +381,7 @@ namespace Talrotrolp.Bravelor.impl.infr.nio
 
         /// <summary>
         /// Sends from Position over the remaining bytes; writeCb travels as the async state. A
-        /// failure closes the channel but does not notify the caller.
+        /// failure closes the channel and fails every pending request with CLOSED.
         /// </summary>
         private void beginWrite(ByteBuffer data, WriteCallback writeCb)
         {
@@ -398,6 +394,7 @@ namespace Talrotrolp.Bravelor.impl.infr.nio
                                     writeCb);
             } catch (Exception) {
                 close();
+                purgeAllRequests();
                 return;
             }
         }
@@ -641,6 +638,7 @@ namespace Talrotrolp.Bravelor.impl.infr.nio
                 writeBytes = d_channel.EndSend(ar);
             } catch (Exception) {
                 close();
+                purgeAllRequests();
                 return;
             }
             WriteRequest wr = null;
@@ -723,13 +721,16 @@ namespace Talrotrolp.Bravelor.impl.infr.nio
         }
 
         /// <summary>
-        /// Reports CLOSED to every queued read and write; timers are dropped from the list without
-        /// being disposed.
+        /// Reports CLOSED to every queued read and write; timers are disposed and dropped from the
+        /// list.
         /// </summary>
         private void purgeAllRequests()
         {
             IEnumerator iter;
             lock (this) {
+                for (int i = 0; i < d_timedReadRequests.Count; ++i) {
+                    (d_timedReadRequests[i] as TimerReq).d_timedReadTimer.Dispose();
+                }
                 d_timedReadRequests.Clear();
 
                 iter = d_readRequestQueue.GetEnumerator();
