@@ -238,13 +238,14 @@ namespace Talrotrolp.Bravelor.impl.infr.sm
             
                 if (majorVersion >= 1) {
                     // A v1 header arriving while still waiting for the alive message is reported
-                    // as a negotiation error before the message is processed as v1.
+                    // as a negotiation error, and the message is not processed.
                     if (d_state == NegotiatorState.ALIVE_WAIT) {
                         d_state = NegotiatorState.COMPLETE;
                         d_negotiationCb.handleNegotiationResult(
                                 NegotiationResult.NEGOTIATION_ERROR,
                                 this,
                                 d_sessionInfo);
+                        return;
                     }
                     d_isV0 = false;
                 
