@@ -183,13 +183,14 @@ namespace Talrotrolp.Bravelor.impl.infr.util
                 {
                     if (fileIndex != 0)
                     {
+                        File.Delete(getLogFileName(fileIndex + 1));
                         File.Move(getLogFileName(fileIndex), getLogFileName(fileIndex + 1));
                     }
                     else
                     {
                         // The live file is copied rather than moved because this process and
                         // others still hold it open by descriptor.
-                        File.Copy(getLogFileName(fileIndex), getLogFileName(fileIndex + 1));
+                        File.Copy(getLogFileName(fileIndex), getLogFileName(fileIndex + 1), true);
                     }
                 }
                 catch (Exception) { }
