@@ -108,6 +108,25 @@ namespace Talrotrolp.Bravelor.Tests
             }
         }
 
+        [Fact]
+        public void CreateTopicsWithAnEmptyListReturns()
+        {
+            using (PlatformServerFixture fixture = new PlatformServerFixture())
+            {
+                ProviderSession provider = StartProvider(fixture);
+                try
+                {
+                    TopicList topicList = new TopicList();
+                    provider.CreateTopics(topicList);
+                    Assert.Equal(0, topicList.Size);
+                }
+                finally
+                {
+                    provider.Stop();
+                }
+            }
+        }
+
         /// <summary>
         /// Jobs 1, 2 and 4: values computed per topic, then a recap, reach the consumer under its
         /// own correlation ids; an event no service made takes no message.
