@@ -139,6 +139,39 @@ namespace Talrotrolp.Bravelor.Tests
         }
     
         [Fact]
+        public void RefusedSessionIdentityStopsTheSession()
+        {
+            using (PlatformServerFixture server = new PlatformServerFixture())
+            {
+                // The server refuses every token: the first byte of its text is changed.
+                server.Server.SetHandler(Internal.Infrastructure.Messages.MessageType.AUTHORIZATION_REQUEST, (connection, prolog, payload) =>
+                {
+                    byte[] copy = (byte[])payload.Clone();
+                    int at = System.Text.Encoding.ASCII.GetString(copy).IndexOf("stub-token-", StringComparison.Ordinal);
+                    copy[at] = (byte)'x';
+                    server.Server.SignIn.HandleAuthorizationRequest(connection, prolog, copy);
+                });
+                System.IO.StringWriter log = new System.IO.StringWriter();
+                server.Server.Log = log;
+                SessionOptions options = new SessionOptions();
+                options.ServerHost = "127.0.0.1";
+                options.ServerPort = server.Port;
+                options.SetSessionIdentityOptions(new AuthOptions(AuthUser.CreateWithLogonName()));
+                Session session = new Session(options);
+                Assert.False(session.Start());
+                Assert.NotNull(WaitFor(session, "SessionStartupFailure"));
+
+                // The session lets go of its connection.
+                DateTime end = DateTime.UtcNow.AddSeconds(10);
+                while (!log.ToString().Contains("closed") && DateTime.UtcNow < end)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.Contains("closed", log.ToString());
+            }
+        }
+
+        [Fact]
         public void ApplicationIdentityKeyCheckedAtStart()
         {
             using (PlatformServerFixture server = new PlatformServerFixture())
