@@ -203,7 +203,7 @@ namespace Talrotrolp.Bravelor.Internal
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return d_name == null ? 0 : d_name.GetHashCode();
         }
 
         public override string ToString()
