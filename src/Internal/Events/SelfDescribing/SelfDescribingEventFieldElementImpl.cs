@@ -591,8 +591,8 @@ namespace Talrotrolp.Bravelor.Internal.Events.SelfDescribing
             }
             else // truncated - only seconds, nanos are set to 0 (because of the 4 byte alignment after the last 1 byte array)
             {
-                // Seconds are scaled by 10^9 here. Example: 5 becomes 5,000,000,000.
-                picos = payload.GetUInt(fieldDataStartPosition) * 1000000000L;
+                // Seconds are scaled by 10^12 to picoseconds. Example: 5 becomes 5,000,000,000,000.
+                picos = payload.GetUInt(fieldDataStartPosition) * 1000000000000L;
             }
             return SelfDescribingUtils.HpTimeToDatetime(picos);
         }
