@@ -152,13 +152,9 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.authorization
         public const int ATTRIBUTE_ID_EVENTID = 0;
         public const int ATTRIBUTE_ID_AUTH_UPDATE_INFO = 1;
 
-        /// <summary>
-        /// The event id entry is registered under the name "errorCode", so encoding and lookup by
-        /// name use that string rather than "eventId".
-        /// </summary>
         public static readonly AttributeInfo[] ATTRIBUTE_INFO_ARRAY = new AttributeInfo[] {
 		
-			new AttributeInfo(ATTRIBUTE_ID_EVENTID, 1, "errorCode", false),
+			new AttributeInfo(ATTRIBUTE_ID_EVENTID, 1, "eventId", false),
             new AttributeInfo(ATTRIBUTE_ID_AUTH_UPDATE_INFO, 0, "authUpdateInfo")
 		};
 
