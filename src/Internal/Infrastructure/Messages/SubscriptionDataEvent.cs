@@ -211,6 +211,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
 
                 // The extended2 words count toward the total length before the extension check, so
                 // they can push the total past 255.
+                d_extended2 = null;
                 if (null != extended2 && extended2.isValid())
                 {
                     d_extended2 = extended2;
