@@ -38,10 +38,11 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         }
 
         /// <summary>
-        /// Only the topic id is reset; a last tick sequence set before Reset survives it.
+        /// Both the topic id and any last tick sequence set before Reset are cleared.
         /// </summary>
         private void init() {
             d_topicId = 0;
+            d_lastTickSequence = null;
         }
 
         public long TopicId() {
