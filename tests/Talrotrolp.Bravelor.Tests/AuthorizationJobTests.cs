@@ -139,6 +139,22 @@ namespace Talrotrolp.Bravelor.Tests
         }
     
         [Fact]
+        public void ManualUserWithLoopbackAddressIsAuthorized()
+        {
+            using (PlatformServerFixture server = new PlatformServerFixture())
+            {
+                Session session = StartSession(server, new SessionOptions());
+                CorrelationID cid = session.GenerateAuthorizedIdentity(
+                    new AuthOptions(AuthUser.CreateWithManualOptions("user1", "127.0.0.1"), new AuthApplication("app")),
+                    new CorrelationID());
+                Message success = WaitFor(session, "AuthorizationSuccess");
+                Assert.NotNull(success);
+                Assert.Equal(cid, success.CorrelationID);
+                session.Stop();
+            }
+        }
+
+        [Fact]
         public void RefusedSessionIdentityStopsTheSession()
         {
             using (PlatformServerFixture server = new PlatformServerFixture())
