@@ -8,7 +8,7 @@ using Xunit;
 namespace Talrotrolp.Bravelor.Tests
 {
     /// <summary>
-    /// The provider jobs, each with its provider (and consumer or second provider) sessions on one
+    /// The provider tests, each with its provider (and consumer or second provider) sessions on one
     /// stand-in server that routes between them; the provider's service is //stub/provider
     /// (Services/stub.provider.xml).
     /// </summary>
@@ -128,7 +128,7 @@ namespace Talrotrolp.Bravelor.Tests
         }
 
         /// <summary>
-        /// Jobs 1, 2 and 4: values computed per topic, then a recap, reach the consumer under its
+        /// Values computed per topic, then a recap, reach the consumer under its
         /// own correlation ids; an event no service made takes no message.
         /// </summary>
         [Fact]

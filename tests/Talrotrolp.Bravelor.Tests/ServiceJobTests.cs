@@ -7,7 +7,7 @@ using Xunit;
 namespace Talrotrolp.Bravelor.Tests
 {
     /// <summary>
-    /// Issue 7's jobs against the stand-in server: open services, send requests, subscribe,
+    /// Runs against the stand-in server: open services, send requests, subscribe,
     /// snapshot templates and cancel.
     /// </summary>
     public class ServiceJobTests
