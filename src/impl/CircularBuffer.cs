@@ -95,7 +95,7 @@ internal class CircularBuffer<E>
         // make sure that the buffer is at least of that size.
 
         int oldlead = d_lead;
-        bool oldfat = forceAdvanceTrail;
+        bool oldForceAdvanceTrail = forceAdvanceTrail;
         int size = d_buffer.Count;
 
         if (seqNo - d_lead > 0)
@@ -125,7 +125,7 @@ internal class CircularBuffer<E>
             resetAt(i);
         }
 
-        if (oldfat)
+        if (oldForceAdvanceTrail)
         {
             // Moves the trail forward until the window is no longer than its old length, expiring
             // each element passed.

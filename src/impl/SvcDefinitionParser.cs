@@ -838,16 +838,16 @@ namespace Talrotrolp.Bravelor.impl
                         elem = field.elementImpl(ALTERNATE_NAME);
                         if(!elem.IsNull) {
 
-                            System.Collections.ArrayList anndessAndName =
+                            System.Collections.ArrayList alternateNames =
                                                new System.Collections.ArrayList();
                             Int32 numNames = elem.NumValues;
                             for (int i=0; i< numNames; ++i) {
-                                anndessAndName.Add(Name.GetName(
+                                alternateNames.Add(Name.GetName(
                                                     elem.GetValueAsString(i)));
                             }
-                            Name[] names = new Name[anndessAndName.Count];
+                            Name[] names = new Name[alternateNames.Count];
                             for (int i = 0; i< names.Length; ++i) {
-                                          names[i] = (Name) anndessAndName[i];
+                                          names[i] = (Name) alternateNames[i];
                                     }
 
                             defn.setAlternateNames(names);

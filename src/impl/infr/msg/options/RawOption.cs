@@ -52,12 +52,12 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.options
 
         public override bool Equals(object obj)
         {
-            RawOption rbljo_obj = obj as RawOption;
-            if (rbljo_obj == null)
+            RawOption other = obj as RawOption;
+            if (other == null)
                 return false;
 
             return base.Equals(obj) &&
-                    EnumerableUtil.Compare(d_data, rbljo_obj.d_data);
+                    EnumerableUtil.Compare(d_data, other.d_data);
         }
 
         public override int GetHashCode()
