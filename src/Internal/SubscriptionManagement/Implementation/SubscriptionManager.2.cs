@@ -463,10 +463,11 @@ namespace Talrotrolp.Bravelor.Internal.SubscriptionManagement.Implementation
     private static bool IsRecap(SubscriptionDataMsgIterator tickIterator)
     {
       SubscriptionDataTickHeader tickHeader = tickIterator.tickHeader();
-      // A tick counts as recap data when it is an initial paint or carries tick id 9999 or 10000.
+      // A tick counts as recap data when it is an initial paint or carries the recap or forced
+      // recap tick id.
       return tickHeader.isInitPaint() ||
-             tickHeader.tickId() == 9999 ||
-             tickHeader.tickId() == 10000;
+             tickHeader.tickId() == TickTypes.RECAP_TICK_TYPE ||
+             tickHeader.tickId() == TickTypes.FORCED_RECAP_TICK_TYPE;
     }
 
     private static bool IsResolveRequired(ServiceImpl service)
