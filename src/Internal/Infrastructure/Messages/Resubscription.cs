@@ -7,7 +7,7 @@ using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
 {
     /// <summary>
-    /// [[ DRQS 81417536 ]] - Interface for resubscription request on
+    /// Interface for resubscription request on
     /// topic (topicstring, handle) pair. When provider receives this
     /// message, it should resubscribe as soon as possible.
     /// </summary>

@@ -8,7 +8,7 @@ using static Talrotrolp.Bravelor.Schema;
 namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
 {
     /// <summary>
-    /// DRQS 82606032 - Client message to communicate list of topics to resubscribe.
+    /// Client message to communicate list of topics to resubscribe.
     /// </summary>
     sealed class ResubscriptionRequest : IEncodableSequence
     {
