@@ -108,8 +108,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         {
             // Reads one byte only, so it matches the first byte of a char field written with the
             // value shifted into the high byte.
-            var ch = (char)bbis.ReadByte();
-            return ch;
+            return (char)bbis.ReadByte();
         }
 
         /// <summary>
@@ -118,8 +117,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         /// <returns>Returns corresponding short value.</returns>
         public virtual short FieldValueAsShort()
         {
-            var sh = bbis.ReadShort();
-            return sh;
+            return bbis.ReadShort();
         }
 
         /// <summary>
@@ -128,8 +126,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         /// <returns>Returns corresponding int value.</returns>
         public virtual int FieldValueAsInt()
         {
-            var intValue = bbis.ReadInt();
-            return intValue;
+            return bbis.ReadInt();
         }
 
         /// <summary>
@@ -138,8 +135,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         /// <returns>Returns corresponding long value.</returns>
         public long FieldValueAsLong()
         {
-            var longValue = bbis.ReadLong();
-            return longValue;
+            return bbis.ReadLong();
         }
 
         /// <summary>
@@ -148,8 +144,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         /// <returns>Returns corresponding float value.</returns>
         public virtual float FieldValueAsFloat()
         {
-            var floatValue = bbis.ReadFloat();
-            return floatValue;
+            return bbis.ReadFloat();
         }
 
         /// <summary>
@@ -158,8 +153,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         /// <returns>Returns corresponding double value.</returns>
         public virtual double FieldValueAsDouble()
         {
-            var doubleValue = bbis.ReadDouble();
-            return doubleValue;
+            return bbis.ReadDouble();
         }
 
 
@@ -174,8 +168,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
                 var byteStr = new byte[currFieldHeader.dataLength()];
                 // Reads exactly the data length; padding is left for Advance to skip.
                 bbis.Read(byteStr);
-                var strValue = SelfDescribingUtils.ConvertToString(byteStr);
-                return strValue;
+                return SelfDescribingUtils.ConvertToString(byteStr);
             }
 
             return string.Empty;
@@ -198,8 +191,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         /// <returns>Returns corresponding date time value</returns>
         public virtual Datetime FieldValueAsTime()
         {
-            var time = SelfDescribingUtils.ConvertToTime(bbis.ReadInt());
-            return time;
+            return SelfDescribingUtils.ConvertToTime(bbis.ReadInt());
         }
 
         /// <summary>
@@ -208,8 +200,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         /// <returns>Returns corresponding date time value</returns>
         public virtual Datetime FieldValueAsDate()
         {
-            var date = SelfDescribingUtils.ConvertToDate(bbis.ReadInt());
-            return date;
+            return SelfDescribingUtils.ConvertToDate(bbis.ReadInt());
         }
 
         /// <summary>

@@ -62,8 +62,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
             // never returns.
             if (argument is TExpected)
             {
-                var result = (TExpected) argument; 
-                return result;
+                return (TExpected) argument;
             }
 
             throw new ArgumentException(message);
