@@ -696,7 +696,7 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         /// </summary>
         void init()
         {
-            this.d_topicId = (long) 0;
+            this.d_topicId = 0;
             this.d_resumeFrom = new SourceIdAndSequenceNumber();
         }
 

@@ -369,12 +369,12 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apinisvc
             d_product = string.Empty;
             d_applicationVersion = string.Empty;
             d_translatedIpaddress = string.Empty;
-            d_serialnum = (int)0;
-            d_nodeid = (int)0;
+            d_serialnum = 0;
+            d_nodeid = 0;
             // A fresh list per Init keeps instances from sharing element storage after Reset.
             d_socks5servers = new List<HostPort>();
-            d_dmz = (int)0;
-            d_brin = (int)0;
+            d_dmz = 0;
+            d_brin = 0;
         }
 
         #endregion
@@ -859,10 +859,10 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apinisvc
             d_product = string.Empty;
             d_applicationVersion = string.Empty;
             d_translatedIpaddress = string.Empty;
-            d_serialnum = (int)0;
-            d_processingTime = (int)0;
-            d_timestamp = (long)0;
-            d_brin = (int)0;
+            d_serialnum = 0;
+            d_processingTime = 0;
+            d_timestamp = 0;
+            d_brin = 0;
         }
 
         #endregion
