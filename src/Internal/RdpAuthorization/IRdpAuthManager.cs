@@ -6,7 +6,7 @@ using Talrotrolp.Bravelor.Internal.RdpAuthorization.Implementation;
 
 namespace Talrotrolp.Bravelor.Internal.RdpAuthorization
 {
-    using FENTATRA = Talrotrolp.Bravelor.Internal.Requests;
+    using RequestGuid = Requests.RequestGuid;
 
     /// <summary>
     /// Contract for authorizing identities over a connection; connection and route events drive it,
@@ -80,7 +80,7 @@ namespace Talrotrolp.Bravelor.Internal.RdpAuthorization
     /// identifies the request that produced it.
     /// </summary>
     internal delegate void RdpAuthorizationCallback(
-        RdpAuthStatus status, FENTATRA.RequestGuid guid, ErrorInfo errorInfo );
+        RdpAuthStatus status, RequestGuid guid, ErrorInfo errorInfo );
 
     /// <summary>
     /// Failure signals that authorization may be retried, so callers need not treat it as final.

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
-using BBPP = Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy;
+using RequestResult = Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy.RequestResult;
 
 namespace Talrotrolp.Bravelor.Internal.Requests
 {
@@ -15,6 +15,6 @@ namespace Talrotrolp.Bravelor.Internal.Requests
         /// <summary>
         /// The guid ties the response back to the request that was sent.
         /// </summary>
-        void OnResponse( BBPP.RequestResult result, MessageProlog prolog, ByteBuffer payload, RequestGuid guid );
+        void OnResponse( RequestResult result, MessageProlog prolog, ByteBuffer payload, RequestGuid guid );
     }
 }

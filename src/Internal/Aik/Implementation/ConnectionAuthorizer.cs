@@ -17,7 +17,7 @@ using Talrotrolp.Bravelor.Internal.Requests;
 
 using JetBrains.Annotations;
 
-using ErrorCode = Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy.RequestResult;
+using RequestResult = Talrotrolp.Bravelor.Internal.Platform.Interfaces.PlatformProxy.RequestResult;
 
 namespace Talrotrolp.Bravelor.Internal.Aik.Implementation {
     /// <summary>
@@ -88,7 +88,7 @@ namespace Talrotrolp.Bravelor.Internal.Aik.Implementation {
                     // An encoding failure is reported without a retry, since encoding the same
                     // identity again would fail the same way. correlationId is left set here, so
                     // further Authorize calls return early until Cancel resets it.
-                    FailAuthorize(ErrorCode.SEND_FAILURE, CreateErrorInfo(ErrorSourceBravelor, "Failed to encode request."), null);
+                    FailAuthorize(RequestResult.SEND_FAILURE, CreateErrorInfo(ErrorSourceBravelor, "Failed to encode request."), null);
                     return;
                 }
 
@@ -154,7 +154,7 @@ namespace Talrotrolp.Bravelor.Internal.Aik.Implementation {
             return response;
         }
 
-        private void OnResponse([NotNull] ErrorCode result, [NotNull] MessageProlog prolog, [NotNull] ByteBuffer payload, [NotNull] RequestGuid guid) {
+        private void OnResponse([NotNull] RequestResult result, [NotNull] MessageProlog prolog, [NotNull] ByteBuffer payload, [NotNull] RequestGuid guid) {
             // Claiming the correlation ID here means only the first response for a request is
             // handled, and a response that arrives after Cancel is dropped. It also clears the
             // slot so that a retry can send again.
@@ -165,25 +165,25 @@ namespace Talrotrolp.Bravelor.Internal.Aik.Implementation {
 
             logger.Debug("Received response {0}.", result);
             switch (result) {
-            case ErrorCode.FINAL_RESPONSE:
+            case RequestResult.FINAL_RESPONSE:
                 ProcessResponse(result, payload, guid);
                 break;
-            case ErrorCode.PARTIAL_RESPONSE:
+            case RequestResult.PARTIAL_RESPONSE:
                 FailAuthorize(result, CreateErrorInfo(ErrorSourceRdpAuth, "Received unexpected partial response"), guid);
                 break;
-            case ErrorCode.ERROR_COMM:
+            case RequestResult.ERROR_COMM:
                 // Only communication errors from the backend are retried at this level. IO errors,
                 // timeouts and auth failures are logged and produce no callback.
                 Retry(result, "Request timed out in the backend", guid);
                 break;
-            case ErrorCode.IO_ERROR:
+            case RequestResult.IO_ERROR:
                 logger.Debug("Ignoring IO_Error.");
                 break;
-            case ErrorCode.TIMEOUT:
-            case ErrorCode.AUTH_FAILURE:
+            case RequestResult.TIMEOUT:
+            case RequestResult.AUTH_FAILURE:
                 logger.Error("Received unexpected response {0}.", result);
                 break;
-            case ErrorCode.SEND_FAILURE:
+            case RequestResult.SEND_FAILURE:
                 FailAuthorize(result, CreateErrorInfo(ErrorSourceBravelor, "Failed to send request probably due to message exceeding the limit"), guid);
                 break;
             default:
@@ -193,7 +193,7 @@ namespace Talrotrolp.Bravelor.Internal.Aik.Implementation {
             }
         }
 
-        private void Retry(ErrorCode result, string reason, RequestGuid guid) {
+        private void Retry(RequestResult result, string reason, RequestGuid guid) {
             ScheduleStatus status = backOffRetry.Instance.Schedule();
             // AlreadyScheduled counts as success, so overlapping failures share one pending retry
             // instead of failing.
@@ -206,12 +206,12 @@ namespace Talrotrolp.Bravelor.Internal.Aik.Implementation {
             FailAuthorize(result, CreateErrorInfo(ErrorSourceRdpAuth, reason + ". Retry failed."), guid);
         }
 
-        private void FailAuthorize(ErrorCode result, ErrorInfo errorInfo, RequestGuid guid) {
+        private void FailAuthorize(RequestResult result, ErrorInfo errorInfo, RequestGuid guid) {
             logger.Warning("{0} Failed to authorize identity due to {1}", result, errorInfo);
             failureCallback.Invoke(result, errorInfo, guid);
         }
 
-        private void ProcessAuthorizeResponse(ErrorCode result, AuthorizeResponse authorizeResponse, RequestGuid guid) {
+        private void ProcessAuthorizeResponse(RequestResult result, AuthorizeResponse authorizeResponse, RequestGuid guid) {
             switch (authorizeResponse.status) {
             case AuthorizationStatus.SUCCESS:
                 logger.Info("Authorization success.");
@@ -230,7 +230,7 @@ namespace Talrotrolp.Bravelor.Internal.Aik.Implementation {
             }
         }
 
-        private void ProcessResponse(ErrorCode result, [NotNull] ByteBuffer payload, RequestGuid guid) {
+        private void ProcessResponse(RequestResult result, [NotNull] ByteBuffer payload, RequestGuid guid) {
             Response response;
             try {
                 response = messageCodec.DecodeResponse(payload);
