@@ -119,10 +119,10 @@ namespace Talrotrolp.Bravelor.Internal
             string GetActiveDirectoryProperty(string propertyName)
             {
                 var identity = WindowsIdentity.GetCurrent();
-                DirectoryEntry directoryEntryFrouSid = new DirectoryEntry(
+                DirectoryEntry directoryEntryFromSid = new DirectoryEntry(
                                                     "LDAP://<SID=" + identity.User.Value + ">"
                                                     );
-                return directoryEntryFrouSid.Properties[propertyName].Value.ToString();
+                return directoryEntryFromSid.Properties[propertyName].Value.ToString();
             }
 
             logger.Verbose("Requested to generate token for : {0}",

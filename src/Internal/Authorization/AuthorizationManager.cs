@@ -1683,17 +1683,17 @@ namespace Talrotrolp.Bravelor.Internal.Authorization
             /// </summary>
             public IList<UserHandleImpl> IdentitiesWithoutAvailableHandlers()
             {
-                var stuffyMcStuffface = new List<UserHandleImpl>();
+                var identitiesWithoutHandlers = new List<UserHandleImpl>();
                 foreach (KeyValuePair<UserHandleImpl, HandlerPool> pair in handlersByIdentity)
                 {
                     HandlerPool holder = pair.Value;
                     if (holder.AvailableHandlers.Count == 0 && holder.AllHandlers.Count > 0)
                     {
-                        stuffyMcStuffface.Add(pair.Key);
+                        identitiesWithoutHandlers.Add(pair.Key);
                     }
                 }
 
-                return stuffyMcStuffface;
+                return identitiesWithoutHandlers;
             }
 
             /// <summary>
