@@ -1093,7 +1093,7 @@ namespace Talrotrolp.Bravelor.Internal
             //resolutions, since they don't support bundles. Appid check can be done to send requests
             //as done in BDE-1.0. BDE-1.0 outsources addtional handling of the appid based resolutions too.
             //Bundling would have been enhanced to support bundling resolution requests, if there
-            //were support for it. (DRQS 73006426)
+            //were support for it.
             var serviceId = operation.ServiceId();
 
             var maxPivotElementsPerRequest = (int)operation.MaxPivotElementsPerRequest();
@@ -1214,7 +1214,7 @@ namespace Talrotrolp.Bravelor.Internal
                 ResolutionInfo resolutionInfo)
         {
             //This map below is used, because the different senders are sharing the same CorrelationId
-            //and replies with resolution systems are not endorsing it back (DRQS 71808572)
+            //and replies with resolution systems are not endorsing it back.
             //Resolution systems also doesn't support batching.
             //Since no support for multi-threading, just maintain locally.
             //For multiple responses, will map to multiple input indexes.

@@ -594,7 +594,7 @@ namespace Talrotrolp.Bravelor.Internal.RoutingDomainManagement.Implementation
                     if (cluster == null)
                     {
                         // we may receive a duplicate removal of an endpoint -
-                        // in this case it could have already been removed (see SIB-26040)
+                        // in this case it could have already been removed
                         logger.Warning("removeEndpoint {0} from {1}: endpoint is not known",
                             popId, clusterName);
                     }
