@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.ExtensionMethods;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apisvsch;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Logging;
@@ -266,18 +267,18 @@ namespace Talrotrolp.Bravelor.Internal
         // IDs 9999 and 10000 record this event's name as the service's solicited and unsolicited
         // recap event. Both lie inside the reserved range checked below, so the else chain keeps
         // them from also raising the reserved-ID warning.
-        if (ids[id] == 9999) {
+        if (ids[id] == TickTypes.RECAP_TICK_TYPE) {
           svcDefinition.setSolicitedRecapEventName(serviceName, field.GetElementAsString(ServiceDefinitionNames.Name));
         }
-        else if (ids[id] == 10000) {
+        else if (ids[id] == TickTypes.FORCED_RECAP_TICK_TYPE) {
           svcDefinition.setUnSolicitedRecapEventName(serviceName, field.GetElementAsString(ServiceDefinitionNames.Name));
         }
-        else if (ids[id] >= 9999 && ids[id] <= 10256) {
+        else if (ids[id] >= TickTypes.PROTOCOL_RESERVED_RANGE_BEGIN && ids[id] <= TickTypes.PROTOCOL_RESERVED_RANGE_END) {
           Logger.Warning("Service '{0}' is using event ID {1} which is reserved for use by the RDP protocol. ({2} - {3})",
             serviceName,
             ids[id],
-            9999,
-            10256);
+            TickTypes.PROTOCOL_RESERVED_RANGE_BEGIN,
+            TickTypes.PROTOCOL_RESERVED_RANGE_END);
         }
       }
 

@@ -220,24 +220,24 @@ namespace Talrotrolp.Bravelor.Internal
                     // non-recap ticks leave it null.
                     requestGuid = dataContext?.RequestGuid;
                 }
-                if (tickHeader.tickId() == 9999 && guidType == Message.Recap.UNSOLICITED)
+                if (tickHeader.tickId() == TickTypes.RECAP_TICK_TYPE && guidType == Message.Recap.UNSOLICITED)
                 {
                     Logger.Verbose("Received a RECAP_TICK_TYPE message (eventId=9999) on service {0} which has 'extended2' header with 'isSolicited' flag set to false.", 
                         entry.Service.Name);
                 }
-                else if(tickHeader.tickId() == 10000 && guidType == Message.Recap.SOLICITED)
+                else if(tickHeader.tickId() == TickTypes.FORCED_RECAP_TICK_TYPE && guidType == Message.Recap.SOLICITED)
                 {
                     Logger.Verbose("Received a FORCED_RECAP_TICK_TYPE message (eventId=10000) on service {0} which has 'extended2' header with 'isSolicited' flag set to true.",
                         entry.Service.Name);
-                }else if((tickHeader.tickId() == 10000 || tickHeader.tickId() == 9999) && tickHeader.InitPaintType == InitPaintType.NotInitPaint)
+                }else if((tickHeader.tickId() == TickTypes.FORCED_RECAP_TICK_TYPE || tickHeader.tickId() == TickTypes.RECAP_TICK_TYPE) && tickHeader.InitPaintType == InitPaintType.NotInitPaint)
                 {
                     Logger.Verbose("Received a recap message with eventId={0} but no init paint flags in the 'extended2' header",
                         tickHeader.tickId());
                 }
             }
-            else if(tickHeader.tickId() == 9999 || tickHeader.tickId() == 10000)
+            else if(tickHeader.tickId() == TickTypes.RECAP_TICK_TYPE || tickHeader.tickId() == TickTypes.FORCED_RECAP_TICK_TYPE)
             {
-                if (tickHeader.tickId() == 9999)
+                if (tickHeader.tickId() == TickTypes.RECAP_TICK_TYPE)
                 {
                     guidType = Message.Recap.SOLICITED;
                     requestGuid = dataContext?.RequestGuid;
