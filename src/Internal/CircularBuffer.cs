@@ -208,7 +208,7 @@ namespace Talrotrolp.Bravelor.Internal
             System.Diagnostics.Trace.Assert(newSize > this.d_buffer.Count);
             this.d_buffer.Capacity = newSize;
             int size = this.d_buffer.Count;
-            for (int i = (int)this.d_buffer.Count; i < newSize; ++i)
+            for (int i = this.d_buffer.Count; i < newSize; ++i)
             {
                 this.d_buffer.Add(new TimedData());
             }

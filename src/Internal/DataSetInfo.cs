@@ -217,8 +217,7 @@ namespace Talrotrolp.Bravelor.Internal
             {
                 return ongoingUpdate.DataSets;
             }
-            IList<DataSetInfo> ret = new List<DataSetInfo>();
-            return ret;
+            return new List<DataSetInfo>();
         }
 
         /// <summary>
