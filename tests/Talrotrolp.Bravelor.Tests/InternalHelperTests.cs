@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Talrotrolp.Bravelor.Internal;
+using Talrotrolp.Bravelor.Internal.Compatibility.Utilities;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Collections;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Xunit;
@@ -65,6 +67,13 @@ namespace Talrotrolp.Bravelor.Tests
             Assert.Equal(new[] { "b", "c", "a" }, list);
             Assert.Equal(1, list.IndexOf("c"));
             Assert.Contains("a", list);
+        }
+
+        [Fact]
+        public void EnumerableCompareTakesQueriesAndIterators()
+        {
+            Assert.True(EnumerableUtil.Compare(new[] { 1, 2, 3 }.Where(i => i > 0), new List<int> { 1, 2, 3 }));
+            Assert.False(EnumerableUtil.Compare(new[] { 1, 2 }.Select(i => i * 2), new[] { 1, 2 }.Select(i => i)));
         }
     }
 }

@@ -67,11 +67,6 @@ namespace Talrotrolp.Bravelor.Internal.Compatibility.Utilities
             var aIter = a.GetEnumerator();
             var bIter = b.GetEnumerator();
 
-            // Reset rewinds both enumerators before comparing; some enumerators do not support it
-            // and throw NotSupportedException.
-            aIter.Reset();
-            bIter.Reset();
-
             while (aIter.MoveNext())
             {
                 if (!bIter.MoveNext())
