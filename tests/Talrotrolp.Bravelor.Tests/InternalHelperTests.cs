@@ -3,6 +3,8 @@ using System.Linq;
 using System.Threading;
 using Talrotrolp.Bravelor.Internal;
 using Talrotrolp.Bravelor.Internal.Compatibility.Utilities;
+using Talrotrolp.Bravelor.Internal.Events;
+using Talrotrolp.Bravelor.Internal.Infrastructure.ExtensionMethods;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Collections;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Utilities;
 using Xunit;
@@ -74,6 +76,14 @@ namespace Talrotrolp.Bravelor.Tests
         {
             Assert.True(EnumerableUtil.Compare(new[] { 1, 2, 3 }.Where(i => i > 0), new List<int> { 1, 2, 3 }));
             Assert.False(EnumerableUtil.Compare(new[] { 1, 2 }.Select(i => i * 2), new[] { 1, 2 }.Select(i => i)));
+        }
+
+        [Fact]
+        public void InitPaintTypesMapToTheirRecapKinds()
+        {
+            Assert.Equal(Message.Recap.UNSOLICITED, InitPaintType.InitPaint.ToRecap());
+            Assert.Equal(Message.Recap.SOLICITED, InitPaintType.SolicitedInitPaint.ToRecap());
+            Assert.Equal(Message.Recap.NONE, InitPaintType.NotInitPaint.ToRecap());
         }
     }
 }

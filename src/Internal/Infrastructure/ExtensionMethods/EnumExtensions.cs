@@ -28,9 +28,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.ExtensionMethods
                 case InitPaintType.NotInitPaint:
                     return Message.Recap.NONE;
                 case InitPaintType.InitPaint:
-                    return Message.Recap.SOLICITED;
-                case InitPaintType.SolicitedInitPaint:
                     return Message.Recap.UNSOLICITED;
+                case InitPaintType.SolicitedInitPaint:
+                    return Message.Recap.SOLICITED;
                 default:
                     throw new ArgumentOutOfRangeException(
                         nameof(initPaintType),
