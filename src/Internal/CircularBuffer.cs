@@ -212,7 +212,7 @@ namespace Talrotrolp.Bravelor.Internal
             {
                 this.d_buffer.Add(new TimedData());
             }
-            if (this.size() > 0 &&
+            if (this.size() > 0 && newSize == 2 * size &&
                 index(this.d_trail, size) > index(this.d_lead, size))
             {
                 // buffer tail was pushed forward, need to move ahead the overlap
@@ -242,8 +242,9 @@ namespace Talrotrolp.Bravelor.Internal
             }
             else if (this.size() > 0)
             {
-                // The live range did not wrap, but its slots may differ under the new size, so each
-                // entry is moved to the slot index() now gives it.
+                // The live range did not wrap, or the size did not just double, so its slots may
+                // differ under the new size in any way; each entry is moved to the slot index() now
+                // gives it.
                 List<TimedData> moved = new List<TimedData>(this.size());
                 for (int s = this.d_trail; (s - this.d_lead) <= 0; ++s)
                 {

@@ -85,5 +85,21 @@ namespace Talrotrolp.Bravelor.Tests
             Assert.Equal(Message.Recap.SOLICITED, InitPaintType.SolicitedInitPaint.ToRecap());
             Assert.Equal(Message.Recap.NONE, InitPaintType.NotInitPaint.ToRecap());
         }
+
+        [Fact]
+        public void CircularBufferKeepsAWrappedWindowWhenGrowingPastDouble()
+        {
+            // Entries older than 100 expire, so the window ends as 6..9 in slots 2, 3, 0, 1.
+            var buffer = new CircularBuffer<string>(100, null, 4);
+            long[] timestamps = { 0, 0, 50, 50, 100, 100, 150, 150, 200, 200 };
+            for (int seqNo = 0; seqNo < timestamps.Length; ++seqNo)
+            {
+                buffer.append(seqNo, "v" + seqNo, timestamps[seqNo], false);
+            }
+
+            buffer.append(20, "v20", 210, false);
+            Assert.Equal(new[] { "v6", "v7", "v8", "v9", "v20" },
+                new[] { 6, 7, 8, 9, 20 }.Select(buffer.get));
+        }
     }
 }
