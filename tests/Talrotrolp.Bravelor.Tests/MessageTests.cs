@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using Talrotrolp.Bravelor.Internal.Common.Utilities;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Apimsg;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options;
 using Talrotrolp.Bravelor.Internal.Requests;
 using Xunit;
@@ -23,6 +25,24 @@ namespace Talrotrolp.Bravelor.Tests
             read.streamIn(new ByteBufferInputStream(StreamUtilities.MergeBuffers(output.Reset())));
 
             Assert.Equal(guid, read.GetRequestGuid());
+        }
+
+        [Fact]
+        public void OptionAfterAPaddedClaimsOptionReadsBack()
+        {
+            var claims = new List<Claim> { new Claim { key = "k", value = "v" } };
+            ByteBufferOutputStream output = new ByteBufferOutputStream();
+            new InfrastructureClaimsOption(claims).streamOut(output);
+            new MessageOptionTimeout(9).streamOut(output);
+            var input = new ByteBufferInputStream(StreamUtilities.MergeBuffers(output.Reset()));
+
+            var claimsRead = new InfrastructureClaimsOption(new List<Claim>());
+            claimsRead.streamIn(input);
+            var next = new RawOption();
+            next.streamIn(input);
+
+            Assert.Equal("v", claimsRead.InfrastructureClaims.claims[0].value);
+            Assert.Equal(MessageOption.PROTOCOL_OPTION_TIMEOUT, next.type());
         }
     }
 }
