@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Ber;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Codec.Encodable;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Io;
+using Talrotrolp.Bravelor.Internal.Infrastructure.Messages;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Network;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Network.Interfaces;
 using Talrotrolp.Bravelor.Internal.Infrastructure.Threading.Implementation;
@@ -40,6 +43,28 @@ namespace Talrotrolp.Bravelor.Tests
             Assert.Equal(6.0, DecodeReal(0x03, 0x84, 0x00, 0x03));
             Assert.Equal(8.0, DecodeReal(0x03, 0x90, 0x01, 0x01));
             Assert.Equal(2.0, DecodeReal(0x04, 0x83, 0x01, 0x01, 0x01));
+        }
+
+        [Fact]
+        public void ResolveResultIsReadInTheOrderItIsWritten()
+        {
+            var result = new ObjectIdResolveResult();
+            AttributeVisitor writer = DispatchProxy.Create<AttributeVisitor, AttributeOrder>();
+            AttributeManipulator reader = DispatchProxy.Create<AttributeManipulator, AttributeOrder>();
+            result.AccessAttributes(writer);
+            result.ManipulateAttributes(reader);
+            Assert.Equal(((AttributeOrder)(object)writer).Ids, ((AttributeOrder)(object)reader).Ids);
+        }
+
+        public class AttributeOrder : DispatchProxy
+        {
+            public List<int> Ids { get; } = new List<int>();
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                Ids.Add(((AttributeInfo)args[1]).id());
+                return method.Name == "visitAttribute" ? 0 : args[0];
+            }
         }
 
         private static double DecodeReal(params byte[] content)

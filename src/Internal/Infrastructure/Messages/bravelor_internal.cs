@@ -244,9 +244,9 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages
         public Int32 ManipulateAttributes(AttributeManipulator manipulator)
         {
             d_correlationId = manipulator.manipulateAttribute(d_correlationId, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_CORRELATION_ID]);
+            d_resolvedTopicString = manipulator.manipulateAttribute(d_resolvedTopicString, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_RESOLVED_TOPIC_STRING]);
             manipulator.manipulateAttribute(d_errorInfo, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_RESOLVE_ERROR]);
             d_topicString = manipulator.manipulateAttribute(d_topicString, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_TOPIC_STRING]);
-            d_resolvedTopicString = manipulator.manipulateAttribute(d_resolvedTopicString, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_RESOLVED_TOPIC_STRING]);
             return 0;
         }
     } /* ObjectIDResolveResult */

@@ -138,8 +138,7 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
         }
         /// <summary>
         /// Visits in the order correlation id, resolved topic, error, topic, which differs from the
-        /// id order and from ManipulateAttributes; any reader or writer that depends on sequence
-        /// sees these orders.
+        /// id order; ManipulateAttributes reads in the same order.
         /// </summary>
         public int AccessAttributes(AttributeVisitor visitor)
         {
@@ -182,9 +181,9 @@ namespace Talrotrolp.Bravelor.impl.infr.msg
         public int ManipulateAttributes(AttributeManipulator manipulator)
         {
             d_correlationId = manipulator.manipulateAttribute(d_correlationId, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_CORRELATION_ID]);
+            d_resolvedTopicString = manipulator.manipulateAttribute(d_resolvedTopicString, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_RESOLVED_TOPIC_STRING]);
             manipulator.manipulateAttribute(d_errorInfo, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_RESOLVE_ERROR]);
             d_topicString = manipulator.manipulateAttribute(d_topicString, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_TOPIC_STRING]);
-            d_resolvedTopicString = manipulator.manipulateAttribute(d_resolvedTopicString, ATTRIBUTE_INFO_ARRAY[ATTRIBUTE_INDEX_RESOLVED_TOPIC_STRING]);
             return 0;
         }
     }
