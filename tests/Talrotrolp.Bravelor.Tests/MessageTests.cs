@@ -28,6 +28,15 @@ namespace Talrotrolp.Bravelor.Tests
         }
 
         [Fact]
+        public void SupportedCompressionsOptionCountsItsWordsOnce()
+        {
+            // Two 16-bit codes take 2/2 + 1 = 2 words.
+            var option = new Talrotrolp.Bravelor.impl.infr.msg.options.MessageOptionSupportedCompressions(new short[] { 1, 2 });
+
+            Assert.Equal(2, option.optionDataNumWords());
+        }
+
+        [Fact]
         public void OptionAfterAPaddedClaimsOptionReadsBack()
         {
             var claims = new List<Claim> { new Claim { key = "k", value = "v" } };

@@ -22,8 +22,7 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.options
             d_supportedCompressions = new int[numCompressions];
             Array.Copy(supportedCompressions, 0, d_supportedCompressions,
                     0, numCompressions);
-            // The extra word is counted on top of the code words.
-            base.OptionDataNumWords = optionDataNumWords + 1;
+            base.OptionDataNumWords = optionDataNumWords;
         }
 
         private static void fillSupportedCompressions(int[] dest,
