@@ -36,6 +36,8 @@ namespace Talrotrolp.Bravelor.impl.infr.msg.options {
 
         public void setTokenData(byte[] tokenData) {
             lock(this) {
+                setOptionDataNumWords(
+                        FIXED_SIZE_IN_WORDS + (tokenData != null ? (tokenData.Length + 3) / 4 : 0));
                 d_tokenData = tokenData;
             }
         }
