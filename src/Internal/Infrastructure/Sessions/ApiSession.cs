@@ -138,15 +138,18 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Sessions
 
         public virtual int stop()
         {
-            if (d_kaRecvTimer != null)
+            lock (this)
             {
-                d_kaRecvTimer.Dispose();
-                d_kaRecvTimer = null;
-            }
-            if (d_kaSendTimer != null)
-            {
-                d_kaSendTimer.Dispose();
-                d_kaSendTimer = null;
+                if (d_kaRecvTimer != null)
+                {
+                    d_kaRecvTimer.Dispose();
+                    d_kaRecvTimer = null;
+                }
+                if (d_kaSendTimer != null)
+                {
+                    d_kaSendTimer.Dispose();
+                    d_kaSendTimer = null;
+                }
             }
             lock(this.d_lock)
             {
