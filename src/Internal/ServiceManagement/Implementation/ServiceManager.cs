@@ -420,7 +420,7 @@ namespace Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation
             lock (mutexForRegistration)
             {
                 // When no registration request is in flight, the callback runs at once. Otherwise
-                // DeletePendingRegistrationRequest calls it later.
+                // DeletePendingRegistrationRequest or DeregisterService calls it later.
                 if (pendingRegistrationRequestMap.Count == 0)
                 {
                     // no registration in progress
@@ -653,6 +653,12 @@ namespace Talrotrolp.Bravelor.Internal.ServiceManagement.Implementation
                                 pendingRegRequest.Connection);
                         }
                     }
+                }
+
+                if (pendingRegistrationRequestMap.Count == 0 && failOverCallBack != null)
+                {
+                    failOverCallBack.onCompletion();
+                    failOverCallBack = null;
                 }
                 
                 var registrationChanged = false;
