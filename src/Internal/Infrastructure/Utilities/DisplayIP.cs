@@ -41,8 +41,8 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
         private const uint WTS_CURRENT_SESSION = 0xFFFFFFFF;
 
         /// <summary>
-        /// Protocol type values read back from WTSClientProtocolType; only console and RDP are
-        /// compared against here.
+        /// Protocol type values read back from WTSClientProtocolType; only console is compared
+        /// against here.
         /// </summary>
         private const short WTS_PROTOCOL_TYPE_CONSOLE = 0;
         private const short WTS_PROTOCOL_TYPE_RDP = 2;
@@ -271,16 +271,16 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Utilities
             return null;
         }
         /// <summary>
-        /// Returns null for a plain RDP session, and also when neither API reports an IPv4 client
+        /// Returns null for a console session, and also when neither API reports an IPv4 client
         /// address.
         /// </summary>
         public static IPAddress GetDisplayIP()
         {
-            // An RDP session returns null at once, before Citrix or the WTS client address is
+            // A console session returns null at once, before Citrix or the WTS client address is
             // queried.
-            if (GetRDPProtocolType() == WTS_PROTOCOL_TYPE_RDP)
+            if (GetRDPProtocolType() == WTS_PROTOCOL_TYPE_CONSOLE)
             {
-                Logger.Verbose("WTS API detected an RDP display.");
+                Logger.Verbose("WTS API did not detect a remote display.");
                 return null;
             }
 
