@@ -37,20 +37,24 @@ namespace Talrotrolp.Bravelor.Tests
         }
 
         [Fact]
-        public void OptionAfterAPaddedClaimsOptionReadsBack()
+        public void OptionsAfterPaddedBerOptionsReadBack()
         {
             var claims = new List<Claim> { new Claim { key = "k", value = "v" } };
             ByteBufferOutputStream output = new ByteBufferOutputStream();
             new InfrastructureClaimsOption(claims).streamOut(output);
+            new MessageOptionServiceMetadata(new ServiceMetadataOption { serviceName = "//s" }).streamOut(output);
             new MessageOptionTimeout(9).streamOut(output);
             var input = new ByteBufferInputStream(StreamUtilities.MergeBuffers(output.Reset()));
 
             var claimsRead = new InfrastructureClaimsOption(new List<Claim>());
             claimsRead.streamIn(input);
+            var metadataRead = new MessageOptionServiceMetadata(new ServiceMetadataOption());
+            metadataRead.streamIn(input);
             var next = new RawOption();
             next.streamIn(input);
 
             Assert.Equal("v", claimsRead.InfrastructureClaims.claims[0].value);
+            Assert.Equal("//s", metadataRead.ServiceMetadataOption.serviceName);
             Assert.Equal(MessageOption.PROTOCOL_OPTION_TIMEOUT, next.type());
         }
     }

@@ -53,7 +53,10 @@ namespace Talrotrolp.Bravelor.Internal.Infrastructure.Messages.Options
 
        private void Decode(ByteBufferInputStream bbis)
        {
+           int start = bbis.Position;
            BerDecoderUtil.Decode(bbis, ServiceMetadataOption);
+           // Skips the padding so the next option is read from the word after this one.
+           bbis.Skip(start, optionDataNumWords() * 4);
        }
    }
 }
